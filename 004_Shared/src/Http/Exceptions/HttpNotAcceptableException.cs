@@ -1,0 +1,9 @@
+namespace Shared.Http.Exceptions
+{
+    public class HttpNotAcceptableException : HttpException
+    {
+        public HttpNotAcceptableException(string message, string body) : base(406, message, body)
+        {
+        }
+    }
+}

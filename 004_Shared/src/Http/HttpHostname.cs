@@ -1,0 +1,23 @@
+using System;
+using Shared.Base.Protocol;
+
+namespace Shared.Http
+{
+    /// <summary>
+    /// Value sent in the Host header.
+    /// </summary>
+    public class HttpHostname
+    {
+        public HttpHostname(string hostname)
+        {
+            HostName = hostname;
+        }
+
+        public String HostName { get; private set; }
+
+        public override string ToString()
+        {
+            return "[Hostname: " + HostName + "]";
+        }
+    }
+}

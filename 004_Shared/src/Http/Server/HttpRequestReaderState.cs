@@ -1,0 +1,8 @@
+namespace Shared.Http.Server
+{
+	public enum HttpRequestReaderState
+	{
+		WaitingForHeader,
+		WaitingForPayload
+	}
+}

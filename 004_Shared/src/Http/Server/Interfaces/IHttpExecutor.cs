@@ -1,0 +1,7 @@
+namespace Shared.Http.Server.Interfaces
+{
+	public interface IHttpExecutor
+	{
+		HttpResponse Execute(HttpRequest request);
+	}
+}

@@ -1,0 +1,49 @@
+namespace Shared.Proxy
+{
+    /// <summary>
+    /// Snapshot of the operating system proxy settings, with one entry per protocol.
+    /// </summary>
+    public class OsProxyConfig
+    {
+        private string _proxyAutoConfigUrl;
+        private bool _proxyAutoConfigEnabled;
+
+        private ProxyProperties _httpProxy;
+        private ProxyProperties _httpsProxy;
+        private ProxyProperties _ftpProxy;
+        private ProxyProperties _socksProxy;
+
+        public string AutoConfigUrl { get => _proxyAutoConfigUrl; set => _proxyAutoConfigUrl = value; }
+        public bool IsAutoConfigUrlEnabled { get => _proxyAutoConfigEnabled; set => _proxyAutoConfigEnabled = value; }
+        public ProxyProperties HttpProxy { get => _httpProxy; set => _httpProxy = value; }
+        public ProxyProperties HttpsProxy { get => _httpsProxy; set => _httpsProxy = value; }
+        public ProxyProperties FtpProxy { get => _ftpProxy; set => _ftpProxy = value; }
+        public ProxyProperties SocksProxy { get => _socksProxy; set => _socksProxy = value; }
+
+        /// <summary>
+        /// Counts enabled protocol proxies only, not auto-config; e.g. HTTP and SOCKS enabled gives
+        /// 2. Throws if a setter put null into any entry.
+        /// </summary>
+        public int TotalProxies
+        {
+            get => 
+                (_httpProxy.IsEnabled ? 1 : 0) +
+                (_httpsProxy.IsEnabled ? 1 : 0) +
+                (_ftpProxy.IsEnabled ? 1 : 0) +
+                (_socksProxy.IsEnabled ? 1 : 0);
+        }
+
+        public OsProxyConfig()
+        {
+            // Empty and disabled by default, so a new instance means no proxy at all.
+            _proxyAutoConfigUrl = "";
+            _proxyAutoConfigEnabled = false;
+
+            // Each entry starts non-null and disabled so TotalProxies can read all of them.
+            _httpProxy = new ProxyProperties();
+            _httpsProxy = new ProxyProperties();
+            _ftpProxy = new ProxyProperties();
+            _socksProxy = new ProxyProperties();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Service.Interfaces
+{
+	public interface IServiceConfigHandler
+	{
+		void Reload();
+	}
+}

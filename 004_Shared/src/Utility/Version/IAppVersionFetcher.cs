@@ -1,0 +1,9 @@
+using System;
+
+namespace Shared.Utility.Version
+{
+	public interface IAppVersionFetcher
+	{
+		ApplicationVersion Version();
+	}
+}
