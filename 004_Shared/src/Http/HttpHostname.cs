@@ -1,5 +1,4 @@
 using System;
-using Shared.Base.Protocol;
 
 namespace Shared.Http
 {

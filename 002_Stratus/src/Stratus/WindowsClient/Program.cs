@@ -12,7 +12,6 @@ using Windows.Shared.Shell;
 using System.Windows.Forms;
 using Torlavio.Stratus.WindowsClient.Properties;
 using Microsoft.Win32;
-using Shared.Client.Api.ServerSentEvent;
 using Stratus.WindowsClient.Application;
 using Stratus.WindowsClient.Application.Interfaces;
 using Stratus.WindowsClient.Options;

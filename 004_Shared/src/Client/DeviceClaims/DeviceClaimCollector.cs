@@ -8,7 +8,6 @@ using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Tokens;
-using Shared.Client.Utility;
 using Shared.Debug;
 using Shared.Utility.Json;
 using Log = Shared.Debug.Log;

@@ -1,4 +1,3 @@
-using Shared.Base.Debugging;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.Ui;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Debug;
-using Shared.Package.Script.Info;
 using Windows.Shared.Utils;
 
 namespace Stratus.WindowsClient.Script

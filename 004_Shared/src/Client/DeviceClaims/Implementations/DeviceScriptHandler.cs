@@ -4,7 +4,6 @@ namespace Shared.Client.DeviceClaims.Implementations
     using Debug;
     using Extensions;
     using Logic.Components.Controller.Contracts;
-    using Security.Cryptography;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -1,7 +1,3 @@
-using Shared.Base.Debugging;
-using Shared.Base.Logging;
-using Shared.Client.API.RAS;
-using Shared.Client.SecureSocket;
 using Shared.Client.Types.RsaKey;
 using Shared.Debug;
 

@@ -1,4 +1,3 @@
-using Shared.Client.Authenticate;
 using Shared.Client.Tokens;
 using Shared.Cryptography.Interface.Certificate;
 using Stratus.WindowsClient.SettingsManagement;

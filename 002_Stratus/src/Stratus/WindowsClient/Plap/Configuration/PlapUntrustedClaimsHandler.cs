@@ -9,7 +9,6 @@ using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
 using Shared.Debug;
-using Shared.Debug.Extension;
 using Shared.Service.Configurator;
 using Windows.Shared.Pipe;
 using Windows.Shared.Pipe.Interfaces;

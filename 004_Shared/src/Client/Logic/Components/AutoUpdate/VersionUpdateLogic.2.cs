@@ -2,10 +2,6 @@ using System;
 
 namespace Shared.Client.Logic.Components.AutoUpdate
 {
-    public delegate void FileDownloadCompleted(string filePath);
-    
-    public delegate void FileDownloadErrored(Exception exception);
-
     /// <summary>
     /// Version update flow: trigger a download from a URL, check for a pending update, then start
     /// applying it.

@@ -1,4 +1,3 @@
-using Shared.Base.Debugging;
 using Shared.Base.Types;
 
 namespace Shared.Client.Logic.Components.ClientIdle

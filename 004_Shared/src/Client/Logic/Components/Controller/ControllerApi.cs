@@ -14,20 +14,13 @@ using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.Provider.Interfaces;
-using Shared.Client.Logic.RemedyActions.Types;
-using Shared.Client.Logic.Services;
 using Shared.Client.Resources;
 using Shared.Client.Tokens;
 using Shared.Debug;
 using Shared.Extensions;
 using Shared.Http;
 using Shared.Http.Exceptions;
-using Shared.Requests.Client;
-using Shared.Requests.Controller.Version5;
-using Shared.Responses.Controller.Version5;
 using Shared.Utility.Json;
-using Shared.Utility.Websockets;
-using Authentication = Shared.Requests.Controller.Authentication;
 using CC = Shared.Client.Logic.Components.Controller.Contracts;
 
 namespace Shared.Client.Logic.Components.Controller

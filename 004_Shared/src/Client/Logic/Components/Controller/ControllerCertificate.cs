@@ -7,10 +7,6 @@ using Shared.Client.Logic.Exceptions;
 using Shared.Client.Resources;
 using Shared.Debug;
 using Shared.Http;
-using Shared.Producers;
-using Shared.Requests.Controller.Version5;
-using Shared.Responses.Controller.Version5;
-using ControllerCertificateContract = Shared.Responses.Controller.Version5.ControllerCertificateContract;
 
 namespace Shared.Client.Logic.Components.Controller
 {

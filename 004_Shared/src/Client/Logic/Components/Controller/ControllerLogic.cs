@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using Shared.Base.Debug.Interfaces;
-using Shared.Base.Levels;
 using Shared.Base.Types;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;

@@ -1,7 +1,4 @@
 using Shared.Client.Tokens;
-using Shared.Base.Debugging;
-using Shared.Base.Logging;
-using Shared.Base.Models.ApiResponses.Ca;
 using Shared.Debug;
 
 namespace Shared.Client.Logic.Components.Controller

@@ -1,7 +1,6 @@
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Types;
-using Shared.Client.SecureSocket;
 using Shared.Client.Spa;
 using Shared.Client.Types.RsaKey;
 using Shared.Client.Tokens;

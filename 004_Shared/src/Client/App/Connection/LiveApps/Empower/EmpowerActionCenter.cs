@@ -14,18 +14,9 @@ using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Profile;
 using Shared.Client.Vpn;
-using static Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts.CallAppContract;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower
 {
-    public delegate void ViewActionUpdatedDelegate(IViewAction currentViewAction);
-    public delegate void UserActionsUpdatedDelegate(List<IUserAction> userActions);
-    public delegate void CurrentViewUpdatedDelegate(ModelViewType currentModelView);
-    public delegate void SitesUpdatedDelegate(List<Site> sites);
-    public delegate void AppShortcutsUpdatedDelegate(List<AppShortcut> shortcuts);
-    public delegate void SendStateDelegate(ModelData modelData);
-    public delegate void EntitlementListUpdatedDelegate(List<EntitlementToken> entitlements);
-    
     /// <summary>
     /// Adapts the action center to UI-facing events. Each live app has its own instance, and
     /// Dispose must unsubscribe every handler the constructor added.

@@ -1,4 +1,3 @@
-using Shared.Base.Models;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;

@@ -3,7 +3,6 @@ using Shared.Client.Logic.Components.ControlChannel.Factory;
 using Shared.Client.Logic.Components.ClientApps;
 using Shared.Client.Logic.Components.Gateway.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
-using Shared.Client.Logic.Definitions;
 using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
 

@@ -1,4 +1,3 @@
-using Shared.Base.Debugging;
 using Shared.Base.Types;
 using System;
 

@@ -1,4 +1,3 @@
-using Shared.Client.Logic.Components.Sites.Contracts;
 
 namespace Shared.Client.Logic.Components.Gateway.Interfaces
 {

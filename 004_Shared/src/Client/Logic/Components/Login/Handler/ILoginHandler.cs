@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Resources;
-using Shared.Client.SecureSocket;
 using Shared.Client.Tokens;
 
 namespace Shared.Client.Logic.Components.Login.Handler

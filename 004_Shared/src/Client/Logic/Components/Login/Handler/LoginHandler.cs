@@ -8,7 +8,6 @@ using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
-using Shared.Client.Logic.SilentAuth.IdentityProviderExtension;
 
 namespace Shared.Client.Logic.Components.Login.Handler
 {

@@ -8,7 +8,6 @@ using System;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Resources;
-using Type = Shared.Client.Logic.Components.UserAction.Types.Otp.Type;
 
 namespace Shared.Client.Logic.Components.Login.Handler
 {
