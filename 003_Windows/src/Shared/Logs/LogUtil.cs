@@ -7,7 +7,7 @@ namespace Windows.Shared.Logs
 {
     /// <summary>
     /// Reads log level overrides from the 32-bit registry view. A missing or unparsable value
-    /// yields Warning and false, so callers keep their own level.
+    /// yields Warn and false, so callers keep their own level.
     /// </summary>
     public static class LogUtil
     {
@@ -27,7 +27,7 @@ namespace Windows.Shared.Logs
             // Enum parsing ignores case, so "debug" and "Debug" both match.
             if (!string.IsNullOrEmpty(value) && System.Enum.TryParse(value, true, out parsedLogLevel)) return true;
             
-            parsedLogLevel = LogLevel.Warning;
+            parsedLogLevel = LogLevel.Warn;
             return false;
         }
     }

@@ -33,9 +33,9 @@ namespace Windows.Updater.Service
             })
             .WithNotParsed(errors =>
             {
-                // On a parse error the default level is Warning, and the result below maps to
+                // On a parse error the default level is Warn, and the result below maps to
                 // failure.
-                Log.Level = LogLevel.Warning;
+                Log.Level = LogLevel.Warn;
             });
             
             Environment.ExitCode = parser.MapResult<ServiceOptions, SelfUpdateOptions, SelfUpdateBackwardOptions, int>(
