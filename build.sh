@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 # Programs whose Program.cs cannot build yet are left out here until their issue lands (README).
-for project in 004_Shared/Shared.csproj 003_Windows/WindowsShared.csproj; do
+for project in 004_Shared/Shared.csproj 003_Windows/WindowsShared.csproj 001_WindowsServiceConfigurator/WindowsServiceConfigurator.csproj; do
     dotnet build "$project" -nologo -v q
 done
 dotnet test tests/Tests.csproj -nologo

@@ -30,8 +30,9 @@ namespace Shared.Service
         /// </summary>
         public void Start()
         {
-            _communicationServer = _communicationServerFactory.Create();
+            _communicationServer = _communicationServerFactory.Create(false);
             _communicationServer.OnConnectionOpen += OnConnectionOpen;
+            _communicationServer.Start();
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Windows.Updater.Service
         {
             _installer = installer;
             var pipeServerFactory = new PipeServerFactory(pipeName, PipeServerFactory.UserAccessRule, debugName);
-            _pipeServer = pipeServerFactory.Create();
+            _pipeServer = pipeServerFactory.Create(false);
             _pipeServer.OnConnectionOpen += PipeServerOnConnectionOpen;
         }
 

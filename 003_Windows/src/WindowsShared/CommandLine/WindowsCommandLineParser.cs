@@ -122,11 +122,9 @@ namespace WindowsShared.CommandLine
         {
         }
 
-        public TResult MapResult<TResult>(Func<T1, TResult> first, Func<T2, TResult> second, Func<T3, TResult> third, Func<IEnumerable<Error>, TResult> errors)
-        {
-            return ToMap(false).MapResult(first, second, third, errors);
-        }
-
+        /// <summary>
+        /// The verb types are those of the lambdas, given or inferred.
+        /// </summary>
         public TResult MapResult<TA, TB, TC, TResult>(Func<TA, TResult> first, Func<TB, TResult> second, Func<TC, TResult> third, Func<IEnumerable<Error>, TResult> errors)
         {
             return ToMap(false).MapResult(first, second, third, errors);
