@@ -8,12 +8,12 @@ namespace Shared.FIDO2
     {
         public Task<FIDO2Result> Register(string request)
         {
-            return Task<FIDO2Result>.Factory.StartNew(() => { throw new ErrorMessageException(DisplayMessages.FIDO2UnsupportedPlatform, silent: false); }, TaskCreationOptions.LongRunning);
+            return Task<FIDO2Result>.Factory.StartNew(() => { throw new ErrorMessageException(DisplayMessages.FIDO2UnsupportedPlatform, false); }, TaskCreationOptions.LongRunning);
         }
 
         public Task<FIDO2Result> Authenticate(string request)
         {
-            return Task<FIDO2Result>.Factory.StartNew(() => { throw new ErrorMessageException(DisplayMessages.FIDO2UnsupportedPlatform, silent: false); }, TaskCreationOptions.LongRunning);
+            return Task<FIDO2Result>.Factory.StartNew(() => { throw new ErrorMessageException(DisplayMessages.FIDO2UnsupportedPlatform, false); }, TaskCreationOptions.LongRunning);
         }
     }
 }

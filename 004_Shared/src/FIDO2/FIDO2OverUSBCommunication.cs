@@ -19,7 +19,7 @@ namespace Shared.FIDO2
                 catch
                 {
                     Log.Error("Error occured when communicating with the security key.");
-                    throw new ErrorMessageException(DisplayMessages.InternalError, silent: false);
+                    throw new ErrorMessageException(DisplayMessages.InternalError, false);
                 }
             }, TaskCreationOptions.LongRunning);
         }
@@ -36,7 +36,7 @@ namespace Shared.FIDO2
                 catch
                 {
                     Log.Error("Error occured when communicating with the security key.");
-                    throw new ErrorMessageException(DisplayMessages.InternalError, silent: false);
+                    throw new ErrorMessageException(DisplayMessages.InternalError, false);
                 }
             }, TaskCreationOptions.LongRunning);
         }

@@ -54,7 +54,7 @@ namespace Shared.Client.Logic
                 // Deactivating the timeout stops this branch firing again on each later tick until
                 // it is reactivated.
                 _connectingTimeout.TimeoutBehavior = Timeout.Behavior.Inactive;
-                connectionStatus = (sitesStatus == BusinessLogic.ConnectedSitesStatus.None) ? ConnectionStatus.Disconnected : ConnectionStatus.PartiallyConnected;
+                connectionStatus = (sitesStatus == BusinessLogic.ConnectedSitesStatus.None) ? ConnectionStatus.NoneConnected : ConnectionStatus.PartiallyConnected;
             }
 
             // The refresh is raised only on a change, so steady ticks do not flood the status

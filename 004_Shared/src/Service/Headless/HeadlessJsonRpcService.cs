@@ -23,20 +23,17 @@ namespace Shared.Service.Headless
         }
 
         /// <summary>
-        /// Builds a new reply on each read, so status and errors reflect the handler's state at
+        /// Builds a new reply on each call, so status and errors reflect the handler's state at
         /// that moment.
         /// </summary>
-        public override StatusContract status
+        public override StatusContract get_status()
         {
-            get
+            Log.Info("Received status request");
+            return new StatusContract
             {
-                Log.Info("Received status request");
-                return new StatusContract
-                {
-                    Status = _serviceUiHandler.GetConnectionStatus(),
-                    Errors = _serviceUiHandler.GetLastErrors()
-                };
-            }
+                Status = _serviceUiHandler.GetConnectionStatus(),
+                Errors = _serviceUiHandler.GetLastErrors()
+            };
         }
 
         /// <summary>

@@ -135,14 +135,14 @@ namespace Shared.Client.Logic.Provider
 
                         if (currentStatus.Value.SiteState == newStatus.SiteState) continue;
 
-                        if (currentStatus.Value.SiteState != SiteState.Down && newStatus.SiteState == SiteState.Down)
+                        if (currentStatus.Value.SiteState != SiteState.Disconnected && newStatus.SiteState == SiteState.Disconnected)
                         {
                             Log.Info($"VPN failure on site '{currentStatus.Key}'. {newStatus.Error}");
                             OnVpndDisconnected?.Invoke(currentStatus.Key);
                             continue;
                         }
 
-                        if (currentStatus.Value.SiteState == SiteState.Down && newStatus.SiteState != SiteState.Down)
+                        if (currentStatus.Value.SiteState == SiteState.Disconnected && newStatus.SiteState != SiteState.Disconnected)
                         {
                             Log.Info($"VPN connected on site '{currentStatus.Key}'. {newStatus.Error}");
                             OnVpndConnected?.Invoke(currentStatus.Key);

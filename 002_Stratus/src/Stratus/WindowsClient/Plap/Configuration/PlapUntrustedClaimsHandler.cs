@@ -97,7 +97,7 @@ namespace Stratus.WindowsClient.Plap.Configuration
             Log.Info("Renew claims token in user context");
             // A new user connection forces a fresh claims token so claims are gathered again in
             // the user's context.
-            _tokenProvider.ClaimsTokenValidity = TokenValidity.NewToken;
+            _tokenProvider.ClaimsTokenValidity = TokenValidity.NeedsRefresh;
         }
 
         private void PipeCommunicationOnDisconnected()

@@ -48,6 +48,11 @@ namespace Shared.Client.Logic.Components.ControlChannel
 
         public Connection Connection { get; private set; }
 
+        /// <summary>
+        /// Why the channel closes: taken from the gateway's last error.
+        /// </summary>
+        private DisconnectReason _disconnectReason = DisconnectReason.General;
+
         public event DisplayMessageDelegate OnDisplayMessage;
 
         public event OtpAuthenticationDelegate OnOtpAuth;
@@ -150,7 +155,7 @@ namespace Shared.Client.Logic.Components.ControlChannel
         /// A canceled task is reported with no error and a default result of false for bool, so
         /// callers cannot tell it apart from a plain negative reply.
         /// </summary>
-        private static void ContinueTaskResult<T>(Task<T> task, Action<AsyncRequestResult<T>> callback)
+        private void ContinueTaskResult<T>(Task<T> task, Action<AsyncRequestResult<T>> callback)
         {
             if (task.IsFaulted)
             {
@@ -184,7 +189,7 @@ namespace Shared.Client.Logic.Components.ControlChannel
             }
         }
 
-        private static Exception ConvertFromErrorCode(Exception e)
+        private Exception ConvertFromErrorCode(Exception e)
         {
             // Exceptions that are not RPC errors pass through unchanged.
             if (!(e is RpcException rpcException))
@@ -214,8 +219,13 @@ namespace Shared.Client.Logic.Components.ControlChannel
                     Log.Warn("Gateway did not accept the device claims.");
                     return new UntrustedClaimsTokenInvalidException(errorCode.ToString(), e);
                 case ControlChannelErrorCodes.ServerError:
+                    _disconnectReason = DisconnectReason.InternalServerError;
                     return new OperationFailedException("Internal Server Error on gateway. " + e.Message + ".", e);
+                case ControlChannelErrorCodes.InvalidMessage:
+                    _disconnectReason = DisconnectReason.ApiIncompatible;
+                    return new OperationFailedException("Something is not right. " + e.Message + ".", e);
                 default:
+                    _disconnectReason = DisconnectReason.Unknown;
                     return new OperationFailedException("Something is not right. " + e.Message + ".", e);
             }
         }
@@ -228,7 +238,7 @@ namespace Shared.Client.Logic.Components.ControlChannel
         {
             Log.Debug("Control channel is disconnected.");
             Connection = Connection.Disconnected;
-            NotifyOnControlChannelClosed(DisconnectReason.General);
+            NotifyOnControlChannelClosed(_disconnectReason);
         }
 
         private void NotifyOnDisplayMessage(Types.RemedyDisplayMessage remedyDisplayMessage)

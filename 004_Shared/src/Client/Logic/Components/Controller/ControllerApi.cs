@@ -402,7 +402,7 @@ namespace Shared.Client.Logic.Components.Controller
                 {
                     // Only a 401 body is parsed for the controller's message; other statuses leave
                     // responseMessage null.
-                    responseMessage = httpException.Body.ToObject<CC.Error.ControllerErrorContract>().Message;
+                    responseMessage = Serializer.ToObject<CC.Error.ControllerErrorContract>(httpException.Body).Message;
                 }
 
                 // A pending RADIUS challenge state turns 401 and 500 into a restart of

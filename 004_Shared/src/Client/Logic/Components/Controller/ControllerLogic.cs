@@ -132,7 +132,7 @@ namespace Shared.Client.Logic.Components.Controller
                 // A precondition failure means on-boarding is required; the user is logged out
                 // with that message and login does not restart.
                 Log.Info($"On-boarding failure during claims token renewal at '{_controllerUrl}'. Will logout.");
-                OnLogout?.Invoke(restartLogin: false, displayError: new ErrorMessage(DisplayMessages.OnBoardingRequired));
+                OnLogout?.Invoke(false, new ErrorMessage(DisplayMessages.OnBoardingRequired));
             }
             catch (HttpInternalServerError ex)
             {
@@ -298,7 +298,7 @@ namespace Shared.Client.Logic.Components.Controller
                     Log.Warn("Claims token update failed. " + ex.Message);
                     // Logs out without restarting login and returns, so no entitlement or
                     // certificate steps run with a claims token that failed.
-                    OnLogout?.Invoke(restartLogin: false, displayError: new ErrorMessage(DisplayMessages.PleaseContactYourAdministrator + " (" + ex.Message + ")"));
+                    OnLogout?.Invoke(false, new ErrorMessage(DisplayMessages.PleaseContactYourAdministrator + " (" + ex.Message + ")"));
                     return;
                 }
                 catch (Exception ex) when (ex is CryptographicException || ex is HttpSeeOtherException)
@@ -314,7 +314,7 @@ namespace Shared.Client.Logic.Components.Controller
                     if (_tokenUpdateRetriesLeft <= 0)
                     {
                         Log.Info($"Claims token could not be updated after {MaxTokenUpdateRetries} retries. Logging out.");
-                        OnLogout?.Invoke(restartLogin: false, displayError: new ErrorMessage(DisplayMessages.ControllerConnectionError));
+                        OnLogout?.Invoke(false, new ErrorMessage(DisplayMessages.ControllerConnectionError));
                     }
 
                     _renewTokenProviderHandler?.DisplayErrorMessage(new ErrorMessage(ex.Message));
@@ -331,7 +331,7 @@ namespace Shared.Client.Logic.Components.Controller
                     // the pass ends before any retry state changes.
                     if (response.Tokens.Count == 0)
                     {
-                        OnLogout?.Invoke(restartLogin: false, displayError: new ErrorMessage(DisplayMessages.NoEntitlementToken));
+                        OnLogout?.Invoke(false, new ErrorMessage(DisplayMessages.NoEntitlementToken));
 
                         return;
                     }
@@ -361,7 +361,7 @@ namespace Shared.Client.Logic.Components.Controller
                     if (_tokenUpdateRetriesLeft <= 0)
                     {
                         Log.Info($"Entitlement token could not be renewed after {MaxTokenUpdateRetries} retries. Logging out.");
-                        OnLogout?.Invoke(restartLogin: false, displayError: new ErrorMessage(DisplayMessages.ControllerConnectionError));
+                        OnLogout?.Invoke(false, new ErrorMessage(DisplayMessages.ControllerConnectionError));
                     }
 
                     throw;

@@ -450,7 +450,7 @@ namespace Shared.Client.Logic.Components.Controller
                 var state = (seed as RadiusChallenge)?.State;
                 var timeout = (seed as OtpSeedWithTimeout)?.Timeout ?? 0;
                 var response = _controllerApi.CoreApi.OnBoardWithOtp(_identityProvider, _deviceInfo, otp, state, timeout);
-                var distinguishedOnBoardingCookieKey = ControllerOnBoarding.DistinguishedOnBoardingCookieKey(_certificateProvider.CaCertificate, _identityProvider, _deviceInfo);
+                var distinguishedOnBoardingCookieKey = ControllerOnBoarding.DistinguishedOnBoardingCookieKey(_certificateProvider.CaCertificate, _identityProvider, _deviceInfo, true);
 
                 // If the user canceled while the request was in flight, the successful response is
                 // not applied as a login, but the on-boarding cookie is still saved so the next

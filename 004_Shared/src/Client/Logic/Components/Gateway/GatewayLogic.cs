@@ -298,8 +298,8 @@ namespace Shared.Client.Logic.Components.Gateway
                 return ProcessResult.Failed;
             }
 
-            // A reconnecting channel is discarded and rebuilt rather than reused.
-            if (_controlChannelClient?.Connection == ControlChannel.Interfaces.Connection.Reconnecting)
+            // A dropped channel is discarded and rebuilt rather than reused.
+            if (_controlChannelClient?.Connection == ControlChannel.Interfaces.Connection.Disconnected)
             {
                 Log.Warn($"Gateway connection to '{_gatewayDebugString}' is lost. Will reconnect.");
                 DisposeControlChannel();

@@ -16,7 +16,7 @@ namespace Shared.Client.Logic.Components.Ui
         /// <summary>
         /// Disconnecting already counts as disconnected.
         /// </summary>
-        public static bool IsDisconnected(this ConnectionStatus connectionStatus) => connectionStatus == ConnectionStatus.Disconnected ||
+        public static bool IsDisconnected(this ConnectionStatus connectionStatus) => connectionStatus == ConnectionStatus.NoneConnected ||
                    connectionStatus == ConnectionStatus.Disconnecting;
     }
 }

@@ -23,7 +23,7 @@ namespace Shared.Client.Logic.Components.Ui
         /// </summary>
         ErrorMessage LogoutErrorMessage { get; set; }
         
-        event Action OnStateUpdated;
+        event System.Action OnStateUpdated;
         event OnUserInputDelegate OnUserInput;
         event OnCancelDelegate OnCancel;
 

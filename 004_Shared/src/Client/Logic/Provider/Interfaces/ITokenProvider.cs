@@ -17,7 +17,10 @@ namespace Shared.Client.Logic.Provider.Interfaces
         Expired,
         
         // The token needs to update immediately
-        NeedsRefresh
+        NeedsRefresh,
+
+        // There is no token
+        Unavailable
     }
     
     /// <summary>

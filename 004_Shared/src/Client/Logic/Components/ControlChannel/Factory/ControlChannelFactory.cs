@@ -1,6 +1,7 @@
 using System;
 using Shared.Base.Stream.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Factory.Interfaces;
+using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.Gateway.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Provider.Interfaces;

@@ -23,7 +23,8 @@ namespace Shared.Client.Logic.Components.ControlChannel.Interfaces
     {
         General,
         ApiIncompatible,
-        InternalServerError
+        InternalServerError,
+        Unknown
     }
 
     /// <summary>

@@ -46,8 +46,9 @@ namespace Shared.Client.Logic.Components.Login.Handler
         {
             try
             {
-                // The list is filled by DefaultActionData, so before the form is shown it is still
-                // empty and this check fails.
+                // The certificates are read here too, so a handler made after a failed attempt
+                // does not find an empty list.
+                _certificates = _secureStorage.FetchAuthenticationCertificates();
                 if (_certificates.Count == 0)
                     throw new ErrorMessageException(DisplayMessages.CertificateNotFound);
 

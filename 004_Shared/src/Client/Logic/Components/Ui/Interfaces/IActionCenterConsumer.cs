@@ -59,7 +59,7 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         /// <summary>
         /// clearCredentials also removes stored credentials on logout.
         /// </summary>
-        void Logout(Types.ErrorMessage errorMessage, bool clearCredentials);
+        void Logout(Types.ErrorMessage errorMessage = null, bool clearCredentials = true);
         void Shutdown();
         void SetAutoStart(bool autoStart);
         void SetAutoSaml(bool autoSaml);

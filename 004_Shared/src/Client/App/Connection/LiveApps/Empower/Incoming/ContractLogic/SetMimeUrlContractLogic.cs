@@ -26,7 +26,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
                 // The profile creation is started first and awaited only after SubmitWithLinks.
                 // That way the login submission can run while creation is still pending.
                 var createProfileAwaiter = empowerActionCenter.SetupLogic.CreateProfile(contract.Url);
-                (viewAction as ILoginAction)?.SubmitWithLinks();
+                (viewAction as ILoginAction)?.SubmitWithLinks(true);
                 // Blocks until profile creation finishes, so any of its failures reach the catch
                 // blocks below.
                 createProfileAwaiter.GetResult();
