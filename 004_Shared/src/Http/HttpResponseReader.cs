@@ -9,7 +9,7 @@ namespace Shared.Http
 {
 	public class HttpResponseReader
 	{
-		private readonly byte[] _buffer = new byte[100*1024];
+		private byte[] _buffer = new byte[100*1024];
 		private int _bufferPosition;
 		private HttpReaderState _state;
 
@@ -34,6 +34,10 @@ namespace Shared.Http
 
 		public HttpResponse FeedData(byte[] data)
 		{
+			if (_bufferPosition + data.Length > _buffer.Length)
+			{
+				Array.Resize(ref _buffer, Math.Max(_buffer.Length * 2, _bufferPosition + data.Length));
+			}
 			Array.Copy(data, 0, _buffer, _bufferPosition, data.Length);
 			_bufferPosition += data.Length;
 			switch (_state)

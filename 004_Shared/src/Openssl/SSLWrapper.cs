@@ -15,7 +15,9 @@ namespace Shared.Openssl
 		{
 			NoLog = -1,
 			Level1 = 1,
-			Level2 = 2
+			Level2 = 2,
+			Info = Level1,
+			Debug = Level2
 		}
 
 		/// <summary>
@@ -42,7 +44,7 @@ namespace Shared.Openssl
 		public static extern int shim_read(IntPtr b, byte[] buf, int len, int timeout);
 
 		[DllImport(DLLNAME)]
-		public static extern int shim_write(IntPtr b, byte[] buf, int len, int timeout);
+		public static extern int shim_write(IntPtr b, byte[] buf, int len, int timeout = 0);
 
 		[DllImport(DLLNAME)]
 		public static extern string shim_pkcs12_create(string clientCertificate, string clientPrivateKey);
@@ -128,6 +130,12 @@ namespace Shared.Openssl
 		ERR_CONNECT_CA_CERT_ERROR = 5,
 		ERR_CONNECT_NAME_ERROR = 6,
 		ERR_CONNECT_TIMEOUT_ERROR = 7,
-		ERR_CONNECT_SPA_ERROR = 8
+		ERR_CONNECT_SPA_ERROR = 8,
+		ERR_NONE = NO_ERROR,
+		ERR_CONNECT_LOOKUP_FAILED = 9,
+		ERR_CONNECT_CERT_VERIFY_FAILED = 10,
+		VERIFY_ERROR = 11,
+		AUTHENTICATION_FAILED = 12,
+		AUTHENTICATION_REVOKED = 13
 	}
 }

@@ -45,5 +45,29 @@ namespace Shared.Proxy
             _ftpProxy = new ProxyProperties();
             _socksProxy = new ProxyProperties();
         }
+
+        /// <summary>
+        /// The text of the auto-config script in use, or "" when there is none or it cannot be
+        /// read.
+        /// </summary>
+        public string GetProxyAutoConfigScript()
+        {
+            if (!_proxyAutoConfigEnabled || string.IsNullOrEmpty(_proxyAutoConfigUrl))
+            {
+                return "";
+            }
+            try
+            {
+                using (var client = new System.Net.WebClient())
+                {
+                    return client.DownloadString(_proxyAutoConfigUrl);
+                }
+            }
+            catch (System.Exception e) when (e is System.Net.WebException || e is System.ArgumentException || e is System.NotSupportedException)
+            {
+                Debug.Log.Warn($"The proxy auto-config script at '{_proxyAutoConfigUrl}' could not be read: {e.Message}");
+                return "";
+            }
+        }
     }
 }

@@ -5,7 +5,7 @@ namespace Shared.Http.Header
 {
 	public class HttpHeaderDictionary
 	{
-		private readonly Dictionary<string,string> _headers = new Dictionary<string, string>();
+		private readonly Dictionary<string,string> _headers = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
 
 		public HttpHeaderDictionary()
 		{
@@ -13,7 +13,7 @@ namespace Shared.Http.Header
 
 		public HttpHeaderDictionary(HttpHeaderDictionary dictionary)
 		{
-			_headers = new Dictionary<string, string>(dictionary._headers);
+			_headers = new Dictionary<string, string>(dictionary._headers, System.StringComparer.OrdinalIgnoreCase);
 		}
 
 		public void Add(string name, string value)
