@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+
+namespace Tests.Support
+{
+    /// <summary>
+    /// Certificates made for a test with the openssl command: a CA and a server certificate it
+    /// signs for localhost and 127.0.0.1.
+    /// </summary>
+    public class TestPki
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "stratus-tests-" + Guid.NewGuid().ToString("N"));
+
+        public TestPki(string caName = "Test CA")
+        {
+            Directory.CreateDirectory(Folder);
+            OpenSsl($"req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj \"/CN={caName}\" -addext basicConstraints=critical,CA:TRUE");
+            OpenSsl("req -newkey rsa:2048 -nodes -keyout server.key -out server.csr -subj /CN=localhost");
+            File.WriteAllText(Path.Combine(Folder, "ext"), "subjectAltName=IP:127.0.0.1,DNS:localhost\n");
+            OpenSsl("x509 -req -in server.csr -CA ca.pem -CAkey ca.key -CAcreateserial -out server.pem -days 10 -extfile ext");
+            OpenSsl("pkcs12 -export -in server.pem -inkey server.key -out server.p12 -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+        }
+
+        public string CaPem => File.ReadAllText(Path.Combine(Folder, "ca.pem"));
+
+        public X509Certificate2 ServerCertificate => new X509Certificate2(Path.Combine(Folder, "server.p12"), "");
+
+        public string OpenSsl(string arguments)
+        {
+            var start = new ProcessStartInfo("openssl", arguments)
+            {
+                WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                var errors = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException($"openssl {arguments} failed: {errors}");
+                }
+                return output;
+            }
+        }
+
+        /// <summary>
+        /// A TLS server on 127.0.0.1 that answers each connection by echoing what it reads.
+        /// </summary>
+        public int StartEchoServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var certificate = ServerCertificate;
+            new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var tls = new SslStream(client.GetStream()))
+                {
+                    try
+                    {
+                        tls.AuthenticateAsServer(certificate);
+                        var buffer = new byte[4096];
+                        int count;
+                        while ((count = tls.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            tls.Write(buffer, 0, count);
+                        }
+                    }
+                    catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException)
+                    {
+                    }
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+    }
+}
