@@ -51,6 +51,55 @@ namespace Tests.Support
         }
 
         /// <summary>
+        /// An HTTPS server on 127.0.0.1 for one kept-alive connection: each request (head and
+        /// body) goes to answer, whose text is sent back as the whole response.
+        /// </summary>
+        public int StartHttpsServer(Func<string, string, string> answer)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var certificate = ServerCertificate;
+            new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var tls = new SslStream(client.GetStream()))
+                {
+                    try
+                    {
+                        tls.AuthenticateAsServer(certificate);
+                        var reader = new StreamReader(tls, System.Text.Encoding.UTF8);
+                        string line;
+                        while ((line = reader.ReadLine()) != null)
+                        {
+                            var head = line + "\n";
+                            var length = 0;
+                            while ((line = reader.ReadLine()) != "")
+                            {
+                                head += line + "\n";
+                                if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    length = int.Parse(line.Substring(15).Trim());
+                                }
+                            }
+                            var body = new char[length];
+                            for (var read = 0; read < length;)
+                            {
+                                read += reader.Read(body, read, length - read);
+                            }
+                            var response = System.Text.Encoding.UTF8.GetBytes(answer(head, new string(body)));
+                            tls.Write(response, 0, response.Length);
+                        }
+                    }
+                    catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException)
+                    {
+                    }
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        /// <summary>
         /// A TLS server on 127.0.0.1 that answers each connection by echoing what it reads.
         /// </summary>
         public int StartEchoServer()
