@@ -33,7 +33,27 @@ namespace Tests.Support
 
         public string OpenSsl(string arguments)
         {
-            var start = new ProcessStartInfo("openssl", arguments)
+            return Run("openssl", arguments);
+        }
+
+        /// <summary>
+        /// A copy of a program signed (Authenticode, with osslsigncode) by a certificate made for
+        /// the signer's name.
+        /// </summary>
+        public string Sign(string programPath, string signer)
+        {
+            if (!File.Exists(Path.Combine(Folder, signer + ".pem")))
+            {
+                OpenSsl($"req -x509 -newkey rsa:2048 -nodes -keyout {signer}.key -out {signer}.pem -days 5 -subj /CN={signer}");
+            }
+            var signed = Path.Combine(Folder, Guid.NewGuid().ToString("N") + ".exe");
+            Run("osslsigncode", $"sign -certs {signer}.pem -key {signer}.key -in \"{programPath}\" -out \"{signed}\"");
+            return signed;
+        }
+
+        public string Run(string program, string arguments)
+        {
+            var start = new ProcessStartInfo(program, arguments)
             {
                 WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
@@ -44,7 +64,7 @@ namespace Tests.Support
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    throw new InvalidOperationException($"openssl {arguments} failed: {errors}");
+                    throw new InvalidOperationException($"{program} {arguments} failed: {errors}");
                 }
                 return output;
             }
