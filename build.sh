@@ -7,8 +7,5 @@ export MONO_IOMAP=all
 for out in out tests/bin; do
     make -s -C stubs/shim OUT="$PWD/$out"
 done
-# Programs whose Program.cs cannot build yet are left out here until their issue lands (README).
-for project in 004_Shared/Shared.csproj 003_Windows/WindowsShared.csproj 001_WindowsServiceConfigurator/WindowsServiceConfigurator.csproj; do
-    dotnet build "$project" -nologo -v q
-done
+dotnet build Stratus.sln -nologo -v q
 dotnet test tests/Tests.csproj -nologo

@@ -191,7 +191,7 @@ namespace Stratus.WindowsClient {
 
 
             if (argIp.IndexOf(":") > 0) {
-                var ipArray = argIp.Split(":");
+                var ipArray = argIp.Split(':');
                 argIp = ipArray[0] + " -p " + ipArray[1];
             }
 

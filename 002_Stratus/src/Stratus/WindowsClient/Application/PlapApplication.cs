@@ -101,7 +101,7 @@ namespace Stratus.WindowsClient.Application
             var secureStorage = new PlapSecureStorage(new CertificateManager("EvsaTix"), keychain);
             var serviceSettingsManager = new ServiceSettingsManager(secureStorage, keychain);
             var shortcutLauncher = new PlapShortcutLauncher(_clientPath);
-            var actionCenter = new ActionCenter(shortcutLauncher, ClientType.Plap);
+            var actionCenter = new ActionCenter(shortcutLauncher, ClientType.Sso);
 
             var serverFactory = new PipeClientFactory("evsatixdriver", serviceSettingsManager.TimeoutSettings.ConnectionTimeout);
 
@@ -114,7 +114,7 @@ namespace Stratus.WindowsClient.Application
 
             var versionUpdateLogic = new WindowsPlapVersionUpdateLogic();
             // Always-On is never used in PLAP mode.
-            var logicFactory = new LogicFactory(config, serverFactory, actionCenter, versionUpdateLogic, ClientType.Plap, false);
+            var logicFactory = new LogicFactory(config, serverFactory, actionCenter, versionUpdateLogic, ClientType.Sso, false);
 
             return new WindowsLogicConfiguration
             {

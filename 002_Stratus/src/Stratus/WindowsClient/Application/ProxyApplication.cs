@@ -59,7 +59,7 @@ namespace Stratus.WindowsClient.Application
             // The certificate store name is written inline here, while WindowsApplication passes
             // ApplicationConstants.Id; both resolve to the same string today.
             var secureStorage = new SecureStorage(new Shared.Cryptography.CertificateManager("EvsaTix"), new Keychain("EvsaTixSDP:"));
-            var actionCenter = new ActionCenter(new Shared.Client.Logic.Components.Ui.Interfaces.AlwaysAcceptShortcutHandler(), ClientType.Proxy);
+            var actionCenter = new ActionCenter(new Shared.Client.Logic.Components.Ui.Interfaces.AlwaysAcceptShortcutHandler(), ClientType.Lite);
             // The proxy asks WMIC first and the registry second, the reverse order of the full
             // client.
             var deviceIdRetriever = new WmicFirstRegistryBackup();

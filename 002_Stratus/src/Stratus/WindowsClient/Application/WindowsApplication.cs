@@ -125,7 +125,7 @@ namespace Stratus.WindowsClient.Application
             Log.Debug("Create configuration");
 
             var secureStorage = new SecureStorage(new Shared.Cryptography.CertificateManager(Windows.Shared.Resources.ApplicationConstants.Id), new Keychain("EvsaTixSDP:"));
-            var actionCenter = new ActionCenter(new Shared.Client.Logic.Components.Ui.Interfaces.AlwaysAcceptShortcutHandler(), ClientType.Client);
+            var actionCenter = new ActionCenter(new Shared.Client.Logic.Components.Ui.Interfaces.AlwaysAcceptShortcutHandler(), ClientType.Full);
             // The full client reads the registry first and falls back to WMIC, the reverse of the
             // proxy.
             var deviceIdRetriever = new RegistryFirstWmicBackup();
@@ -169,7 +169,7 @@ namespace Stratus.WindowsClient.Application
                 FIDO2Communication = new FIDO2OverUSBCommunication()
             };
 
-            var logicFactory = new LogicFactory(appConfig, pipeClientCommunicationFactory, actionCenter, versionUpdateLogic);
+            var logicFactory = new LogicFactory(appConfig, pipeClientCommunicationFactory, actionCenter, versionUpdateLogic, ClientType.Full);
             
             return new WindowsLogicConfiguration
             {

@@ -18,7 +18,7 @@ namespace Stratus.WindowsClient.SystemInformation
             }
             // The value is expected on the third line. Output with fewer lines gives null. The
             // line is not trimmed here.
-            var output = result.Split(Environment.NewLine);
+            var output = result.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
 
             if(output.Length < 3)
             {

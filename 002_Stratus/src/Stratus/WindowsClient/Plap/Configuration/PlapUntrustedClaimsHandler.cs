@@ -38,7 +38,7 @@ namespace Stratus.WindowsClient.Plap.Configuration
         public PlapUntrustedClaimsHandler(IActionCenterConsumer actionCenter, AppConfiguration config, int scriptTimeout,
             int deviceClaimUpdateInterval, ITokenProvider tokenProvider) :
             base(actionCenter, config.SystemInformationProvider, config.DemandClaimProvider, config.DeviceScriptHandler,
-                scriptTimeout, deviceClaimUpdateInterval, ClientType.Plap)
+                scriptTimeout, deviceClaimUpdateInterval, ClientType.Sso)
         {
             _tokenProvider = tokenProvider;
             _settingsManager = config.SettingsManager;

@@ -292,7 +292,7 @@ namespace Stratus.WindowsClient.Plap.RpcService
         {
             switch (status)
             {
-                case ConnectionStatus.SomeConnected:
+                case ConnectionStatus.PartiallyConnected:
                     return "Connected to some gateways but not all.";
                 case ConnectionStatus.NoneConnected:
                     return "Connected to 0 gateways.";
@@ -353,7 +353,7 @@ namespace Stratus.WindowsClient.Plap.RpcService
 
             // Being fully connected outranks any stored error; partial connection falls through to
             // the error, waiting and stopped checks.
-            if (_actionCenter.ConnectionStatus == ConnectionStatus.AllConnected)
+            if (_actionCenter.ConnectionStatus == ConnectionStatus.Connected)
             {
                 Log.Debug("Service is connected");
                 loginState = LoginState.Success;
