@@ -22,8 +22,8 @@ namespace Shared.Client.App.Connection.LiveAppCreation
         {
             Log.Info($"Received ready: {appTypeString}");
 
-            // When readyParams is missing, null is passed on as the ReadyParams.
-            _liveAppCreationCommunication.CreateLiveApp(readyParams?.ToObject<ReadyParams>());
+            // When readyParams is missing, the defaults are passed on.
+            _liveAppCreationCommunication.CreateLiveApp(readyParams?.ToObject<ReadyParams>() ?? new ReadyParams());
         }
         
         /// <summary>

@@ -1,0 +1,196 @@
+// Stand-in for the client's UI, a separate program that is not part of this repository. It plays
+// the UI's side of the client's JSON-RPC ("Empower"): it connects to the client, says "ready", then
+// makes the calls given on its command line, and prints every model ("setModel") the client sends.
+//
+//   mono Ui.exe [--pipe NAME | --websocket PORT] STEP...
+//     method                call a method without parameters, e.g. logout
+//     method{json}          call it with these named parameters, e.g. setProvidedUrl{"url":"https://..."}
+//     wait:VIEW             wait (60 s at most) until the client shows that view, e.g. wait:login
+//     action:TYPE:method    answer the shown user action of that type, e.g. action:messageOfTheDay:respondMotd
+//     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
+//   mono Ui.exe --updater   play the update window for the updater (pipe evsatix.updater.ui):
+//                           print "show", answer "error_with_input" with no retry, end on "exit".
+// The default pipe is evsatix.ui.global. It exits 0 when every step succeeded.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Base.Stream.Interfaces;
+using Shared.Communication.JsonRpc;
+using Shared.Communication.JsonRpc.Interfaces;
+using Shared.Openssl;
+using Shared.Websocket;
+using Windows.Shared.Pipe;
+
+namespace Ui
+{
+    public class UiService : IJsonRpcService
+    {
+        private readonly object _lock = new object();
+        public JObject Model { get; private set; }
+
+        public bool setModel(JObject model)
+        {
+            Console.WriteLine("setModel " + model["view"] + " " + model.ToString(Formatting.None));
+            lock (_lock)
+            {
+                Model = model;
+                Monitor.PulseAll(_lock);
+            }
+            return true;
+        }
+
+        public JObject WaitFor(Func<JObject, bool> condition, int timeoutMs = 60000)
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            lock (_lock)
+            {
+                while (Model == null || !condition(Model))
+                {
+                    var left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !Monitor.Wait(_lock, left))
+                    {
+                        throw new TimeoutException("The client did not show what was waited for.");
+                    }
+                }
+                return Model;
+            }
+        }
+
+        public void on_error(long code, string message)
+        {
+            Console.WriteLine($"on_error {code} {message}");
+        }
+    }
+
+    public class UpdaterUiService : IJsonRpcService
+    {
+        public readonly ManualResetEvent Exited = new ManualResetEvent(false);
+
+        public void show()
+        {
+            Console.WriteLine("show");
+        }
+
+        public bool error_with_input()
+        {
+            Console.WriteLine("error_with_input");
+            return false;
+        }
+
+        public void exit()
+        {
+            Console.WriteLine("exit");
+            Exited.Set();
+        }
+
+        public void on_error(long code, string message)
+        {
+            Console.WriteLine($"on_error {code} {message}");
+        }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var steps = new List<string>(args);
+            if (steps.Remove("--updater"))
+            {
+                return RunUpdaterUi();
+            }
+            steps.Remove("--plap");
+            ITextMessageCommunication connection;
+            var at = steps.IndexOf("--websocket");
+            if (at >= 0)
+            {
+                var uri = new Uri($"ws://127.0.0.1:{steps[at + 1]}/");
+                var socket = new SocketCommunication(uri, 10, "ui");
+                socket.Connect();
+                var websocket = new WebsocketClientConnection(socket, "ui");
+                websocket.ConnectWebsocket(uri);
+                connection = websocket;
+                steps.RemoveRange(at, 2);
+            }
+            else
+            {
+                at = steps.IndexOf("--pipe");
+                var pipe = at >= 0 ? steps[at + 1] : "evsatix.ui.global";
+                if (at >= 0)
+                {
+                    steps.RemoveRange(at, 2);
+                }
+                connection = new PipeClientFactory(pipe, 10).Create();
+            }
+
+            var service = new UiService();
+            using (var worker = new JsonRpcWorker(service, connection, "ui"))
+            {
+                worker.Start();
+                try
+                {
+                    worker.NotificationWithObject("ready", new object[] { "empower", new { autoLogin = false } });
+                    foreach (var step in steps)
+                    {
+                        Run(step, worker, service);
+                    }
+                }
+                catch (Exception e) when (e is TimeoutException || e is IOException || e is Shared.Communication.Rpc.RpcException)
+                {
+                    Console.WriteLine("failed: " + e.Message);
+                    return 1;
+                }
+            }
+            return 0;
+        }
+
+        private static void Run(string step, JsonRpcWorker worker, UiService service)
+        {
+            if (step.StartsWith("wait:"))
+            {
+                var view = step.Substring(5);
+                service.WaitFor(model => (string)model["view"] == view);
+                Console.WriteLine("shown " + view);
+                return;
+            }
+
+            var call = step;
+            var parameters = new JObject();
+            if (step.StartsWith("action:"))
+            {
+                var parts = step.Split(new[] { ':' }, 3);
+                var model = service.WaitFor(m => UserAction(m, parts[1]) != null);
+                parameters["id"] = UserAction(model, parts[1])["id"];
+                call = parts[2];
+            }
+            var brace = call.IndexOf('{');
+            if (brace >= 0)
+            {
+                parameters.Merge(JObject.Parse(call.Substring(brace)));
+                call = call.Substring(0, brace);
+            }
+            var result = worker.RequestWithObject<JToken>(call, parameters);
+            Console.WriteLine($"{call} -> {result?.ToString(Formatting.None) ?? "null"}");
+        }
+
+        private static JToken UserAction(JObject model, string type)
+        {
+            return model.SelectTokens("$..userActions[*]").FirstOrDefault(action => (string)action["type"] == type);
+        }
+
+        private static int RunUpdaterUi()
+        {
+            var service = new UpdaterUiService();
+            using (var listener = new PipeServerFactory("evsatix.updater.ui", PipeServerFactory.UserAccessRule, "updater ui").Create(false))
+            {
+                listener.OnConnectionOpen += communication =>
+                    new JsonRpcWorker(service, new Shared.Base.Stream.TextLineStreamToMessageCommunication(communication), "updater ui").Start();
+                listener.Start();
+                return service.Exited.WaitOne(TimeSpan.FromMinutes(10)) ? 0 : 1;
+            }
+        }
+    }
+}
