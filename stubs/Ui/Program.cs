@@ -1,6 +1,6 @@
 // Stand-in for the client's UI, a separate program that is not part of this repository. It plays
-// the UI's side of the client's JSON-RPC ("Empower"): it connects to the client, says "ready", then
-// makes the calls given on its command line, and prints every model ("setModel") the client sends.
+// the UI's side of the client's JSON-RPC ("Empower"): it connects to the client, says "ready", waits
+// for the first model, then makes the calls given on its command line, and prints every model ("setModel") the client sends.
 //
 //   mono Ui.exe [--pipe NAME | --websocket PORT] STEP...
 //     method                call a method without parameters, e.g. logout
@@ -133,6 +133,8 @@ namespace Ui
                 try
                 {
                     worker.NotificationWithObject("ready", new object[] { "empower", new { autoLogin = false } });
+                    // The client takes calls once it has sent its first model.
+                    service.WaitFor(model => true);
                     foreach (var step in steps)
                     {
                         Run(step, worker, service);
