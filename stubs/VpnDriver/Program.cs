@@ -1,0 +1,207 @@
+// Stand-in for the VPN driver service (pipe "evsatixdriver") and for the sites' gateways behind
+// it, which cannot be had here. It speaks the client's driver protocol (JSON-RPC, one JSON text per
+// line; see VpnDriver in 004_Shared): it takes the site configuration, reports each site as
+// up through its first gateway when the configuration holds a client certificate (and as
+// disconnected, with the reason, when it does not), and answers each gateway's control channel
+// as a gateway would: "login" and "update-tokens" succeed when the claims token reads and the
+// entitlement token names that gateway, and fail with the gateway's error code otherwise. No
+// tunnel is made: no packet is carried.
+//
+//   mono VpnDriver.exe [--remedy "message"]
+// With --remedy, each gateway asks the user to acknowledge the message after its first login.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Shared.Base.Stream;
+using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Tokens;
+using Shared.Communication.JsonRpc;
+using Shared.Communication.JsonRpc.Interfaces;
+using Windows.Shared.Pipe;
+
+namespace VpnDriver
+{
+    public class DriverService : IJsonRpcService
+    {
+        // The gateway's error codes (ControlChannelClient in 004_Shared).
+        private const int ServerError = 1;
+        private const int InvalidMessage = 2;
+        private const int ClaimsTokenInvalid = 3;
+        private const int EntitlementTokenInvalid = 4;
+
+        private readonly string _remedy;
+        private readonly ConcurrentDictionary<string, string> _gatewayOfSite = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, bool> _remedySent = new ConcurrentDictionary<string, bool>();
+        private JObject _configuration;
+        public JsonRpcWorker Client { get; set; }
+
+        public DriverService(string remedy)
+        {
+            _remedy = remedy;
+        }
+
+        public bool synchronize_site_config(JObject siteConfig)
+        {
+            _configuration = siteConfig;
+            Console.WriteLine($"site configuration: {siteConfig["sites"]?.Count() ?? 0} site(s)");
+            ReportStatus();
+            return true;
+        }
+
+        public bool undeploy()
+        {
+            Console.WriteLine("undeploy");
+            _configuration = null;
+            _gatewayOfSite.Clear();
+            ReportStatus();
+            return true;
+        }
+
+        public void set_log_level(string level)
+        {
+            Console.WriteLine("log level " + level);
+        }
+
+        public void enable_fips_mode()
+        {
+            Console.WriteLine("FIPS mode enabled");
+        }
+
+        public void gateway_disconnected(JArray gateways)
+        {
+            Console.WriteLine("gateways reported disconnected: " + gateways);
+        }
+
+        /// <summary>
+        /// A message from the client to a site's gateway: the gateway answers it.
+        /// </summary>
+        public void send_control_channel_message(JObject contract)
+        {
+            var siteId = (string)contract["site-id"];
+            var message = (JObject)contract["message"];
+            var method = (string)message["method"];
+            Console.WriteLine($"site {siteId}: {method}");
+            if (message["id"] == null)
+            {
+                return;
+            }
+            JObject reply;
+            if (!_gatewayOfSite.TryGetValue(siteId, out var gateway))
+            {
+                reply = Error(message, ServerError, "The site is not connected.");
+            }
+            else if (method == "login" || method == "update-tokens")
+            {
+                reply = CheckTokens(message, (JObject)message["params"], gateway);
+            }
+            else
+            {
+                reply = Error(message, InvalidMessage, $"Unknown method '{method}'.");
+            }
+            Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = reply });
+
+            if (reply["result"] != null && _remedy != null && _remedySent.TryAdd(siteId, true))
+            {
+                var remedy = new JObject
+                {
+                    ["jsonrpc"] = "2.0",
+                    ["method"] = "on_display_message",
+                    ["params"] = new JObject { ["message"] = _remedy, ["actionIdentifier"] = "remedy-" + siteId }
+                };
+                Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = remedy });
+            }
+        }
+
+        private static JObject CheckTokens(JObject message, JObject tokens, string gateway)
+        {
+            try
+            {
+                TokenParser.ParseClaimsToken((string)tokens["claimsToken"]);
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is NullReferenceException)
+            {
+                return Error(message, ClaimsTokenInvalid, "The claims token is not valid.");
+            }
+            try
+            {
+                var site = TokenParser.ParseAuthorizationData(new AuthorizationResponseContract
+                {
+                    Sites = new List<SiteInfoContract> { new SiteInfoContract { EntitlementToken = (string)tokens["entitlementToken"] } }
+                });
+                var entitlements = site.Tokens[0].SiteEntitlements.Entitlements.Count;
+                Console.WriteLine($"gateway {gateway}: tokens accepted, {entitlements} entitlement(s)");
+                return new JObject { ["jsonrpc"] = "2.0", ["id"] = message["id"], ["result"] = true };
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is NullReferenceException)
+            {
+                return Error(message, EntitlementTokenInvalid, "The entitlement token is not valid.");
+            }
+        }
+
+        private static JObject Error(JObject message, int code, string text)
+        {
+            return new JObject { ["jsonrpc"] = "2.0", ["id"] = message["id"], ["error"] = new JObject { ["code"] = code, ["message"] = text } };
+        }
+
+        /// <summary>
+        /// Each site is connected through its first gateway when there is a client certificate.
+        /// </summary>
+        private void ReportStatus()
+        {
+            var statuses = new JObject();
+            string ip4 = null;
+            var hasCertificate = !string.IsNullOrEmpty((string)_configuration?["clientp12"]);
+            foreach (var site in _configuration?["sites"] ?? new JArray())
+            {
+                var gateway = site["gateways"]?.FirstOrDefault();
+                var connected = gateway != null && hasCertificate;
+                if (connected)
+                {
+                    _gatewayOfSite[(string)site["id"]] = (string)gateway["id"];
+                    ip4 = ip4 ?? (string)site["ip4"];
+                }
+                statuses[(string)site["id"]] = new JObject
+                {
+                    ["gw-id"] = (string)gateway?["id"],
+                    ["host"] = (string)gateway?["address"],
+                    ["status"] = connected ? "up" : "disconnected",
+                    ["error"] = connected ? "" : hasCertificate ? "The site has no gateway." : "No client certificate.",
+                    ["protocol-version"] = 1
+                };
+                Console.WriteLine($"site {site["id"]}: {(connected ? "connected through " + gateway["id"] : "disconnected")}");
+            }
+            Client?.NotificationWithObject("on_site_status", new { sites = statuses, ip4, ip6 = (string)null });
+        }
+
+        public void on_error(long code, string message)
+        {
+            Console.WriteLine($"client error {code}: {message}");
+        }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var remedyAt = Array.IndexOf(args, "--remedy");
+            var remedy = remedyAt >= 0 ? args[remedyAt + 1] : null;
+            var server = new PipeServerFactory("evsatixdriver", PipeServerFactory.AdminAccessRule, "VPN driver").Create(false);
+            server.OnConnectionOpen += communication =>
+            {
+                Console.WriteLine("client connected");
+                var service = new DriverService(remedy);
+                var worker = new JsonRpcWorker(service, new TextLineStreamToMessageCommunication(communication), "driver", true);
+                service.Client = worker;
+                worker.OnDisconnected += () => Console.WriteLine("client disconnected");
+                worker.Start();
+            };
+            server.Start();
+            Console.WriteLine("VPN driver stand-in listening on pipe evsatixdriver");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
