@@ -97,9 +97,12 @@ namespace Stratus.WindowsClient.SettingsManagement
             set => Write(nameof(HasPendingVersionUpdate), value.ToString());
         }
 
+        /// <summary>
+        /// A service has no user to ask: configuring it is its administrator's approval.
+        /// </summary>
         public bool HasUserApproval
         {
-            get => Read(nameof(HasUserApproval)) == true.ToString();
+            get => IsService || Read(nameof(HasUserApproval)) == true.ToString();
             set => Write(nameof(HasUserApproval), value.ToString());
         }
 
