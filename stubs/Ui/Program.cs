@@ -6,6 +6,7 @@
 //     method                call a method without parameters, e.g. logout
 //     method{json}          call it with these named parameters, e.g. setProvidedUrl{"url":"https://..."}
 //     wait:VIEW             wait (60 s at most) until the client shows that view, e.g. wait:login
+//     expect:TEXT           wait (60 s at most) until a model holds that text
 //     action:TYPE:method    answer the shown user action of that type, e.g. action:messageOfTheDay:respondMotd
 //     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
 //   mono Ui.exe --updater   play the update window for the updater (pipe evsatix.updater.ui):
@@ -156,6 +157,14 @@ namespace Ui
                 var view = step.Substring(5);
                 service.WaitFor(model => (string)model["view"] == view);
                 Console.WriteLine("shown " + view);
+                return;
+            }
+
+            if (step.StartsWith("expect:"))
+            {
+                var text = step.Substring(7);
+                service.WaitFor(model => model.ToString(Formatting.None).Contains(text));
+                Console.WriteLine("shown " + text);
                 return;
             }
 

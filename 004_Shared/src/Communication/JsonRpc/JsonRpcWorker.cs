@@ -13,7 +13,6 @@ using Shared.Communication.JsonRpc.Types;
 using Shared.Communication.Rpc;
 using Shared.Communication.Rpc.Interfaces;
 using Shared.Debug;
-using Shared.Utility.Thread;
 
 namespace Shared.Communication.JsonRpc
 {
@@ -52,9 +51,13 @@ namespace Shared.Communication.JsonRpc
 			_isMainConnection = isMainConnection;
 		}
 
+		/// <summary>
+		/// The reader is a background thread: a connection left open does not keep the program
+		/// running.
+		/// </summary>
 		public void Start()
 		{
-			LongThread.Run(ReadLoop, _name);
+			new System.Threading.Thread(ReadLoop) { Name = _name, IsBackground = true }.Start();
 		}
 
 		public void UpgradeService(IJsonRpcService service)

@@ -1,0 +1,68 @@
+using System;
+using System.Text;
+using Tests.Support;
+using Xunit;
+
+namespace Tests.Jobs
+{
+    /// <summary>
+    /// The client program's jobs from its start, against the controller and VPN driver stand-ins,
+    /// driven by the UI stand-in.
+    /// </summary>
+    public class ClientJobTests : IClassFixture<StandIns>
+    {
+        private readonly StandIns _standIns;
+
+        public ClientJobTests(StandIns standIns)
+        {
+            _standIns = standIns;
+        }
+
+        [Fact]
+        public void ClientSetsUpLogsInConnectsAnswersARemedyAndLogsOut()
+        {
+            var home = Programs.NewHome();
+            var pipe = "tests" + Guid.NewGuid().ToString("N");
+            var clientOutput = new StringBuilder();
+            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            {
+                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
+                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
+                    Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
+                    "verifyUserApproval", "wait:login",
+                    Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"ann-secret\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
+                    "wait:connected", "action:displayMessage:respondMessage", "action:messageOfTheDay:respondMotd",
+                    "logout", "wait:login"), home);
+
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.Contains("shown connected", ui.Output);
+                Assert.Contains("\"message\":\"Maintenance tonight\"", ui.Output);
+                Assert.Contains("respondMessage -> true", ui.Output);
+                Assert.Contains("Welcome to the office network.", ui.Output);
+                Assert.True(client.WaitForExit(30000), "the client goes when its UI goes");
+            }
+            Assert.Contains("tokens accepted", _standIns.DriverOutput.ToString());
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedWithTheLoginMessage()
+        {
+            var home = Programs.NewHome();
+            var pipe = "tests" + Guid.NewGuid().ToString("N");
+            var clientOutput = new StringBuilder();
+            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            {
+                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
+                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
+                    Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
+                    "verifyUserApproval", "wait:login",
+                    Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"wrong\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
+                    Programs.Quote("expect:Wrong username or password.")), home);
+
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.Contains("\"externalErrorMessage\":\"Wrong username or password.\"", ui.Output);
+                Programs.Stop(client);
+            }
+        }
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace Tests.Support
+{
+    /// <summary>
+    /// Runs the built programs and stand-ins (out/) as the README starts them.
+    /// </summary>
+    public static class Programs
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Programs).Assembly.Location), "..", ".."));
+        public static readonly string Out = Path.Combine(Root, "out");
+
+        /// <param name="home">A home folder of its own: the program's user settings and secrets start empty.</param>
+        public static Process Start(string program, string arguments, StringBuilder output = null, string home = null)
+        {
+            var start = new ProcessStartInfo(program, arguments)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Out
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
+            if (home != null)
+            {
+                start.EnvironmentVariables["HOME"] = home;
+                start.EnvironmentVariables.Remove("XDG_DATA_HOME");
+                start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            }
+            var process = Process.Start(start);
+            DataReceivedEventHandler collect = (sender, line) =>
+            {
+                if (line.Data != null && output != null)
+                {
+                    lock (output)
+                    {
+                        output.AppendLine(line.Data);
+                    }
+                }
+            };
+            process.OutputDataReceived += collect;
+            process.ErrorDataReceived += collect;
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public static Process Mono(string exe, string arguments, StringBuilder output = null, string home = null)
+        {
+            return Start("mono", $"\"{Path.Combine(Out, exe)}\" {arguments}", output, home);
+        }
+
+        public static string NewHome()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "stratus-home-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            return home;
+        }
+
+        /// <summary>
+        /// One command-line argument, quoted as the runtime splits it.
+        /// </summary>
+        public static string Quote(string argument)
+        {
+            return "\"" + argument.Replace("\"", "\\\"") + "\"";
+        }
+
+        /// <summary>
+        /// Runs a program to its end (2 minutes at most) and gives its exit code and output.
+        /// </summary>
+        public static (int ExitCode, string Output) Run(string exe, string arguments, string home = null)
+        {
+            var output = new StringBuilder();
+            using (var process = Mono(exe, arguments, output, home))
+            {
+                if (!process.WaitForExit(120000))
+                {
+                    process.Kill();
+                }
+                process.WaitForExit();
+                return (process.ExitCode, output.ToString());
+            }
+        }
+
+        public static void Stop(Process process)
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+            process.WaitForExit(10000);
+        }
+
+        public static bool WaitFor(StringBuilder output, string text, int timeoutMs = 30000)
+        {
+            for (var waited = 0; waited < timeoutMs; waited += 200)
+            {
+                lock (output)
+                {
+                    if (output.ToString().Contains(text))
+                    {
+                        return true;
+                    }
+                }
+                Thread.Sleep(200);
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// The controller and VPN driver stand-ins, started once for the tests that need them.
+    /// </summary>
+    public class StandIns : IDisposable
+    {
+        public readonly StringBuilder ControllerOutput = new StringBuilder();
+        public readonly StringBuilder DriverOutput = new StringBuilder();
+        private readonly Process _controller;
+        private readonly Process _driver;
+
+        public StandIns()
+        {
+            _controller = Programs.Start("dotnet", $"\"{Path.Combine(Programs.Out, "controller", "Controller.dll")}\"", ControllerOutput);
+            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\"", DriverOutput);
+            if (!Programs.WaitFor(ControllerOutput, "profile link (certificate)") || !Programs.WaitFor(DriverOutput, "listening"))
+            {
+                throw new InvalidOperationException("The stand-ins did not start: " + ControllerOutput + DriverOutput);
+            }
+        }
+
+        public string ProfileLink(string identityProvider)
+        {
+            lock (ControllerOutput)
+            {
+                return ControllerOutput.ToString().Split('\n').First(line => line.StartsWith($"profile link ({identityProvider})")).Split(new[] { ": " }, 2, StringSplitOptions.None)[1].Trim();
+            }
+        }
+
+        public void Dispose()
+        {
+            Programs.Stop(_driver);
+            Programs.Stop(_controller);
+        }
+    }
+}
