@@ -9,4 +9,6 @@ for out in out tests/bin; do
     make -s -C stubs/win32 OUT="$PWD/$out"
 done
 dotnet build Stratus.sln -nologo -v q
+# The installer's registry values, for the programs in out/ (see stubs/install.sh).
+stubs/install.sh out
 dotnet test tests/Tests.csproj -nologo

@@ -8,6 +8,8 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")/.." && pwd)
 dir="$here/out"
 if [ $# -gt 0 ] && [[ "$1" != *=* ]]; then dir=$(cd "$1" && pwd); shift; fi
+# The updater service runs from a copy of its own, which the bootloader (out/Updater.exe self) makes.
+service_dir=${STRATUS_UPDATER_DIR:-/var/lib/stratus-updater}
 software='HKEY_LOCAL_MACHINE\Software\Eldemex\EvsaTix'
 arp='HKEY_LOCAL_MACHINE\Software\Microsoft\Windows\CurrentVersion\Uninstall\EvsaTix'
 lines=(
@@ -15,8 +17,8 @@ lines=(
   "Set(@\"$arp\", \"ExecutableLocation\", @\"$dir/Ui.exe\");"
   "Set(@\"$arp\", \"ExecutableServiceLocation\", @\"$dir/Stratus.exe\");"
   "Set(@\"$software\", \"deviceId\", \"$(cat /etc/machine-id 2>/dev/null || hostname)\");"
-  "Set(@\"$software\", \"UpdaterInstallLocation\", @\"$dir/Updater\");"
-  "Set(@\"$software\", \"UpdaterServiceLocation\", @\"$dir/Updater/Updater.exe\");"
+  "Set(@\"$software\", \"UpdaterInstallLocation\", @\"$service_dir\");"
+  "Set(@\"$software\", \"UpdaterServiceLocation\", @\"$service_dir/Updater.exe\");"
   "Set(@\"$software\", \"UpdaterBootloaderLocation\", @\"$dir/Updater.exe\");"
   "Set(@\"$software\", \"UpdaterUpgradeLocation\", @\"$dir/Upgrade\");"
 )

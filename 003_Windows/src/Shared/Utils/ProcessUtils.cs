@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Shared.Debug;
 
@@ -15,7 +18,7 @@ namespace Windows.Shared.Utils
         /// </summary>
         public static void CloseProcess(string name, bool kill, int timeoutMs)
         {
-            foreach (var process in Process.GetProcessesByName(name))
+            foreach (var process in FindProcesses(name))
             {
                 Log.Info($"Closing process '{name}' ({process.Id})");
                 process.CloseMainWindow();
@@ -31,7 +34,33 @@ namespace Windows.Shared.Utils
         /// </summary>
         public static bool WaitForProcToExit(string name, int timeoutMs)
         {
-            return Process.GetProcessesByName(name).All(process => process.WaitForExit(timeoutMs));
+            return FindProcesses(name).All(process => process.WaitForExit(timeoutMs));
+        }
+
+        /// <summary>
+        /// Under Mono a program's process is named "mono"; it is found by the program in its
+        /// command line.
+        /// </summary>
+        private static IEnumerable<Process> FindProcesses(string name)
+        {
+            var processes = Process.GetProcessesByName(name);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return processes;
+            }
+            return processes.Concat(Process.GetProcessesByName("mono").Where(process => CommandLine(process).Contains(name + ".exe")));
+        }
+
+        private static string CommandLine(Process process)
+        {
+            try
+            {
+                return File.ReadAllText($"/proc/{process.Id}/cmdline").Replace('\0', ' ');
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
         }
     }
 }

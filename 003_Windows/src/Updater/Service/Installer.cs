@@ -128,6 +128,16 @@ namespace Windows.Updater.Service
         /// </summary>
         private static bool RestrictedPermissions(string filePath)
         {
+            // File ACLs exist on Windows only; elsewhere only the owner keeps access to the copy.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                using (var chmod = System.Diagnostics.Process.Start("chmod", $"700 \"{filePath}\""))
+                {
+                    chmod.WaitForExit();
+                    return chmod.ExitCode == 0;
+                }
+            }
+
             try
             {
                 var fileInfo = new FileInfo(filePath);

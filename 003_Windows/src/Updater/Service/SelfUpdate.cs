@@ -158,7 +158,7 @@ namespace Windows.Updater.Service
                          "' in path '" + serviceLocation + "' with reason '" + ex.Message + "'");
                 return false;
             }
-            catch (InvalidOperationException e)
+            catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
             {
                 Log.Warn("Could not set restart options for service '" + serviceName +
                          "' in path '" + serviceLocation + "' with reason '" + e.Message + "'");

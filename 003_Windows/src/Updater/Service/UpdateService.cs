@@ -80,24 +80,25 @@ namespace Windows.Updater.Service
             // Remove leftover folders
             taskFactory.StartNew(() =>
             {
-                var isUpgraded = RegistryManager.ReadRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery);
-                if (isUpgraded != "1")
+                var isUpgraded = RegistryManager.ReadRegValueInt(RegistryQueries.RegistryUpdaterUpgradedQuery);
+                if (isUpgraded != 1)
                 {
                     return;
                 }
 
                 Log.Debug("Service has been upgraded, remove leftover files");
                 // Uses <= so the count reaches MaxTriesRemoveUpgradeFolder, and only that last
-                // pass forces deletion.
+                // pass logs the files that could not be removed. A folder already gone counts as
+                // removed.
                 for (var i = 0; i <= MaxTriesRemoveUpgradeFolder && !cancellationToken.IsCancellationRequested; i++)
                 {
-                    var forceDelete = i == MaxTriesRemoveUpgradeFolder;
-                    if (Filesystem.RemoveFolder(_upgradeDir, forceDelete))
+                    var lastTry = i == MaxTriesRemoveUpgradeFolder;
+                    if (!System.IO.Directory.Exists(_upgradeDir) || Filesystem.RemoveFolder(_upgradeDir, lastTry))
                     {
                         Log.Info("Upgrade files successfully removed");
                         // The flag is reset only on success, so a failed cleanup is tried again on
                         // the next start.
-                        RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, "0");
+                        RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, 0);
                         return;
                     }
 
