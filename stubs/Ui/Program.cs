@@ -11,6 +11,10 @@
 //     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
 //   mono Ui.exe --updater   play the update window for the updater (pipe evsatix.updater.ui):
 //                           print "show", answer "error_with_input" with no retry, end on "exit".
+//   mono Ui.exe --logon STEP...   play the Windows logon credential provider against the SSO
+//                           service (pipe evsatix.plap.service): each step is a call, method or
+//                           method{json}; until:method:TEXT repeats the call (60 s at most)
+//                           until its result holds TEXT.
 // The default pipe is evsatix.ui.global. It exits 0 when every step succeeded.
 using System;
 using System.Collections.Generic;
@@ -103,6 +107,10 @@ namespace Ui
             {
                 return RunUpdaterUi();
             }
+            if (steps.Remove("--logon"))
+            {
+                return RunLogonProvider(steps);
+            }
             steps.Remove("--plap");
             ITextMessageCommunication connection;
             var at = steps.IndexOf("--websocket");
@@ -185,6 +193,43 @@ namespace Ui
             }
             var result = worker.RequestWithObject<JToken>(call, parameters);
             Console.WriteLine($"{call} -> {result?.ToString(Formatting.None) ?? "null"}");
+        }
+
+        private static int RunLogonProvider(List<string> steps)
+        {
+            using (var worker = new JsonRpcWorker(new NullJsonRpcService(), new PipeClientFactory("evsatix.plap.service", 10).Create(), "logon"))
+            {
+                worker.Start();
+                try
+                {
+                    foreach (var step in steps)
+                    {
+                        if (!step.StartsWith("until:"))
+                        {
+                            Run(step, worker, null);
+                            continue;
+                        }
+                        var parts = step.Split(new[] { ':' }, 3);
+                        var deadline = DateTime.UtcNow.AddSeconds(60);
+                        string result;
+                        while (!(result = worker.RequestWithObject<JToken>(parts[1])?.ToString(Formatting.None) ?? "null").Contains(parts[2]))
+                        {
+                            if (DateTime.UtcNow > deadline)
+                            {
+                                throw new TimeoutException($"{parts[1]} did not give '{parts[2]}': {result}");
+                            }
+                            Thread.Sleep(500);
+                        }
+                        Console.WriteLine($"{parts[1]} -> {result}");
+                    }
+                }
+                catch (Exception e) when (e is TimeoutException || e is IOException || e is Shared.Communication.Rpc.RpcException)
+                {
+                    Console.WriteLine("failed: " + e.Message);
+                    return 1;
+                }
+            }
+            return 0;
         }
 
         private static JToken UserAction(JObject model, string type)

@@ -30,10 +30,13 @@ namespace WindowsServiceConfigurator
             return new ServiceContext(new PipeClientFactory(isPlap ? ServiceConstants.PlapPipeServiceName : ServiceConstants.PipeServiceName, 5));
         }
 
+        private static ServiceContext _serviceContext;
+
         /// <summary>
-        /// Created once with the type, so every request in a run goes over the pipe chosen above.
+        /// Created once, at first use inside Main's error handling, so every request in a run goes
+        /// over the pipe chosen above and a registry failure ends with Main's exit code.
         /// </summary>
-        private static readonly ServiceContext ServiceContext = CreateServiceContext();
+        private static ServiceContext ServiceContext => _serviceContext ??= CreateServiceContext();
 
         [STAThread]
         private static int Main(string[] args)

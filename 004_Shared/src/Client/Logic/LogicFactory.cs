@@ -1,3 +1,4 @@
+using System;
 using Shared.Service.Interfaces;
 using Shared.Client.App.Interfaces;
 using Shared.Client.App.Configuration;
@@ -79,13 +80,15 @@ namespace Shared.Client.Logic
         /// Builds a VPN driver that talks over the given pipe factory, then defers to the full
         /// constructor.
         /// </summary>
+        /// <param name="untrustedClaimsHandlerFactory">Makes the device claims handler over the logic's token provider, in place of the default one.</param>
         public LogicFactory(AppConfiguration appConfig, ITextCommunicationFactory pipeFactory, ActionCenter actionCenter, IVersionUpdateLogic updateLogic,
-            ClientType clientType, bool isAlwaysOnClient = false)
-            : this(appConfig, CreateDefaultVpnDriver(pipeFactory, appConfig.PlatformTools), actionCenter, updateLogic, new ProviderHandlerFactory(), clientType, isAlwaysOnClient)
+            ClientType clientType, bool isAlwaysOnClient = false, Func<ITokenProvider, UntrustedClaimsHandler> untrustedClaimsHandlerFactory = null)
+            : this(appConfig, CreateDefaultVpnDriver(pipeFactory, appConfig.PlatformTools), actionCenter, updateLogic, new ProviderHandlerFactory(), clientType, isAlwaysOnClient, untrustedClaimsHandlerFactory)
         { }
 
         private LogicFactory(AppConfiguration appConfig, IVpnDriver vpnDriver, ActionCenter actionCenter, IVersionUpdateLogic versionUpdateLogic,
-            ProviderHandlerFactory providerHandlerFactory, ClientType clientType, bool isAlwaysOnClient = false)
+            ProviderHandlerFactory providerHandlerFactory, ClientType clientType, bool isAlwaysOnClient = false,
+            Func<ITokenProvider, UntrustedClaimsHandler> untrustedClaimsHandlerFactory = null)
         {
             _appConfig = appConfig;
             _actionCenter = actionCenter;
@@ -97,7 +100,7 @@ namespace Shared.Client.Logic
 
             // The claims handler takes its script timeout and update interval from the timeout
             // settings read at construction time.
-            var untrustedClaimsHandler = new UntrustedClaimsHandler(actionCenter, appConfig.SystemInformationProvider, appConfig.DemandClaimProvider,
+            var untrustedClaimsHandler = untrustedClaimsHandlerFactory?.Invoke(_tokenProvider) ?? new UntrustedClaimsHandler(actionCenter, appConfig.SystemInformationProvider, appConfig.DemandClaimProvider,
                 appConfig.DeviceScriptHandler, TimeoutSettings.RunScriptTimeout, TimeoutSettings.DeviceClaimsUpdateInterval, clientType);
 
             // The certificate provider must exist before the controller API, which receives it.

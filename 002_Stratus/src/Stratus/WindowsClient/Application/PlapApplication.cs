@@ -40,6 +40,7 @@ namespace Stratus.WindowsClient.Application
     {
         private readonly string? _clientPath;
         private string? _uiPath;
+        private PlapUntrustedClaimsHandler? _untrustedClaimsHandler;
 
         public PlapApplication()
         {
@@ -114,7 +115,8 @@ namespace Stratus.WindowsClient.Application
 
             var versionUpdateLogic = new WindowsPlapVersionUpdateLogic();
             // Always-On is never used in PLAP mode.
-            var logicFactory = new LogicFactory(config, serverFactory, actionCenter, versionUpdateLogic, ClientType.Sso, false);
+            var logicFactory = new LogicFactory(config, serverFactory, actionCenter, versionUpdateLogic, ClientType.Sso, false,
+                tokenProvider => _untrustedClaimsHandler = PlapUntrustedClaimsHandler.CreateUntrustedClaimsHandler(actionCenter, config, tokenProvider));
 
             return new WindowsLogicConfiguration
             {
@@ -133,10 +135,9 @@ namespace Stratus.WindowsClient.Application
 
         public void Start(WindowsLogicConfiguration windowsConfig)
         {
-            var tokenProvider = new TokenProvider();
-            // One claims handler is shared by every UI pipe listener, so impersonation follows the
-            // newest user connection.
-            var handler = PlapUntrustedClaimsHandler.CreateUntrustedClaimsHandler(windowsConfig.ActionCenter, windowsConfig.AppConfiguration, tokenProvider);
+            // One claims handler, the logic's, is shared by every UI pipe listener, so impersonation
+            // follows the newest user connection.
+            var handler = _untrustedClaimsHandler;
             // The UI pipe is not quit when its connection is lost.
             var factory = new UserLoginContextFactory(new PlapPipeServiceListenerFactory("evsatix.plap.ui", false, windowsConfig.ActionCenter, handler, "evsatix.plap.ui"), _uiPath, _clientPath);
 

@@ -1,3 +1,4 @@
+using System;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Debug;
@@ -39,7 +40,7 @@ namespace Stratus.WindowsClient.Plap.Login
 
             // Only the session of the user announced by LoggedInPlapUser gets a context; other
             // users' sessions are ignored, and a null PlapUser never matches a user string.
-            if (PlapUser == newUser)
+            if (string.Equals(PlapUser, newUser, StringComparison.OrdinalIgnoreCase))
             {
                 Log.Info($"Creating new login context for user '{user.Name}.'");
                 // Leaving service mode is what lets device claims run impersonated as this user
@@ -76,7 +77,7 @@ namespace Stratus.WindowsClient.Plap.Login
 
             // Sessions of other users leave the context, the PLAP user and service mode as they
             // are.
-            if (PlapUser == removedUser)
+            if (string.Equals(PlapUser, removedUser, StringComparison.OrdinalIgnoreCase))
             {
                 Log.Info("The currently logged in PLAP user has logged out");
                 UserPlapSessionIsActive = false;

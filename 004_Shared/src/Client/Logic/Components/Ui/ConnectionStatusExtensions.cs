@@ -14,9 +14,9 @@ namespace Shared.Client.Logic.Components.Ui
                    connectionStatus == ConnectionStatus.PartiallyConnected;
 
         /// <summary>
-        /// Disconnecting already counts as disconnected.
+        /// Not logged in (Idle); Disconnecting already counts as disconnected.
         /// </summary>
-        public static bool IsDisconnected(this ConnectionStatus connectionStatus) => connectionStatus == ConnectionStatus.NoneConnected ||
+        public static bool IsDisconnected(this ConnectionStatus connectionStatus) => connectionStatus == ConnectionStatus.Idle ||
                    connectionStatus == ConnectionStatus.Disconnecting;
     }
 }
