@@ -31,6 +31,11 @@ namespace Stratus.WindowsClient.SettingsManagement
         private readonly Keychain _keychain;
         private readonly ProfileManager _profileManager;
 
+        /// <summary>
+        /// The profile file is read and written whole, by the logic and the service requests alike.
+        /// </summary>
+        private readonly object _profileLock = new object();
+
         public SecureStorage(ICertificateManager certificateManager, Keychain keychain)
         {
             _certificateManager = certificateManager;
@@ -187,9 +192,12 @@ namespace Stratus.WindowsClient.SettingsManagement
 
         public void StoreProfile(string id, string data)
         {
-            var profiles = Profiles();
-            profiles.Profiles[id] = data;
-            _profileManager.StoreProtectedData(profiles);
+            lock (_profileLock)
+            {
+                var profiles = Profiles();
+                profiles.Profiles[id] = data;
+                _profileManager.StoreProtectedData(profiles);
+            }
         }
 
         public string LoadProfile(string id)
@@ -199,10 +207,13 @@ namespace Stratus.WindowsClient.SettingsManagement
 
         public void RemoveProfile(string id)
         {
-            var profiles = Profiles();
-            if (profiles.Profiles.Remove(id))
+            lock (_profileLock)
             {
-                _profileManager.StoreProtectedData(profiles);
+                var profiles = Profiles();
+                if (profiles.Profiles.Remove(id))
+                {
+                    _profileManager.StoreProtectedData(profiles);
+                }
             }
         }
 
@@ -210,7 +221,10 @@ namespace Stratus.WindowsClient.SettingsManagement
         {
             _keychain.RemoveAll();
             _certificateManager.Wipe();
-            _profileManager.StoreProtectedData(new ProfilesDataContract());
+            lock (_profileLock)
+            {
+                _profileManager.StoreProtectedData(new ProfilesDataContract());
+            }
         }
 
         public byte[] SignSecureCertificateData(SecureCertificate certificate, byte[] data, out bool requiresPin)
@@ -236,8 +250,11 @@ namespace Stratus.WindowsClient.SettingsManagement
 
         private ProfilesDataContract Profiles()
         {
-            _profileManager.CanRead();
-            return _profileManager.ReadProtectedData().ValueOrDefault() ?? new ProfilesDataContract();
+            lock (_profileLock)
+            {
+                _profileManager.CanRead();
+                return _profileManager.ReadProtectedData().ValueOrDefault() ?? new ProfilesDataContract();
+            }
         }
 
         private static byte[] PemToDer(string pem)
