@@ -7,6 +7,7 @@ export MONO_IOMAP=all
 for out in out tests/bin; do
     make -s -C stubs/shim OUT="$PWD/$out"
     make -s -C stubs/win32 OUT="$PWD/$out"
+    make -s -C stubs/sdp_proxy OUT="$PWD/$out"
 done
 dotnet build Stratus.sln -nologo -v q
 # The installer's registry values, for the programs in out/ (see stubs/install.sh).

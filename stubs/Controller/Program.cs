@@ -6,6 +6,9 @@
 // folder); it signs its server certificate, the client certificates it is asked for, and its
 // tokens (JWT, RS256) with it. A plain SAML identity provider page (/saml/login) posts a
 // SAMLResponse (its own signed format) to the client's return server on 127.0.0.1:29001.
+// It also serves the tunnel end of each site's gateway (the host:port of the gateway) for the
+// proxy client: TLS with the client certificate the CA signed; it says READY, answers PING and
+// the control channel's "login" and "update-tokens", and carries no packets.
 //
 //   dotnet out/controller/Controller.dll [controller.json]
 // It prints one profile link per identity provider: the controller URL with its configuration
@@ -141,11 +144,126 @@ namespace Controller
                 "<button>Sign in</button></form></body></html>", "text/html"));
             app.MapPost("/saml/login", (HttpRequest request) => SamlLogin(request.Form["username"], request.Form["password"]));
 
+            foreach (var gateway in _config.Sites.SelectMany(site => site.Gateways))
+            {
+                ServeGatewayTunnel((string)gateway["host"], serverCertificate);
+            }
             foreach (var provider in _config.IdentityProviders)
             {
                 Console.WriteLine($"profile link ({provider.Name}): {ProfileLink(provider.Name)}");
             }
             app.Run();
+        }
+
+        private static void ServeGatewayTunnel(string hostPort, X509Certificate2 certificate)
+        {
+            var separator = hostPort.LastIndexOf(':');
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Parse(hostPort.Substring(0, separator)), int.Parse(hostPort.Substring(separator + 1)));
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    var client = listener.AcceptTcpClient();
+                    new System.Threading.Thread(() => Tunnel(client, certificate)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// One gateway tunnel: packets are 0xFA control messages (type, subtype, 16-bit length,
+        /// payload) or IP packets, which are dropped.
+        /// </summary>
+        private static void Tunnel(System.Net.Sockets.TcpClient client, X509Certificate2 certificate)
+        {
+            using (client)
+            using (var tls = new System.Net.Security.SslStream(client.GetStream(), false, (sender, clientCertificate, chain, errors) => IssuedByCa(clientCertificate)))
+            {
+                try
+                {
+                    tls.AuthenticateAsServer(certificate, true, false);
+                    Console.WriteLine($"gateway tunnel for {tls.RemoteCertificate?.Subject}");
+                    tls.Write(new byte[] { 0xFA, 0, 0, 0 });
+                    var header = new byte[4];
+                    while (ReadFully(tls, header, 4))
+                    {
+                        if (header[0] != 0xFA)
+                        {
+                            Console.WriteLine("gateway tunnel: this stand-in carries no packets");
+                            break;
+                        }
+                        var payload = new byte[(header[2] << 8) | header[3]];
+                        if (!ReadFully(tls, payload, payload.Length))
+                        {
+                            break;
+                        }
+                        if (header[0] == 0xFA && header[1] == 2)
+                        {
+                            tls.Write(Frame(3, payload));
+                        }
+                        else if (header[0] == 0xFA && header[1] == 7 && payload.Length > 0)
+                        {
+                            AnswerControlChannel(tls, payload);
+                        }
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException)
+                {
+                    Console.WriteLine("gateway tunnel ended: " + e.Message);
+                }
+            }
+        }
+
+        private static void AnswerControlChannel(Stream tls, byte[] payload)
+        {
+            var json = payload.Skip(1).ToArray();
+            if (payload[0] == 2)
+            {
+                using var inflater = new ZLibStream(new MemoryStream(json), CompressionMode.Decompress);
+                using var inflated = new MemoryStream();
+                inflater.CopyTo(inflated);
+                json = inflated.ToArray();
+            }
+            var request = JsonNode.Parse(json);
+            var method = (string)request["method"];
+            Console.WriteLine($"gateway tunnel: {method}");
+            if (request["id"] != null && (method == "login" || method == "update-tokens"))
+            {
+                var reply = JsonSerializer.SerializeToUtf8Bytes(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = request["id"].DeepClone(), ["result"] = true });
+                tls.Write(Frame(7, new byte[] { 0 }.Concat(reply).ToArray()));
+            }
+        }
+
+        private static byte[] Frame(byte subtype, byte[] payload)
+        {
+            return new byte[] { 0xFA, subtype, (byte)(payload.Length >> 8), (byte)payload.Length }.Concat(payload).ToArray();
+        }
+
+        private static bool ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            for (var read = 0; read < count;)
+            {
+                var n = stream.Read(buffer, read, count - read);
+                if (n <= 0)
+                {
+                    return false;
+                }
+                read += n;
+            }
+            return true;
+        }
+
+        private static bool IssuedByCa(X509Certificate certificate)
+        {
+            if (certificate == null)
+            {
+                return false;
+            }
+            var chain = new X509Chain();
+            chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            chain.ChainPolicy.CustomTrustStore.Add(_ca);
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            return chain.Build(new X509Certificate2(certificate));
         }
 
         private static string ProfileLink(string provider)

@@ -97,11 +97,14 @@ static long long now_ms(void)
 /* Waits until the socket is ready for the given events; 0 on time-out. */
 static int wait_fd(int fd, short events, long long deadline)
 {
-    struct pollfd p = { fd, events, 0 };
-    long long left = deadline - now_ms();
-    if (left < 0)
-        left = 0;
-    return poll(&p, 1, (int)left);
+    for (;;) {
+        struct pollfd p = { fd, events, 0 };
+        long long left = deadline - now_ms();
+        int ready = poll(&p, 1, (int)(left < 0 ? 0 : left));
+        /* Mono's signals (garbage collection) interrupt the wait: wait again. */
+        if (ready >= 0 || errno != EINTR)
+            return ready;
+    }
 }
 
 static char *dup_string(const char *text)
@@ -327,6 +330,7 @@ static int read_some(struct connection *c, unsigned char *buf, int len, long lon
                 continue;
             return ready == 0 ? -2 : 0;
         }
+        shim_log(2, "shim: read ended (%d: %s)", ssl_error, ERR_reason_error_string(ERR_peek_last_error()));
         ERR_clear_error();
         return 0;
     }
@@ -387,8 +391,10 @@ int shim_read_packet(void *handle, unsigned char *buf, int len, int timeout)
         return -1;
     for (;;) {
         int need = packet_length(c->pending, c->pending_len), n;
-        if (need < 0 || need > len)
+        if (need < 0 || need > len) {
+            shim_log(1, "shim: not a packet (type 0x%02X, length %d)", c->pending[0], need);
             return -1;
+        }
         if (need > 0 && c->pending_len >= need) {
             memcpy(buf, c->pending, need);
             memmove(c->pending, c->pending + need, c->pending_len - need);

@@ -318,7 +318,7 @@ static pid_t service_pid(const char *name)
 
 int StartService(void *service, int count, const char **arguments)
 {
-    char path[PATH_MAX], command[4096] = "", lock[PATH_MAX + 8], directory[PATH_MAX + 8], name[300];
+    char path[PATH_MAX], command[4096] = "", lock[PATH_MAX + 8], directory[PATH_MAX + 8];
     char *argv[64], *program[70];
     FILE *file;
     int n = 0, i;
@@ -333,7 +333,6 @@ int StartService(void *service, int count, const char **arguments)
         return 0;
     scm_path(path, sizeof path, service, "lock");
     snprintf(lock, sizeof lock, "-l:%s", path);
-    snprintf(name, sizeof name, "-n:%s", (const char *)service);
     snprintf(directory, sizeof directory, "-d:%s", argv[0]);
     if (strrchr(directory, '/') != NULL)
         *strrchr(directory, '/') = '\0';
@@ -341,7 +340,6 @@ int StartService(void *service, int count, const char **arguments)
         snprintf(directory, sizeof directory, "-d:.");
     program[n++] = "mono-service";
     program[n++] = lock;
-    program[n++] = name;
     program[n++] = directory;
     for (i = 0; argv[i] != NULL && n < 69; i++)
         program[n++] = argv[i];

@@ -27,7 +27,12 @@ namespace Stratus.WindowsClient {
         /// </summary>
         [STAThread]
         private static int Main(string[] args) {
+#if PROXY
+            // The proxy ("Lite") client is this program built with PROXY (StratusLite.csproj).
+            return RunAsProxy(args);
+#else
             return RunAsRegular(args);
+#endif
         }
 
         /// <summary>
