@@ -473,7 +473,7 @@ namespace Controller
             {
                 return Results.Content("<html><body>Wrong username or password.</body></html>", "text/html", null, 401);
             }
-            var assertion = JsonSerializer.Serialize(new { nameId = user.Username, issued = DateTime.UtcNow.ToString("o") });
+            var assertion = $"<Assertion IssueInstant='{DateTime.UtcNow:o}'><NameID>{user.Username}</NameID></Assertion>";
             var samlResponse = Convert.ToBase64String(Encoding.UTF8.GetBytes(assertion + "." + Convert.ToHexString(HMACSHA256.HashData(_ca.GetPublicKey(), Encoding.UTF8.GetBytes(assertion)))));
             return Results.Content("<html><body onload='document.forms[0].submit()'><form method='post' action='http://127.0.0.1:29001/'>" +
                                    $"<input type='hidden' name='SAMLResponse' value='{samlResponse}'></form></body></html>", "text/html");
@@ -492,7 +492,7 @@ namespace Controller
             {
                 throw new HttpError(401, new { message = "The SAML response is not valid." });
             }
-            return (string)JsonNode.Parse(assertion)["nameId"];
+            return System.Text.RegularExpressions.Regex.Match(assertion, "<NameID>(.+?)</NameID>").Groups[1].Value;
         }
 
         private static void LoadOrCreateCa()

@@ -9,6 +9,9 @@
 //     expect:TEXT           wait (60 s at most) until a model holds that text
 //     action:TYPE:method    answer the shown user action of that type, e.g. action:messageOfTheDay:respondMotd
 //     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
+//     authenticator:method  play the user's authenticator app: call the method with the current
+//                           one-time code (RFC 6238) of the secret the client shows, e.g.
+//                           authenticator:loginMfaCode
 //   mono Ui.exe --updater   play the update window for the updater (pipe evsatix.updater.ui):
 //                           print "show", answer "error_with_input" with no retry, end on "exit".
 //   mono Ui.exe --logon STEP...   play the Windows logon credential provider against the SSO
@@ -178,6 +181,12 @@ namespace Ui
 
             var call = step;
             var parameters = new JObject();
+            if (step.StartsWith("authenticator:"))
+            {
+                var model = service.WaitFor(m => !string.IsNullOrEmpty((string)m.SelectToken("$..otpSecret")));
+                parameters["pin"] = Totp((string)model.SelectToken("$..otpSecret"));
+                call = step.Substring(14);
+            }
             if (step.StartsWith("action:"))
             {
                 var parts = step.Split(new[] { ':' }, 3);
@@ -230,6 +239,30 @@ namespace Ui
                 }
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The current code of a base32 secret: 30 s steps, 6 digits, HMAC-SHA1.
+        /// </summary>
+        private static string Totp(string secret)
+        {
+            const string alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
+            var key = new List<byte>();
+            int buffer = 0, bits = 0;
+            foreach (var character in secret.TrimEnd('='))
+            {
+                buffer = (buffer << 5) | alphabet.IndexOf(char.ToUpperInvariant(character));
+                if ((bits += 5) >= 8)
+                {
+                    key.Add((byte)(buffer >> (bits -= 8)));
+                }
+            }
+            var counter = BitConverter.GetBytes((long)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30));
+            Array.Reverse(counter);
+            var hash = new System.Security.Cryptography.HMACSHA1(key.ToArray()).ComputeHash(counter);
+            var offset = hash[hash.Length - 1] & 0x0F;
+            var value = ((hash[offset] & 0x7F) << 24) | (hash[offset + 1] << 16) | (hash[offset + 2] << 8) | hash[offset + 3];
+            return (value % 1000000).ToString("D6");
         }
 
         private static JToken UserAction(JObject model, string type)

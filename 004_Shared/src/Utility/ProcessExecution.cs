@@ -15,7 +15,10 @@ namespace Shared.Utility
         {
             try
             {
-                Process.Start(new ProcessStartInfo {FileName = url, UseShellExecute = true});
+                // Mono's shell execute cannot open links; elsewhere than Windows the desktop's
+                // opener is started with it.
+                var openWithDesktop = Environment.OSVersion.Platform != PlatformID.Win32NT;
+                Process.Start(openWithDesktop ? new ProcessStartInfo("xdg-open", url) : new ProcessStartInfo {FileName = url, UseShellExecute = true});
             }
             catch (Win32Exception e)
             {

@@ -243,8 +243,9 @@ namespace Stratus.WindowsClient.SettingsManagement
 
         private X509Certificate2 FindCertificate(SecureCertificate certificate)
         {
-            return _certificateManager.FindAuthenticationCertificates(false).Concat(_certificateManager.FindAuthenticationCertificates(true))
-                                      .FirstOrDefault(candidate => candidate.Thumbprint == certificate.Id)
+            // The user's store first; the computer's is opened only when the user's lacks it.
+            return new[] { false, true }.SelectMany(useLocalComputer => _certificateManager.FindAuthenticationCertificates(useLocalComputer))
+                                        .FirstOrDefault(candidate => candidate.Thumbprint == certificate.Id)
                    ?? throw new CryptographicException($"Certificate '{certificate.Name}' is not in the certificate store.");
         }
 
