@@ -64,5 +64,32 @@ namespace Tests.Jobs
                 Programs.Stop(client);
             }
         }
+
+        [Fact]
+        public void GatewaySessionIsRebuiltWhenTheDriverDropsItsChannel()
+        {
+            var home = Programs.NewHome();
+            var pipe = "tests" + Guid.NewGuid().ToString("N");
+            var clientOutput = new StringBuilder();
+            var uiOutput = new StringBuilder();
+            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            {
+                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
+                // The UI stays connected (it waits for a text that never comes) while the driver restarts.
+                using (var ui = Programs.Mono("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
+                           Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
+                           "verifyUserApproval", "wait:login",
+                           Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"ann-secret\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
+                           "wait:connected", "expect:never-shown"), uiOutput, home))
+                {
+                    Assert.True(Programs.WaitFor(uiOutput, "shown connected", 60000), uiOutput.ToString() + clientOutput);
+                    _standIns.RestartDriver();
+
+                    Assert.True(Programs.WaitFor(_standIns.DriverOutput, "tokens accepted", 60000), _standIns.DriverOutput.ToString() + clientOutput);
+                    Programs.Stop(ui);
+                }
+                Programs.Stop(client);
+            }
+        }
     }
 }

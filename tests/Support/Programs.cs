@@ -119,7 +119,7 @@ namespace Tests.Support
         public readonly StringBuilder ControllerOutput = new StringBuilder();
         public readonly StringBuilder DriverOutput = new StringBuilder();
         private readonly Process _controller;
-        private readonly Process _driver;
+        private Process _driver;
 
         public StandIns()
         {
@@ -129,6 +129,19 @@ namespace Tests.Support
             {
                 throw new InvalidOperationException("The stand-ins did not start: " + ControllerOutput + DriverOutput);
             }
+        }
+
+        /// <summary>
+        /// Stops the VPN driver and starts it again, as a restarting driver service would.
+        /// </summary>
+        public void RestartDriver()
+        {
+            Programs.Stop(_driver);
+            lock (DriverOutput)
+            {
+                DriverOutput.Clear();
+            }
+            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\"", DriverOutput);
         }
 
         public string ProfileLink(string identityProvider)
