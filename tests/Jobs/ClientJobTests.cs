@@ -21,48 +21,42 @@ namespace Tests.Jobs
         [Fact]
         public void ClientSetsUpLogsInConnectsAnswersARemedyAndLogsOut()
         {
-            var home = Programs.NewHome();
-            var pipe = "tests" + Guid.NewGuid().ToString("N");
-            var clientOutput = new StringBuilder();
-            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            _standIns.PlayClient("Stratus.exe", "local", new[]
             {
-                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
-                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
-                    Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
-                    "verifyUserApproval", "wait:login",
-                    Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"ann-secret\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
-                    "wait:connected", "action:displayMessage:respondMessage", "action:messageOfTheDay:respondMotd",
-                    "logout", "wait:login"), home);
-
+                StandIns.LoginCredentials("ann", "ann-secret"), "wait:connected",
+                "action:displayMessage:respondMessage", "action:messageOfTheDay:respondMotd", "logout", "wait:login"
+            }, (client, ui, clientOutput) =>
+            {
                 Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
                 Assert.Contains("shown connected", ui.Output);
                 Assert.Contains("\"message\":\"Maintenance tonight\"", ui.Output);
                 Assert.Contains("respondMessage -> true", ui.Output);
                 Assert.Contains("Welcome to the office network.", ui.Output);
                 Assert.True(client.WaitForExit(30000), "the client goes when its UI goes");
-            }
+            });
             Assert.Contains("tokens accepted", _standIns.DriverOutput.ToString());
         }
 
         [Fact]
         public void WrongPasswordIsRefusedWithTheLoginMessage()
         {
-            var home = Programs.NewHome();
-            var pipe = "tests" + Guid.NewGuid().ToString("N");
-            var clientOutput = new StringBuilder();
-            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
-            {
-                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
-                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
-                    Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
-                    "verifyUserApproval", "wait:login",
-                    Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"wrong\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
-                    Programs.Quote("expect:Wrong username or password.")), home);
+            _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("ann", "wrong"), "expect:Wrong username or password." },
+                (client, ui, clientOutput) =>
+                {
+                    Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                    Assert.Contains("\"externalErrorMessage\":\"Wrong username or password.\"", ui.Output);
+                });
+        }
 
-                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
-                Assert.Contains("\"externalErrorMessage\":\"Wrong username or password.\"", ui.Output);
-                Programs.Stop(client);
-            }
+        [Fact]
+        public void OnBoardingUserLogsInWithTheCodeOfTheSecretShown()
+        {
+            _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("otto", "otto-secret"), "authenticator:loginMfaCode", "wait:connected" },
+                (client, ui, clientOutput) =>
+                {
+                    Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                    Assert.Contains("Scan the secret into your authenticator", ui.Output);
+                });
         }
 
         [Fact]
@@ -79,7 +73,7 @@ namespace Tests.Jobs
                 using (var ui = Programs.Mono("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
                            Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
                            "verifyUserApproval", "wait:login",
-                           Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"ann-secret\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
+                           Programs.Quote(StandIns.LoginCredentials("ann", "ann-secret")),
                            "wait:connected", "expect:never-shown"), uiOutput, home))
                 {
                     Assert.True(Programs.WaitFor(uiOutput, "shown connected", 60000), uiOutput.ToString() + clientOutput);

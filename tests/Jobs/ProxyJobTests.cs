@@ -21,23 +21,13 @@ namespace Tests.Jobs
         [Fact]
         public void ProxyClientDeploysItsSitesToTheProxyEngine()
         {
-            var home = Programs.NewHome();
-            var pipe = "tests" + Guid.NewGuid().ToString("N");
-            var clientOutput = new StringBuilder();
-            using (var client = Programs.Mono("StratusLite.exe", $"-u {pipe} -c", clientOutput, home))
-            {
-                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
-                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
-                    Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
-                    "verifyUserApproval", "wait:login",
-                    Programs.Quote("loginCredentials{\"username\":\"ann\",\"password\":\"ann-secret\",\"rememberMe\":false,\"useStoredCredentials\":false}"),
-                    "wait:connected", "logout", "wait:login"), home);
-
-                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
-                Assert.Contains("sdp_proxy: gateway 1 'Office' added (10.255.0.", clientOutput.ToString());
-                Assert.Contains("sdp_proxy: route 10.10.0.0/16 through gateway 1", clientOutput.ToString());
-                Programs.Stop(client);
-            }
+            _standIns.PlayClient("StratusLite.exe", "local", new[] { StandIns.LoginCredentials("ann", "ann-secret"), "wait:connected", "logout", "wait:login" },
+                (client, ui, clientOutput) =>
+                {
+                    Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                    Assert.Contains("sdp_proxy: gateway 1 'Office' added (10.255.0.", clientOutput);
+                    Assert.Contains("sdp_proxy: route 10.10.0.0/16 through gateway 1", clientOutput);
+                });
             Assert.Contains("gateway tunnel: login", _standIns.ControllerOutput.ToString());
         }
     }

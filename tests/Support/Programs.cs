@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Xunit;
 
 namespace Tests.Support
 {
@@ -143,6 +144,33 @@ namespace Tests.Support
             }
             _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\"", DriverOutput);
         }
+
+        /// <summary>
+        /// Starts a client program on a UI pipe of its own, then plays the UI stand-in against it:
+        /// the profile link of the identity provider is set up, the login view awaited, then
+        /// the steps given. The client is handed to the check while it still runs.
+        /// </summary>
+        public void PlayClient(string exe, string identityProvider, string[] steps, Action<Process, (int ExitCode, string Output), string> check)
+        {
+            var home = Programs.NewHome();
+            var pipe = "tests" + Guid.NewGuid().ToString("N");
+            var clientOutput = new StringBuilder();
+            using (var client = Programs.Mono(exe, $"-u {pipe} -c", clientOutput, home))
+            {
+                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
+                var ui = Programs.Run("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
+                    new[] { Programs.Quote($"setProvidedUrl{{\"url\":\"{ProfileLink(identityProvider)}\"}}"), "verifyUserApproval", "wait:login" }
+                        .Concat(steps.Select(Programs.Quote))), home);
+                check(client, ui, clientOutput.ToString());
+                Programs.Stop(client);
+            }
+        }
+
+        /// <summary>
+        /// The UI step that logs in with a user's name and password.
+        /// </summary>
+        public static string LoginCredentials(string username, string password) =>
+            $"loginCredentials{{\"username\":\"{username}\",\"password\":\"{password}\",\"rememberMe\":false,\"useStoredCredentials\":false}}";
 
         public string ProfileLink(string identityProvider)
         {
