@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Tests.Support;
 using Xunit;
@@ -57,6 +59,27 @@ namespace Tests.Jobs
                     Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
                     Assert.Contains("Scan the secret into your authenticator", ui.Output);
                 });
+        }
+
+        [Fact]
+        public void CertificateLoginSignsWithTheUsersCertificateIssuedByTheControllersCa()
+        {
+            var home = Programs.NewHome();
+            var pki = new TestPki();
+            pki.OpenSsl("req -newkey rsa:2048 -nodes -keyout ann.key -out ann.csr -subj /CN=ann");
+            pki.OpenSsl($"x509 -req -in ann.csr -CA {StandIns.ControllerState}/ca.pem -CAkey {StandIns.ControllerState}/ca.key -set_serial {DateTime.Now.Ticks} -out ann.pem -days 5");
+            pki.OpenSsl("pkcs12 -export -inkey ann.key -in ann.pem -out ann.pfx -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+            foreach (var import in new[] { "-add", "-importKey" })
+            {
+                using (var certmgr = Programs.Start("certmgr", $"{import} -c -p pw My \"{Path.Combine(pki.Folder, "ann.pfx")}\"", null, home))
+                {
+                    certmgr.WaitForExit();
+                }
+            }
+            var thumbprint = new X509Certificate2(Path.Combine(pki.Folder, "ann.pem")).Thumbprint;
+
+            _standIns.PlayClient("Stratus.exe", "certificate", new[] { $"loginCertificate{{\"thumbprint\":\"{thumbprint}\"}}", "wait:connected" },
+                (client, ui, clientOutput) => Assert.True(ui.ExitCode == 0, ui.Output + clientOutput), home);
         }
 
         [Fact]

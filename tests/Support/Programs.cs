@@ -119,6 +119,12 @@ namespace Tests.Support
     {
         public readonly StringBuilder ControllerOutput = new StringBuilder();
         public readonly StringBuilder DriverOutput = new StringBuilder();
+
+        /// <summary>
+        /// Where the controller keeps its CA (its config's stateFolder).
+        /// </summary>
+        public static readonly string ControllerState = (string)Newtonsoft.Json.Linq.JObject.Parse(
+            File.ReadAllText(Path.Combine(Programs.Out, "controller", "controller.json")))["stateFolder"];
         private readonly Process _controller;
         private Process _driver;
 
@@ -150,9 +156,9 @@ namespace Tests.Support
         /// the profile link of the identity provider is set up, the login view awaited, then
         /// the steps given. The client is handed to the check while it still runs.
         /// </summary>
-        public void PlayClient(string exe, string identityProvider, string[] steps, Action<Process, (int ExitCode, string Output), string> check)
+        public void PlayClient(string exe, string identityProvider, string[] steps, Action<Process, (int ExitCode, string Output), string> check, string home = null)
         {
-            var home = Programs.NewHome();
+            home = home ?? Programs.NewHome();
             var pipe = "tests" + Guid.NewGuid().ToString("N");
             var clientOutput = new StringBuilder();
             using (var client = Programs.Mono(exe, $"-u {pipe} -c", clientOutput, home))
