@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Tests.Support;
 using Xunit;
 
@@ -80,6 +85,53 @@ namespace Tests.Jobs
 
             _standIns.PlayClient("Stratus.exe", "certificate", new[] { $"loginCertificate{{\"thumbprint\":\"{thumbprint}\"}}", "wait:connected" },
                 (client, ui, clientOutput) => Assert.True(ui.ExitCode == 0, ui.Output + clientOutput), home);
+        }
+
+        [Fact]
+        public void SamlLoginOpensTheIdentityProvidersPageAndTakesTheAnswerPostedBack()
+        {
+            // The user signs in at the identity provider's page; the form it returns posts the
+            // answer to the client's return server once the client listens.
+            var signIn = (HttpWebRequest)WebRequest.Create($"https://{new Uri(_standIns.ProfileLink("sso")).Authority}/saml/login");
+            signIn.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            signIn.Method = "POST";
+            signIn.ContentType = "application/x-www-form-urlencoded";
+            var form = Encoding.ASCII.GetBytes("username=ann&password=ann-secret");
+            using (var body = signIn.GetRequestStream())
+            {
+                body.Write(form, 0, form.Length);
+            }
+            string page;
+            using (var reader = new StreamReader(signIn.GetResponse().GetResponseStream()))
+            {
+                page = reader.ReadToEnd();
+            }
+            var samlResponse = Regex.Match(page, "name='SAMLResponse' value='([^']*)'").Groups[1].Value;
+            var postBack = Task.Run(() =>
+            {
+                for (var attempt = 0; attempt < 120; attempt++)
+                {
+                    try
+                    {
+                        using (var browser = new WebClient())
+                        {
+                            return Encoding.UTF8.GetString(browser.UploadValues("http://127.0.0.1:29001/", new NameValueCollection { { "SAMLResponse", samlResponse } }));
+                        }
+                    }
+                    catch (WebException)
+                    {
+                        Thread.Sleep(500);
+                    }
+                }
+                return "the client never listened";
+            });
+
+            _standIns.PlayClient("Stratus.exe", "sso", new[] { "loginSaml", "wait:connected" }, (client, ui, clientOutput) =>
+            {
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.Contains("browse https://127.0.0.1:8443/saml/login", clientOutput);
+                Assert.Contains("Login received", postBack.Result);
+            });
         }
 
         [Fact]

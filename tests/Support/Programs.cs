@@ -25,6 +25,7 @@ namespace Tests.Support
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["BROWSER"] = Path.Combine(Root, "stubs", "bin", "browser");
             if (home != null)
             {
                 start.EnvironmentVariables["HOME"] = home;
