@@ -24,16 +24,10 @@ namespace Tests.Jobs
         {
             var home = Programs.NewHome();
             var serviceOutput = new StringBuilder();
-            var service = Programs.Start("mono-service", $"--debug -l:{Path.Combine(home, "headless.lock")} -d:{Programs.Out} {Path.Combine(Programs.Out, "Stratus.exe")} headless",
-                serviceOutput, home);
+            var service = Programs.StartService("headless", home, serviceOutput);
             try
             {
-                var status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
-                for (var tries = 0; status.ExitCode != 0 && tries < 20; tries++)
-                {
-                    Thread.Sleep(500);
-                    status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
-                }
+                var status = Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
                 Assert.True(status.ExitCode == 0, status.Output + serviceOutput);
 
                 var set = Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))} -u ann -p ann-secret", home);

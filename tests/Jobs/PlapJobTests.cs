@@ -23,16 +23,10 @@ namespace Tests.Jobs
         public void LogonProviderLogsTheUserInThroughTheSsoServiceAndOut()
         {
             var home = Programs.NewHome();
-            var service = Programs.Start("mono-service", $"--debug -l:{Path.Combine(home, "plap.lock")} -d:{Programs.Out} {Path.Combine(Programs.Out, "Stratus.exe")} plap",
-                new StringBuilder(), home);
+            var service = Programs.StartService("plap", home, new StringBuilder());
             try
             {
-                var logon = Programs.Run("Ui.exe", "--logon check_config", home);
-                for (var tries = 0; logon.ExitCode != 0 && tries < 20; tries++)
-                {
-                    Thread.Sleep(500);
-                    logon = Programs.Run("Ui.exe", "--logon check_config", home);
-                }
+                var logon = Programs.RunUntilItSucceeds("Ui.exe", "--logon check_config", home);
                 Assert.Contains("check_config -> {\"success\":false}", logon.Output);
 
                 // The configurator reaches the SSO service when the registry says IsPlap.

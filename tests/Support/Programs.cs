@@ -55,6 +55,28 @@ namespace Tests.Support
             return Start("mono", $"\"{Path.Combine(Out, exe)}\" {arguments}", output, home);
         }
 
+        /// <summary>
+        /// Starts the client program as a service under mono-service, in the given mode.
+        /// </summary>
+        public static Process StartService(string mode, string home, StringBuilder output)
+        {
+            return Start("mono-service", $"--debug -l:{Path.Combine(home, mode + ".lock")} -d:{Out} {Path.Combine(Out, "Stratus.exe")} {mode}", output, home);
+        }
+
+        /// <summary>
+        /// Runs a program again (10 s at most) until it ends with 0, as a service takes a while to listen.
+        /// </summary>
+        public static (int ExitCode, string Output) RunUntilItSucceeds(string exe, string arguments, string home)
+        {
+            var result = Run(exe, arguments, home);
+            for (var tries = 0; result.ExitCode != 0 && tries < 20; tries++)
+            {
+                Thread.Sleep(500);
+                result = Run(exe, arguments, home);
+            }
+            return result;
+        }
+
         public static string NewHome()
         {
             var home = Path.Combine(Path.GetTempPath(), "stratus-home-" + Guid.NewGuid().ToString("N"));

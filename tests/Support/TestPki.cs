@@ -76,53 +76,54 @@ namespace Tests.Support
         /// </summary>
         public int StartHttpsServer(Func<string, string, string> answer)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var certificate = ServerCertificate;
-            new Thread(() =>
+            return StartTlsServer(tls =>
             {
-                using (var client = listener.AcceptTcpClient())
-                using (var tls = new SslStream(client.GetStream()))
+                var reader = new StreamReader(tls, System.Text.Encoding.UTF8);
+                string line;
+                while ((line = reader.ReadLine()) != null)
                 {
-                    try
+                    var head = line + "\n";
+                    var length = 0;
+                    while ((line = reader.ReadLine()) != "")
                     {
-                        tls.AuthenticateAsServer(certificate);
-                        var reader = new StreamReader(tls, System.Text.Encoding.UTF8);
-                        string line;
-                        while ((line = reader.ReadLine()) != null)
+                        head += line + "\n";
+                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
                         {
-                            var head = line + "\n";
-                            var length = 0;
-                            while ((line = reader.ReadLine()) != "")
-                            {
-                                head += line + "\n";
-                                if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
-                                {
-                                    length = int.Parse(line.Substring(15).Trim());
-                                }
-                            }
-                            var body = new char[length];
-                            for (var read = 0; read < length;)
-                            {
-                                read += reader.Read(body, read, length - read);
-                            }
-                            var response = System.Text.Encoding.UTF8.GetBytes(answer(head, new string(body)));
-                            tls.Write(response, 0, response.Length);
+                            length = int.Parse(line.Substring(15).Trim());
                         }
                     }
-                    catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException)
+                    var body = new char[length];
+                    for (var read = 0; read < length;)
                     {
+                        read += reader.Read(body, read, length - read);
                     }
+                    var response = System.Text.Encoding.UTF8.GetBytes(answer(head, new string(body)));
+                    tls.Write(response, 0, response.Length);
                 }
-                listener.Stop();
-            }) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
+            });
         }
 
         /// <summary>
         /// A TLS server on 127.0.0.1 that answers each connection by echoing what it reads.
         /// </summary>
         public int StartEchoServer()
+        {
+            return StartTlsServer(tls =>
+            {
+                var buffer = new byte[4096];
+                int count;
+                while ((count = tls.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    tls.Write(buffer, 0, count);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A TLS server on 127.0.0.1 with the server certificate, for one connection, which serve
+        /// handles once the handshake is done; the result is its port.
+        /// </summary>
+        private int StartTlsServer(Action<SslStream> serve)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -135,12 +136,7 @@ namespace Tests.Support
                     try
                     {
                         tls.AuthenticateAsServer(certificate);
-                        var buffer = new byte[4096];
-                        int count;
-                        while ((count = tls.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            tls.Write(buffer, 0, count);
-                        }
+                        serve(tls);
                     }
                     catch (Exception e) when (e is IOException || e is System.Security.Authentication.AuthenticationException)
                     {
