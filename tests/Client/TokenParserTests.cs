@@ -93,13 +93,13 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void ControllerUrlKeepsAddressAndReadsItsConfiguration()
+        public void ControllerUrlIsMadeHttpsAndReadsItsConfiguration()
         {
             var config = Base64Url(Encoding.UTF8.GetBytes("{\"caFingerprint\":\"ABCD\",\"identityProviderName\":\"local\",\"spa\":{\"name\":\"k1\",\"key\":\"s3cret\"}}"));
 
             var uri = UrlFormatter.ValidateControllerUrl($"controller.test:8443/?config={config}", out var contract);
 
-            Assert.Equal(new Uri("https://controller.test:8443/"), uri);
+            Assert.Equal(new Uri($"https://controller.test:8443/?config={config}"), uri);
             Assert.Equal("ABCD", contract.CaFingerprint);
             Assert.Equal("local", contract.IdentityProviderName);
             Assert.Equal("k1", contract.Spa.Name);

@@ -20,7 +20,7 @@ namespace Tests.Jobs
         }
 
         [Fact]
-        public void ConfiguratorSetsTheServiceWhichLogsInUnattendedAndResets()
+        public void ConfiguratorSetsTheServiceWhichLogsInUnattendedResetsAndStops()
         {
             var home = Programs.NewHome();
             var serviceOutput = new StringBuilder();
@@ -30,8 +30,18 @@ namespace Tests.Jobs
                 var status = Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
                 Assert.True(status.ExitCode == 0, status.Output + serviceOutput);
 
-                var set = Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))} -u ann -p ann-secret", home);
+                // The profile link alone: the service stays up and says why it cannot sign in.
+                var set = Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))}", home);
                 Assert.Equal(0, set.ExitCode);
+                for (var tries = 0; !status.Output.Contains("Wrong username or password.") && tries < 30; tries++)
+                {
+                    Thread.Sleep(1000);
+                    status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
+                }
+                Assert.Contains("Wrong username or password.", status.Output);
+                Assert.False(service.HasExited, serviceOutput.ToString());
+
+                set = Programs.Run("WindowsServiceConfigurator.exe", "set -u ann -p ann-secret", home);
                 Assert.Contains("Credentials for username 'ann' set", set.Output);
 
                 var config = Programs.Run("WindowsServiceConfigurator.exe", "get -c", home);
@@ -47,6 +57,14 @@ namespace Tests.Jobs
                 Programs.Run("WindowsServiceConfigurator.exe", "reset -c", home);
                 config = Programs.Run("WindowsServiceConfigurator.exe", "get -c", home);
                 Assert.Contains("Neither username nor password is configured", config.Output);
+
+                // Stopped as the service host stops it, the process ends and its pipe is gone.
+                using (var stop = Programs.Start("kill", File.ReadAllText(Path.Combine(home, "headless.lock")).Trim()))
+                {
+                    stop.WaitForExit();
+                }
+                Assert.True(service.WaitForExit(15000), "the stopped service ends");
+                Assert.Contains("The operation has timed out.", Programs.Run("WindowsServiceConfigurator.exe", "get -s", home).Output);
             }
             finally
             {

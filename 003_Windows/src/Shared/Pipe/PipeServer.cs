@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Pipes;
 using Shared.Base.Stream.Interfaces;
 using Shared.Debug;
-using Shared.Utility.Thread;
 
 namespace Windows.Shared.Pipe
 {
@@ -18,7 +17,7 @@ namespace Windows.Shared.Pipe
         private readonly string _debugName;
         private readonly string _allowedUser;
         private volatile bool _running;
-        private LongThreadHandle _acceptThread;
+        private System.Threading.Thread _acceptThread;
 
         public PipeServer(string pipeName, List<PipeAccessRule> accessRules, string debugName, string allowedUser)
         {
@@ -33,7 +32,9 @@ namespace Windows.Shared.Pipe
         public void Start()
         {
             _running = true;
-            _acceptThread = LongThread.Run(AcceptLoop, _debugName + " pipe listener");
+            // In the background: a listener does not keep a stopped service's process alive.
+            _acceptThread = new System.Threading.Thread(AcceptLoop) { Name = _debugName + " pipe listener", IsBackground = true };
+            _acceptThread.Start();
         }
 
         private void AcceptLoop()
@@ -109,7 +110,7 @@ namespace Windows.Shared.Pipe
             {
                 Log.Debug($"Pipe {_pipeName} listener not woken: {e.Message}");
             }
-            _acceptThread?.Wait();
+            _acceptThread?.Join();
         }
     }
 }

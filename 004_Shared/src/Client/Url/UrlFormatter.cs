@@ -57,11 +57,15 @@ namespace Shared.Client.Url
             }
         }
 
+        /// <summary>
+        /// The normalized link keeps its configuration part, so that the configurator can apply a
+        /// profile's URL again (ConfigureParser) and the profile is made anew from it.
+        /// </summary>
         public static Uri ValidateControllerUrl(string url, out UrlConfigContract urlConfigContract)
         {
             var uri = NormalizedControllerUrl(url, out var urlConfig);
             urlConfigContract = string.IsNullOrEmpty(urlConfig) ? new UrlConfigContract() : ParseUrlConfig(urlConfig);
-            return uri;
+            return string.IsNullOrEmpty(urlConfig) ? uri : new Uri($"{uri}?{ConfigParameter}={urlConfig}");
         }
     }
 }

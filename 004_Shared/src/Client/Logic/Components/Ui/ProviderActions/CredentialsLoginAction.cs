@@ -29,9 +29,9 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         {
             // Check for stored credentials
             var storedCredentials = configurationManager.GetCredentials();
-            // Stored credentials are always submitted with remember-me set. A null result from
-            // GetCredentials throws here.
-            Submit(storedCredentials.Username, storedCredentials.Password, true);
+            // Stored credentials are always submitted with remember-me set. With none stored the
+            // empty submission fails as a sign-in without credentials does.
+            Submit(storedCredentials?.Username, storedCredentials?.Password, true);
         }
     }
 }
