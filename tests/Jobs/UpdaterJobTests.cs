@@ -51,6 +51,7 @@ namespace Tests.Jobs
 
                     Assert.False(client.TryUpdate(Path.Combine(pki.Folder, "missing installer.exe")));
                     Assert.False(client.TryUpdate(unsignedInstaller));
+                    Assert.False(client.TryUpdate(pki.Sign(unsignedInstaller, "Someone")));
                     Assert.True(client.TryUpdate(signedInstaller));
                 }
 

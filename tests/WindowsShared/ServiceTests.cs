@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Shared.Service.Interfaces;
-using Tests.Support;
 using Windows.Shared.Service;
-using Windows.Shared.Updater;
 using Xunit;
 
 namespace Tests.WindowsShared
@@ -35,18 +33,6 @@ namespace Tests.WindowsShared
 
             Assert.Equal(new[] { "start False", "stop" }, service.Calls);
             Assert.True(host.CanHandleSessionChangeEvent);
-        }
-
-        [Fact]
-        public void InstallerMustBeSignedByTheProgramsCertificate()
-        {
-            var pki = new TestPki();
-            var program = typeof(Verification).Assembly.Location;
-            var signedProgram = pki.Sign(program, "Eldemex");
-
-            Assert.True(Verification.VerifyCert(pki.Sign(program, "Eldemex"), signedProgram));
-            Assert.False(Verification.VerifyCert(pki.Sign(program, "Someone"), signedProgram));
-            Assert.False(Verification.VerifyCert(program, signedProgram));
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Shared.Proxy
 
         public void GatewayDisconnected(List<DisconnectedGateway> disconnectedSites)
         {
-            disconnectedSites.ForEach(gateway => Log.Info($"Gateway '{gateway}' reported disconnected."));
+            disconnectedSites.ForEach(gateway => Log.Info($"Gateway '{gateway.GatewayId}' of site '{gateway.SiteId}' reported disconnected."));
         }
 
         public void SendControlChannelMessage(VpnDriverControlChannelMessageContract contract)

@@ -3,8 +3,7 @@ using Windows.Shared.SettingsManagement;
 namespace Windows.Shared.Resources
 {
     /// <summary>
-    /// The registry values the installer writes and the programs read. The value names under
-    /// RegistryArpSoftware are the ones the install stand-in (stubs/install.sh) seeds.
+    /// The registry values the installer writes and the programs read.
     /// </summary>
     public static class RegistryQueries
     {

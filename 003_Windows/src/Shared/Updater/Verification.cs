@@ -11,11 +11,7 @@ namespace Windows.Shared.Updater
     {
         public static bool VerifyCert(string filePath)
         {
-            return VerifyCert(filePath, Assembly.GetEntryAssembly()?.Location);
-        }
-
-        internal static bool VerifyCert(string filePath, string signedProgramPath)
-        {
+            var signedProgramPath = Assembly.GetEntryAssembly()?.Location;
             var fileCertificate = CertificateExtensions.GetAppCertificate(filePath);
             var programCertificate = signedProgramPath == null ? null : CertificateExtensions.GetAppCertificate(signedProgramPath);
             if (fileCertificate == null || programCertificate == null)

@@ -128,18 +128,18 @@ namespace Windows.Updater.Service
         /// </summary>
         private static bool RestrictedPermissions(string filePath)
         {
-            // File ACLs exist on Windows only; elsewhere only the owner keeps access to the copy.
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                using (var chmod = System.Diagnostics.Process.Start("chmod", $"700 \"{filePath}\""))
-                {
-                    chmod.WaitForExit();
-                    return chmod.ExitCode == 0;
-                }
-            }
-
             try
             {
+                // File ACLs exist on Windows only; elsewhere only the owner keeps access to the copy.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                {
+                    using (var chmod = System.Diagnostics.Process.Start("chmod", $"700 \"{filePath}\""))
+                    {
+                        chmod.WaitForExit();
+                        return chmod.ExitCode == 0;
+                    }
+                }
+
                 var fileInfo = new FileInfo(filePath);
                 var security = fileInfo.GetAccessControl();
 

@@ -112,7 +112,7 @@ namespace Shared.Client.Tokens
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
 
-        private static byte[] Base64UrlDecode(string text)
+        internal static byte[] Base64UrlDecode(string text)
         {
             var base64 = text.Replace('-', '+').Replace('_', '/');
             return Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));

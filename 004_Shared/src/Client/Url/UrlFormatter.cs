@@ -3,6 +3,7 @@ using System.Text;
 using System.Web;
 using Shared.Client.Logic.Provider.Contracts;
 using Shared.Client.Resources;
+using Shared.Client.Tokens;
 using Shared.Utility.Json;
 
 namespace Shared.Client.Url
@@ -47,9 +48,7 @@ namespace Shared.Client.Url
         {
             try
             {
-                var base64 = urlConfig.Replace('-', '+').Replace('_', '/');
-                base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
-                return Serializer.ToObject<UrlConfigContract>(Encoding.UTF8.GetString(Convert.FromBase64String(base64))) ?? new UrlConfigContract();
+                return Serializer.ToObject<UrlConfigContract>(Encoding.UTF8.GetString(TokenParser.Base64UrlDecode(urlConfig))) ?? new UrlConfigContract();
             }
             catch (FormatException e)
             {

@@ -5,10 +5,7 @@ namespace Stratus.WindowsClient.SettingsManagement
     /// <summary>
     /// The user's client always runs; the VPN service's pause has no effect on it.
     /// </summary>
-    public class UserPlatformTools : IPlatformTools
+    public class UserPlatformTools : NullPlatformTools
     {
-        public bool ShouldIBeRunning => true;
-
-        public bool Pause { set { } }
     }
 }

@@ -17,7 +17,6 @@ namespace Stratus.WindowsClient.Plap.Factory
         private readonly IPlapSessionConsumer _plapSessionConsumer;
         private readonly PlapLoginHandler _plapLoginHandler;
         private readonly ConfigureParser _configureParser;
-        private PlapJsonRpcService _service;
 
         public PlapJsonRpcServiceFactory(
             ActionCenter actionCenter,
@@ -31,9 +30,9 @@ namespace Stratus.WindowsClient.Plap.Factory
 
         public IJsonRpcService CreateService()
         {
-            // Called once per connection; every connection gets the same service, so the state of
-            // a login (its domain, the LDAP check) outlives the connection that started it.
-            return _service ??= new PlapJsonRpcService(_plapLoginHandler, _configureParser, _plapSessionConsumer);
+            // Called once per connection; the shared handlers must tolerate use from several
+            // connections.
+            return new PlapJsonRpcService(_plapLoginHandler, _configureParser, _plapSessionConsumer);
         }
     }
 }

@@ -123,6 +123,12 @@ namespace Stratus.WindowsClient.Plap.RpcService
             Log.Info("Received request to logout");
             var returnContract = new GenericContract { Success = false };
 
+            if (_plapSessionConsumer.UserPlapSessionIsActive)
+            {
+                Log.Info("User is already logged in, skipping action");
+                return returnContract;
+            }
+
             _plapSessionConsumer.LoggedOutPlapUser();
             returnContract.Success = _plapLoginHandler.RequestLogout();
             return returnContract;

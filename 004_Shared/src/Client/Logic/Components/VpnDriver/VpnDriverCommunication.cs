@@ -24,7 +24,7 @@ namespace Shared.Client.Logic.Components.VpnDriver
         public VpnDriverRpcService Service { get; }
 
         public event Action<bool> OnPauseOrResumeReceived;
-        public event Action<VpnDriverCommunicationStatus> OnStatusChanged;
+        public event Interfaces.OnCommunicationStatusChangedDelegate OnStatusChanged;
 
         public bool Connected
         {

@@ -8,7 +8,6 @@ using Shared.Debug;
 namespace Shared.Client.Logic.Components.VpnDriver
 {
     public delegate void SiteStatusReceivedDelegate(Dictionary<string, SiteStatus> statuses, string ip4, string ip6);
-    public delegate void DriverErrorReceivedDelegate(VpnDriverError error, string message);
 
     /// <summary>
     /// What the VPN driver calls on the client (pipe evsatixdriver, JSON-RPC): site status,
@@ -19,7 +18,7 @@ namespace Shared.Client.Logic.Components.VpnDriver
         public event SiteStatusReceivedDelegate OnSiteStatus;
         public event Interfaces.OnControlChannelMessageReceivedDelegate OnControlChannelMessage;
         public event Interfaces.OnControlChannelErrorReceivedDelegate OnControlChannelError;
-        public event DriverErrorReceivedDelegate OnDriverError;
+        public event Interfaces.OnErrorDelegate OnDriverError;
         public event System.Action<bool> OnPause;
         public event System.Action OnOutOfSync;
 
