@@ -7,6 +7,7 @@
 //     method{json}          call it with these named parameters, e.g. setProvidedUrl{"url":"https://..."}
 //     wait:VIEW             wait (60 s at most) until the client shows that view, e.g. wait:login
 //     expect:TEXT           wait (60 s at most) until a model holds that text
+//     sleep:SECONDS         stay connected that long, e.g. while the client hands an update on
 //     action:TYPE:method    answer the shown user action of that type, e.g. action:messageOfTheDay:respondMotd
 //     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
 //     authenticator:method  play the user's authenticator app: call the method with the current
@@ -176,6 +177,12 @@ namespace Ui
                 var text = step.Substring(7);
                 service.WaitFor(model => model.ToString(Formatting.None).Contains(text));
                 Console.WriteLine("shown " + text);
+                return;
+            }
+
+            if (step.StartsWith("sleep:"))
+            {
+                Thread.Sleep(int.Parse(step.Substring(6)) * 1000);
                 return;
             }
 

@@ -7,8 +7,13 @@
 // entitlement token names that gateway, and fail with the gateway's error code otherwise. No
 // tunnel is made: no packet is carried.
 //
-//   mono VpnDriver.exe [--remedy "message"]
+//   mono VpnDriver.exe [--remedy "message"] [--commands]
 // With --remedy, each gateway asks the user to acknowledge the message after its first login.
+// With --commands, each line on its standard input raises a driver event at every connected client:
+//   pause on | pause off          on_pause (the always-on service stops and starts again)
+//   out-of-sync                   on_out_of_sync (the driver has lost the site configuration)
+//   error CODE MESSAGE            on_driver_error (CODE: a VpnDriverError name or number)
+//   channel-error SITE-ID         on_control_channel_error (the site's gateway channel broke)
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -180,6 +185,33 @@ namespace VpnDriver
         {
             Console.WriteLine($"client error {code}: {message}");
         }
+
+        /// <summary>
+        /// Raises the event that a line of the standard input names.
+        /// </summary>
+        public void Raise(string line)
+        {
+            var words = line.Trim().Split(new[] { ' ' }, 3);
+            switch (words[0])
+            {
+                case "pause":
+                    Client.NotificationWithObject("on_pause", new { pause = words.Length > 1 && words[1] == "on" });
+                    break;
+                case "out-of-sync":
+                    Client.NotificationWithObject("on_out_of_sync", null);
+                    break;
+                case "error" when words.Length > 1:
+                    Client.NotificationWithObject("on_driver_error", new { code = int.TryParse(words[1], out var number) ? (object)number : words[1], message = words.Length > 2 ? words[2] : "" });
+                    break;
+                case "channel-error" when words.Length > 1:
+                    Client.NotificationWithObject("on_control_channel_error", new { site_id = words[1] });
+                    break;
+                default:
+                    Console.WriteLine($"unknown command '{line}'");
+                    return;
+            }
+            Console.WriteLine("raised " + line.Trim());
+        }
     }
 
     public static class Program
@@ -188,6 +220,7 @@ namespace VpnDriver
         {
             var remedyAt = Array.IndexOf(args, "--remedy");
             var remedy = remedyAt >= 0 ? args[remedyAt + 1] : null;
+            var services = new ConcurrentDictionary<DriverService, bool>();
             var server = new PipeServerFactory("evsatixdriver", PipeServerFactory.AdminAccessRule, "VPN driver").Create(false);
             server.OnConnectionOpen += communication =>
             {
@@ -195,11 +228,24 @@ namespace VpnDriver
                 var service = new DriverService(remedy);
                 var worker = new JsonRpcWorker(service, new TextLineStreamToMessageCommunication(communication), "driver", true);
                 service.Client = worker;
-                worker.OnDisconnected += () => Console.WriteLine("client disconnected");
+                worker.OnDisconnected += () =>
+                {
+                    services.TryRemove(service, out _);
+                    Console.WriteLine("client disconnected");
+                };
+                services[service] = true;
                 worker.Start();
             };
             server.Start();
             Console.WriteLine("VPN driver stand-in listening on pipe evsatixdriver");
+            string line;
+            while (args.Contains("--commands") && (line = Console.ReadLine()) != null)
+            {
+                foreach (var service in services.Keys)
+                {
+                    service.Raise(line);
+                }
+            }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -137,28 +137,28 @@ namespace Tests.Jobs
         [Fact]
         public void GatewaySessionIsRebuiltWhenTheDriverDropsItsChannel()
         {
-            var home = Programs.NewHome();
-            var pipe = "tests" + Guid.NewGuid().ToString("N");
-            var clientOutput = new StringBuilder();
-            var uiOutput = new StringBuilder();
-            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            _standIns.WhileConnected(uiOutput =>
             {
-                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
-                // The UI stays connected (it waits for a text that never comes) while the driver restarts.
-                using (var ui = Programs.Mono("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
-                           Programs.Quote($"setProvidedUrl{{\"url\":\"{_standIns.ProfileLink("local")}\"}}"),
-                           "verifyUserApproval", "wait:login",
-                           Programs.Quote(StandIns.LoginCredentials("ann", "ann-secret")),
-                           "wait:connected", "expect:never-shown"), uiOutput, home))
-                {
-                    Assert.True(Programs.WaitFor(uiOutput, "shown connected", 60000), uiOutput.ToString() + clientOutput);
-                    _standIns.RestartDriver();
+                _standIns.RestartDriver();
+                Assert.True(Programs.WaitFor(_standIns.DriverOutput, "tokens accepted", 60000), _standIns.DriverOutput.ToString());
+            });
+        }
 
-                    Assert.True(Programs.WaitFor(_standIns.DriverOutput, "tokens accepted", 60000), _standIns.DriverOutput.ToString() + clientOutput);
-                    Programs.Stop(ui);
+        [Fact]
+        public void SiteConfigurationIsSentAgainWhenTheDriverIsOutOfSync()
+        {
+            _standIns.WhileConnected(uiOutput =>
+            {
+                Assert.True(Programs.WaitFor(_standIns.DriverOutput, "tokens accepted"), _standIns.DriverOutput.ToString());
+                int Sent() => Regex.Matches(_standIns.DriverOutput.ToString(), "site configuration:").Count;
+                var sent = Sent();
+                _standIns.Driver("out-of-sync");
+                for (var waited = 0; Sent() == sent && waited < 30000; waited += 200)
+                {
+                    Thread.Sleep(200);
                 }
-                Programs.Stop(client);
-            }
+                Assert.True(Sent() > sent, _standIns.DriverOutput.ToString());
+            });
         }
     }
 }

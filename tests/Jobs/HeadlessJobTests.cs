@@ -71,5 +71,41 @@ namespace Tests.Jobs
                 Programs.Stop(service);
             }
         }
+
+        [Fact]
+        public void AlwaysOnServicePausesAndResumesWithTheDriver()
+        {
+            var home = Programs.NewHome();
+            var serviceOutput = new StringBuilder();
+            Programs.Start(Path.Combine(Programs.Root, "stubs", "install.sh"), "AlwaysOn=1").WaitForExit();
+            var service = Programs.StartService("headless", home, serviceOutput);
+            try
+            {
+                string WaitForStatus(string text)
+                {
+                    var status = Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
+                    for (var tries = 0; !status.Output.Contains(text) && tries < 60; tries++)
+                    {
+                        Thread.Sleep(1000);
+                        status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
+                    }
+                    return status.Output;
+                }
+
+                Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
+                Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))} -u ann -p ann-secret", home);
+                Assert.Contains("Connected", WaitForStatus("Connected"));
+
+                _standIns.Driver("pause on");
+                Assert.Contains("Another connection is currently active", WaitForStatus("Another connection is currently active"));
+                _standIns.Driver("pause off");
+                Assert.Contains("Connected", WaitForStatus("Connected"));
+            }
+            finally
+            {
+                Programs.Stop(service);
+                Programs.Start(Path.Combine(Programs.Root, "stubs", "install.sh"), "").WaitForExit();
+            }
+        }
     }
 }

@@ -17,11 +17,12 @@ namespace Tests.Support
         public static readonly string Out = Path.Combine(Root, "out");
 
         /// <param name="home">A home folder of its own: the program's user settings and secrets start empty.</param>
-        public static Process Start(string program, string arguments, StringBuilder output = null, string home = null)
+        /// <param name="input">The standard input is kept for the test to write to.</param>
+        public static Process Start(string program, string arguments, StringBuilder output = null, string home = null, bool input = false)
         {
             var start = new ProcessStartInfo(program, arguments)
             {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Out
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = input, WorkingDirectory = Out
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
@@ -50,9 +51,9 @@ namespace Tests.Support
             return process;
         }
 
-        public static Process Mono(string exe, string arguments, StringBuilder output = null, string home = null)
+        public static Process Mono(string exe, string arguments, StringBuilder output = null, string home = null, bool input = false)
         {
-            return Start("mono", $"\"{Path.Combine(Out, exe)}\" {arguments}", output, home);
+            return Start("mono", $"\"{Path.Combine(Out, exe)}\" {arguments}", output, home, input);
         }
 
         /// <summary>
@@ -154,7 +155,7 @@ namespace Tests.Support
         public StandIns()
         {
             _controller = Programs.Start("dotnet", $"\"{Path.Combine(Programs.Out, "controller", "Controller.dll")}\"", ControllerOutput);
-            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\"", DriverOutput);
+            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\" --commands", DriverOutput, null, true);
             if (!Programs.WaitFor(ControllerOutput, "profile link (certificate)") || !Programs.WaitFor(DriverOutput, "listening"))
             {
                 throw new InvalidOperationException("The stand-ins did not start: " + ControllerOutput + DriverOutput);
@@ -171,7 +172,45 @@ namespace Tests.Support
             {
                 DriverOutput.Clear();
             }
-            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\"", DriverOutput);
+            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\" --commands", DriverOutput, null, true);
+        }
+
+        /// <summary>
+        /// Raises a VPN driver event (a command line of the driver stand-in).
+        /// </summary>
+        public void Driver(string command)
+        {
+            _driver.StandardInput.WriteLine(command);
+            _driver.StandardInput.Flush();
+        }
+
+        /// <summary>
+        /// Starts the client, logs ann in through the UI stand-in and runs the check while the
+        /// client is connected and its UI stays (it waits for a text that never comes).
+        /// </summary>
+        public void WhileConnected(Action<StringBuilder> check)
+        {
+            var home = Programs.NewHome();
+            var pipe = "tests" + Guid.NewGuid().ToString("N");
+            var clientOutput = new StringBuilder();
+            var uiOutput = new StringBuilder();
+            lock (DriverOutput)
+            {
+                DriverOutput.Clear();
+            }
+            using (var client = Programs.Mono("Stratus.exe", $"-u {pipe} -c", clientOutput, home))
+            {
+                Assert.True(Programs.WaitFor(clientOutput, "Process starting"), clientOutput.ToString());
+                using (var ui = Programs.Mono("Ui.exe", $"--pipe evsatix.ui.{pipe} " + string.Join(" ",
+                           Programs.Quote($"setProvidedUrl{{\"url\":\"{ProfileLink("local")}\"}}"), "verifyUserApproval", "wait:login",
+                           Programs.Quote(LoginCredentials("ann", "ann-secret")), "wait:connected", "expect:never-shown"), uiOutput, home))
+                {
+                    Assert.True(Programs.WaitFor(uiOutput, "shown connected", 60000), uiOutput.ToString() + clientOutput);
+                    check(uiOutput);
+                    Programs.Stop(ui);
+                }
+                Programs.Stop(client);
+            }
         }
 
         /// <summary>
