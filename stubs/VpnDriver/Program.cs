@@ -4,8 +4,9 @@
 // up through its first gateway when the configuration holds a client certificate (and as
 // disconnected, with the reason, when it does not), and answers each gateway's control channel
 // as a gateway would: "login" and "update-tokens" succeed when the claims token reads and the
-// entitlement token names that gateway, and fail with the gateway's error code otherwise. No
-// tunnel is made: no packet is carried.
+// entitlement token names that gateway, and fail with the gateway's error code otherwise. With
+// accepted tokens it tells the site's apps (on_app_update): the entitlements that carry an app
+// shortcut, with their remedies. No tunnel is made: no packet is carried.
 //
 //   mono VpnDriver.exe [--remedy "message"] [--commands]
 // With --remedy, each gateway asks the user to acknowledge the message after its first login.
@@ -107,6 +108,10 @@ namespace VpnDriver
                 reply = Error(message, InvalidMessage, $"Unknown method '{method}'.");
             }
             Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = reply });
+            if (reply["result"] != null)
+            {
+                SendApps(siteId, (string)message["params"]["entitlementToken"]);
+            }
 
             if (reply["result"] != null && _remedy != null && _remedySent.TryAdd(siteId, true))
             {
@@ -118,6 +123,33 @@ namespace VpnDriver
                 };
                 Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = remedy });
             }
+        }
+
+        /// <summary>
+        /// The site's apps, as a gateway tells them: one for each entitlement of the token that
+        /// carries an app shortcut, with the remedies that its entitlement lists.
+        /// </summary>
+        private void SendApps(string siteId, string entitlementToken)
+        {
+            var apps = new JObject();
+            foreach (var entitlement in TokenParser.ParsePayload<JObject>(entitlementToken)["entitlements"] ?? new JArray())
+            {
+                var shortcut = entitlement["appShortcut"];
+                if (shortcut == null || shortcut.Type == JTokenType.Null)
+                {
+                    continue;
+                }
+                apps[(string)entitlement["name"]] = new JObject
+                {
+                    ["displayName"] = shortcut["name"] ?? entitlement["displayName"] ?? entitlement["name"],
+                    ["status"] = "Available",
+                    ["appData"] = new JObject { ["url"] = shortcut["url"], ["colorCode"] = shortcut["colorCode"] },
+                    ["remedies"] = entitlement["remedies"] ?? new JArray()
+                };
+            }
+            Console.WriteLine($"site {siteId}: apps {string.Join(", ", apps.Properties().Select(app => app.Name))}");
+            var update = new JObject { ["jsonrpc"] = "2.0", ["method"] = "on_app_update", ["params"] = new JObject { ["apps"] = apps } };
+            Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = update });
         }
 
         private static JObject CheckTokens(JObject message, JObject tokens, string gateway)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -45,6 +46,21 @@ namespace Tests.Jobs
         }
 
         [Fact]
+        public void AppShortcutBecomesAvailableAndOpensItsLinkOnceItsRemedyIsAnswered()
+        {
+            _standIns.PlayClient("Stratus.exe", "local", new[]
+            {
+                StandIns.LoginCredentials("ann", "ann-secret"), "wait:connected", "expect:\"isAvailable\":true",
+                "appTriggered{\"id\":\"Wiki\"}", "action:displayMessage:respondMessage", "sleep:5"
+            }, (client, ui, clientOutput) =>
+            {
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.Contains("The wiki is read-only tonight.", ui.Output);
+                Assert.Contains("browse http://10.20.0.7/", clientOutput);
+            });
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedWithTheLoginMessage()
         {
             _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("ann", "wrong"), "expect:Wrong username or password." },
@@ -71,7 +87,14 @@ namespace Tests.Jobs
         {
             var home = Programs.NewHome();
             var pki = new TestPki();
-            pki.OpenSsl("req -newkey rsa:2048 -nodes -keyout ann.key -out ann.csr -subj /CN=ann");
+            // Mono pairs a stored certificate with its key only when each part of the key has its
+            // full length: a key with a shorter part is made again.
+            do
+            {
+                pki.OpenSsl("req -newkey rsa:2048 -nodes -keyout ann.key -out ann.csr -subj /CN=ann");
+            }
+            while (Regex.Matches(pki.OpenSsl("rsa -in ann.key -noout -text"), @"(privateExponent|exponent1|exponent2|coefficient):\s+([0-9a-f]{2}(?::\s*[0-9a-f]{2})*)").Cast<Match>()
+                   .Any(part => part.Groups[2].Value.Count(character => character == ':') + 1 < (part.Groups[1].Value == "privateExponent" ? 256 : 128)));
             pki.OpenSsl($"x509 -req -in ann.csr -CA {StandIns.ControllerState}/ca.pem -CAkey {StandIns.ControllerState}/ca.key -set_serial {DateTime.Now.Ticks} -out ann.pem -days 5");
             pki.OpenSsl("pkcs12 -export -inkey ann.key -in ann.pem -out ann.pfx -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
             foreach (var import in new[] { "-add", "-importKey" })

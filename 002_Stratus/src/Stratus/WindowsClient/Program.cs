@@ -134,8 +134,11 @@ namespace Stratus.WindowsClient {
 
             if (!string.IsNullOrEmpty(options.OpenProcess)) {
                 // Shell execute lets the value be a document or link opened by its associated
-                // handler.
-                Process.Start(new ProcessStartInfo { FileName = options.OpenProcess, UseShellExecute = true });
+                // handler. Mono's cannot open links: off Windows they go to the desktop's opener.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT && !File.Exists(options.OpenProcess))
+                    Shared.Utility.ProcessExecution.OpenUrl(options.OpenProcess);
+                else
+                    Process.Start(new ProcessStartInfo { FileName = options.OpenProcess, UseShellExecute = true });
 
                 return 0;
             }

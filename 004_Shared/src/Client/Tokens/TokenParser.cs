@@ -86,7 +86,7 @@ namespace Shared.Client.Tokens
             };
         }
 
-        private static T ParsePayload<T>(string jwt)
+        public static T ParsePayload<T>(string jwt)
         {
             var parts = jwt?.Split('.');
             if (parts == null || parts.Length < 2)

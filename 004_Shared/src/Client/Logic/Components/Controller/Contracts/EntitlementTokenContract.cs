@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -30,8 +31,11 @@ namespace Shared.Client.Logic.Components.Controller.Contracts
         public string EntitlementScripts { get; set; }
     }
 
+    /// <summary>
+    /// Sorted by name, as the entitlements of a site are shown.
+    /// </summary>
     [DataContract]
-    public class EntitlementContract
+    public class EntitlementContract : IComparable<EntitlementContract>
     {
         [DataMember(Name = "name")]
         public string Name { get; set; }
@@ -43,6 +47,11 @@ namespace Shared.Client.Logic.Components.Controller.Contracts
         public List<ActionContract> Actions { get; set; }
         [DataMember(Name = "appShortcut")]
         public AppShortcutContract AppShortcut { get; set; }
+
+        public int CompareTo(EntitlementContract other)
+        {
+            return string.Compare(Name, other?.Name, StringComparison.OrdinalIgnoreCase);
+        }
     }
 
     /// <summary>

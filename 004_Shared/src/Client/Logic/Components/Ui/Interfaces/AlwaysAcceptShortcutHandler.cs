@@ -1,15 +1,15 @@
 using System;
-using System.Diagnostics;
+using Shared.Utility;
 
 namespace Shared.Client.Logic.Components.Ui.Interfaces {
     /// <summary>
-    /// Reports success whenever the shell launch does not throw. A null process and the exit code
-    /// are ignored.
+    /// Reports success whenever the launch (ProcessExecution.OpenUrl: shell execute on Windows)
+    /// does not throw. A null process and the exit code are ignored.
     /// </summary>
     public class AlwaysAcceptShortcutHandler : IShortcutHandler {
         public bool HandleUrl(string url) {
             try {
-                Process.Start(new ProcessStartInfo {FileName = url, UseShellExecute = true});
+                ProcessExecution.OpenUrl(url);
                 return true;
             }
             catch (Exception) {
