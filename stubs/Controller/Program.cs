@@ -87,6 +87,7 @@ namespace Controller
     public static class Program
     {
         private static Config _config;
+        private static string _configPath;
         private static X509Certificate2 _ca;
         private static RSA _caKey;
         private static readonly ConcurrentDictionary<string, string> OtpSecrets = new();
@@ -94,8 +95,8 @@ namespace Controller
 
         public static void Main(string[] args)
         {
-            var configPath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "controller.json");
-            _config = JsonSerializer.Deserialize<Config>(File.ReadAllText(configPath), Json);
+            _configPath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "controller.json");
+            _config = JsonSerializer.Deserialize<Config>(File.ReadAllText(_configPath), Json);
             Directory.CreateDirectory(_config.StateFolder);
             LoadOrCreateCa();
 
@@ -133,8 +134,8 @@ namespace Controller
             app.MapPost("/authentication/on-boarding/otp/", (JsonObject login) => OnBoard(login));
             app.MapGet("/authentication/refresh-token", (HttpRequest request) => ClaimsResponse(Bearer(request).User));
             app.MapPost("/authentication/otp/initialize/", (HttpRequest request) => InitializeOtp(Bearer(request).User));
-            app.MapPost("/authentication/otp/", (HttpRequest request, JsonObject otp) => ValidateOtp(Bearer(request).User, (string)otp["otp"]));
-            app.MapPost("/authentication/enter-password", (HttpRequest request, JsonObject body) => EnterPassword(Bearer(request).User, (string)body["password"]));
+            app.MapPost("/authentication/otp/", (HttpRequest request, JsonObject otp) => ValidateOtp(Bearer(request).User, (string)otp["otp"], (string)otp["claimSuffix"]));
+            app.MapPost("/authentication/enter-password", (HttpRequest request, JsonObject body) => EnterPassword(Bearer(request).User, (string)body["password"], (string)body["claimSuffix"]));
             app.MapGet("/authorization/", (HttpRequest request) => Authorize(Bearer(request)));
             app.MapPost("/certificate-authority/csr/client/", (HttpRequest request, JsonObject body) =>
                 new { certificate = IssueClientCertificate(Bearer(request).User, (string)body["publicKey"]) });
@@ -308,7 +309,8 @@ namespace Controller
 
         private static User CheckPassword(string username, string password)
         {
-            return _config.Users.FirstOrDefault(u => u.Username == username && u.Password == password)
+            // The users are read at each check, so that a password changed in the config applies at once.
+            return JsonSerializer.Deserialize<Config>(File.ReadAllText(_configPath), Json).Users.FirstOrDefault(u => u.Username == username && u.Password == password)
                    ?? throw new HttpError(401, new { message = "Wrong username or password." });
         }
 
@@ -335,18 +337,24 @@ namespace Controller
             return new { type = "Secret", secret = OtpSecret(username), otpAuthUrl = $"otpauth://totp/{username}?secret={OtpSecret(username)}" };
         }
 
-        private static object ValidateOtp(string username, string otp)
+        /// <summary>
+        /// A gateway's one-time code remedy: the new claims carry "otp" under the claim suffix.
+        /// </summary>
+        private static object ValidateOtp(string username, string otp, string claimSuffix)
         {
             if (!Totp.Verify(OtpSecret(username), otp))
             {
                 throw new HttpError(401, new { message = "Wrong one-time code." });
             }
-            return ClaimsResponse(username);
+            return ClaimsResponse(username, "otp", claimSuffix);
         }
 
-        private static object EnterPassword(string username, string password)
+        /// <summary>
+        /// A gateway's password remedy: the new claims carry "password" under the claim suffix.
+        /// </summary>
+        private static object EnterPassword(string username, string password, string claimSuffix)
         {
-            return ClaimsResponse(CheckPassword(username, password).Username);
+            return ClaimsResponse(CheckPassword(username, password).Username, "password", claimSuffix);
         }
 
         private static string OtpSecret(string username)
@@ -367,14 +375,20 @@ namespace Controller
             return Convert.ToHexString(HMACSHA256.HashData(_ca.GetPublicKey(), Encoding.UTF8.GetBytes("onboarded:" + username)));
         }
 
-        private static JsonObject ClaimsResponse(string username)
+        /// <param name="remedy">A remedy that was answered: a claim of its name holds the time under the claim suffix.</param>
+        private static JsonObject ClaimsResponse(string username, string remedy = null, string claimSuffix = null)
         {
+            var plainClaims = new JsonObject { ["user"] = new JsonObject { ["username"] = username } };
+            if (remedy != null)
+            {
+                plainClaims[remedy] = new JsonObject { [claimSuffix ?? ""] = DateTime.UtcNow.ToString("o") };
+            }
             var claims = new
             {
                 tokenId = Guid.NewGuid().ToString(),
                 distinguishedName = $"CN={username},OU=local",
                 expires = DateTime.UtcNow.AddHours(8).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
-                plainClaims = new { user = new { username } }
+                plainClaims
             };
             return new JsonObject
             {

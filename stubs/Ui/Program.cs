@@ -8,11 +8,13 @@
 //     wait:VIEW             wait (60 s at most) until the client shows that view, e.g. wait:login
 //     expect:TEXT           wait (60 s at most) until a model holds that text
 //     sleep:SECONDS         stay connected that long, e.g. while the client hands an update on
+//     try:STEP              a call whose JSON-RPC error is printed rather than ending the run
 //     action:TYPE:method    answer the shown user action of that type, e.g. action:messageOfTheDay:respondMotd
 //     action:TYPE:method{json}   ... with more parameters, e.g. action:otp:respondMfaCode{"pin":"123456"}
 //     authenticator:method  play the user's authenticator app: call the method with the current
 //                           one-time code (RFC 6238) of the secret the client shows, e.g.
-//                           authenticator:loginMfaCode
+//                           authenticator:loginMfaCode, authenticator:action:mfaCode:respondMfaCode;
+//                           authenticator=SECRET:method uses that base32 secret instead
 //   mono Ui.exe --updater   play the update window for the updater (pipe evsatix.updater.ui):
 //                           print "show", answer "error_with_input" with no retry, end on "exit".
 //   mono Ui.exe --logon STEP...   play the Windows logon credential provider against the SSO
@@ -150,7 +152,14 @@ namespace Ui
                     service.WaitFor(model => true);
                     foreach (var step in steps)
                     {
-                        Run(step, worker, service);
+                        try
+                        {
+                            Run(step.StartsWith("try:") ? step.Substring(4) : step, worker, service);
+                        }
+                        catch (Shared.Communication.Rpc.RpcException e) when (step.StartsWith("try:"))
+                        {
+                            Console.WriteLine($"{step.Substring(4)} -> error: {e.Message}");
+                        }
                     }
                 }
                 catch (Exception e) when (e is TimeoutException || e is IOException || e is Shared.Communication.Rpc.RpcException)
@@ -188,15 +197,18 @@ namespace Ui
 
             var call = step;
             var parameters = new JObject();
-            if (step.StartsWith("authenticator:"))
+            if (step.StartsWith("authenticator"))
             {
-                var model = service.WaitFor(m => !string.IsNullOrEmpty((string)m.SelectToken("$..otpSecret")));
-                parameters["pin"] = Totp((string)model.SelectToken("$..otpSecret"));
-                call = step.Substring(14);
+                // authenticator=SECRET:... plays an app that holds that secret already.
+                var known = step.StartsWith("authenticator=") ? step.Substring(14, step.IndexOf(':') - 14) : null;
+                string Shown(JObject m) => m.Descendants().OfType<JProperty>()
+                    .Where(property => property.Name == "otpSecret" || property.Name == "secret").Select(property => (string)property.Value).FirstOrDefault(secret => !string.IsNullOrEmpty(secret));
+                parameters["pin"] = Totp(known ?? Shown(service.WaitFor(m => Shown(m) != null)));
+                call = step.Substring(step.IndexOf(':') + 1);
             }
-            if (step.StartsWith("action:"))
+            if (call.StartsWith("action:"))
             {
-                var parts = step.Split(new[] { ':' }, 3);
+                var parts = call.Split(new[] { ':' }, 3);
                 var model = service.WaitFor(m => UserAction(m, parts[1]) != null);
                 parameters["id"] = UserAction(model, parts[1])["id"];
                 call = parts[2];

@@ -8,13 +8,24 @@
 // accepted tokens it tells the site's apps (on_app_update): the entitlements that carry an app
 // shortcut, with their remedies. No tunnel is made: no packet is carried.
 //
-//   mono VpnDriver.exe [--remedy "message"] [--commands]
-// With --remedy, each gateway asks the user to acknowledge the message after its first login.
+//   mono VpnDriver.exe [--remedy "message"] [--request 'METHOD{json}']... [--commands]
+// After its first login each gateway makes the requests given, in order: --remedy "message" is
+// on_display_message, and --request names any of the gateway's requests with its parameters, e.g.
+//   on_reason{"message":"Why?","claimSuffix":"audit"}
+//   on_otp_authentication{"message":"Code","claimSuffix":"wiki","providerId":"<guid>"}
+//   on_password_authentication{"message":"Password","claimSuffix":"wiki"}
+//   on_token_renewal_notification{"timeLeft":60}        (the id is the claims token's)
+//   on_token_revocation{"reason":"Revoked","timeLeft":0} (the id is the claims token's)
+//   on_session_removed{"reason":"Removed by the administrator"}
+// A remedy is answered when the tokens of an update-tokens carry it: the reason in the untrusted
+// claims under the claim suffix, "otp" or "password" in the claims under the claim suffix (the
+// controller stand-in adds them), a renewal, revocation or removed session by a new claims token.
 // With --commands, each line on its standard input raises a driver event at every connected client:
 //   pause on | pause off          on_pause (the always-on service stops and starts again)
 //   out-of-sync                   on_out_of_sync (the driver has lost the site configuration)
 //   error CODE MESSAGE            on_driver_error (CODE: a VpnDriverError name or number)
 //   channel-error SITE-ID         on_control_channel_error (the site's gateway channel broke)
+//   request METHOD{json}          each logged-in gateway makes that request (as --request)
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -38,15 +49,17 @@ namespace VpnDriver
         private const int ClaimsTokenInvalid = 3;
         private const int EntitlementTokenInvalid = 4;
 
-        private readonly string _remedy;
+        private readonly List<JObject> _requests;
         private readonly ConcurrentDictionary<string, string> _gatewayOfSite = new ConcurrentDictionary<string, string>();
-        private readonly ConcurrentDictionary<string, bool> _remedySent = new ConcurrentDictionary<string, bool>();
+        private readonly ConcurrentDictionary<string, List<JObject>> _pending = new ConcurrentDictionary<string, List<JObject>>();
+        private readonly ConcurrentDictionary<string, string> _claimsTokenIdOfSite = new ConcurrentDictionary<string, string>();
         private JObject _configuration;
         public JsonRpcWorker Client { get; set; }
 
-        public DriverService(string remedy)
+        /// <param name="requests">Each a JSON-RPC notification: method and params.</param>
+        public DriverService(List<JObject> requests)
         {
-            _remedy = remedy;
+            _requests = requests;
         }
 
         public bool synchronize_site_config(JObject siteConfig)
@@ -108,20 +121,82 @@ namespace VpnDriver
                 reply = Error(message, InvalidMessage, $"Unknown method '{method}'.");
             }
             Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = reply });
-            if (reply["result"] != null)
+            if (reply["result"] == null)
             {
-                SendApps(siteId, (string)message["params"]["entitlementToken"]);
+                return;
             }
-
-            if (reply["result"] != null && _remedy != null && _remedySent.TryAdd(siteId, true))
+            var tokens = (JObject)message["params"];
+            SendApps(siteId, (string)tokens["entitlementToken"]);
+            var claims = TokenParser.ParsePayload<JObject>((string)tokens["claimsToken"]);
+            _claimsTokenIdOfSite[siteId] = (string)claims["tokenId"];
+            if (_pending.TryAdd(siteId, new List<JObject>()))
             {
-                var remedy = new JObject
+                // A second after the login, as a gateway that has evaluated the session's policies.
+                System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => SendRequests(siteId, gateway, _requests));
+            }
+            else
+            {
+                CheckAnswers(siteId, gateway, claims, tokens["untrustedClaimsToken"]?.Type == JTokenType.String
+                    ? TokenParser.ParsePayload<JObject>((string)tokens["untrustedClaimsToken"]) : new JObject());
+            }
+        }
+
+        private void SendRequests(string siteId, string gateway, IEnumerable<JObject> requests)
+        {
+            var claimsTokenId = _claimsTokenIdOfSite[siteId];
+            foreach (var request in requests.Select(request => (JObject)request.DeepClone()))
+            {
+                var parameters = (JObject)request["params"];
+                var method = (string)request["method"];
+                if (method == "on_token_renewal_notification" || method == "on_token_revocation")
                 {
-                    ["jsonrpc"] = "2.0",
-                    ["method"] = "on_display_message",
-                    ["params"] = new JObject { ["message"] = _remedy, ["actionIdentifier"] = "remedy-" + siteId }
-                };
-                Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = remedy });
+                    parameters["id"] = parameters["id"] ?? claimsTokenId;
+                }
+                else if (method != "on_session_removed")
+                {
+                    parameters["actionIdentifier"] = parameters["actionIdentifier"] ?? $"remedy-{siteId}-{_pending[siteId].Count}";
+                }
+                Console.WriteLine($"gateway {gateway}: asks {method} {parameters.ToString(Newtonsoft.Json.Formatting.None)}");
+                Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = request });
+                request["tokenId"] = claimsTokenId;
+                _pending[siteId].Add(request);
+            }
+        }
+
+        /// <summary>
+        /// The requests that new tokens answer, as a gateway checks them.
+        /// </summary>
+        private void CheckAnswers(string siteId, string gateway, JObject claims, JObject untrustedClaims)
+        {
+            foreach (var request in _pending[siteId].ToList())
+            {
+                var parameters = (JObject)request["params"];
+                var suffix = (string)parameters["claimSuffix"] ?? "";
+                JToken answer;
+                switch ((string)request["method"])
+                {
+                    case "on_reason":
+                        answer = (untrustedClaims["reason"] as JObject)?[suffix];
+                        break;
+                    case "on_otp_authentication":
+                        answer = (claims["plainClaims"]?["otp"] as JObject)?[suffix];
+                        break;
+                    case "on_password_authentication":
+                        answer = (claims["plainClaims"]?["password"] as JObject)?[suffix];
+                        break;
+                    case "on_token_renewal_notification":
+                    case "on_token_revocation":
+                    case "on_session_removed":
+                        answer = (string)claims["tokenId"] == (string)request["tokenId"] ? null : "new claims token " + claims["tokenId"];
+                        break;
+                    default:
+                        continue;
+                }
+                if (answer != null)
+                {
+                    _pending[siteId].Remove(request);
+                    Console.WriteLine($"gateway {gateway}: {request["method"]} answered: {answer}");
+                }
             }
         }
 
@@ -238,6 +313,12 @@ namespace VpnDriver
                 case "channel-error" when words.Length > 1:
                     Client.NotificationWithObject("on_control_channel_error", new { site_id = words[1] });
                     break;
+                case "request" when words.Length > 1:
+                    foreach (var site in _pending.Keys)
+                    {
+                        SendRequests(site, _gatewayOfSite[site], new[] { Program.Request(line.Trim().Substring(8)) });
+                    }
+                    break;
                 default:
                     Console.WriteLine($"unknown command '{line}'");
                     return;
@@ -248,16 +329,40 @@ namespace VpnDriver
 
     public static class Program
     {
+        private static JObject Notification(string method, JObject parameters)
+        {
+            return new JObject { ["jsonrpc"] = "2.0", ["method"] = method, ["params"] = parameters };
+        }
+
+        /// <summary>
+        /// A gateway request written as METHOD or METHOD{json}.
+        /// </summary>
+        public static JObject Request(string text)
+        {
+            var brace = text.IndexOf('{');
+            return Notification(brace < 0 ? text : text.Substring(0, brace), brace < 0 ? new JObject() : JObject.Parse(text.Substring(brace)));
+        }
+
         public static int Main(string[] args)
         {
-            var remedyAt = Array.IndexOf(args, "--remedy");
-            var remedy = remedyAt >= 0 ? args[remedyAt + 1] : null;
+            var requests = new List<JObject>();
+            for (var at = 0; at < args.Length - 1; at++)
+            {
+                if (args[at] == "--remedy")
+                {
+                    requests.Add(Notification("on_display_message", new JObject { ["message"] = args[at + 1] }));
+                }
+                else if (args[at] == "--request")
+                {
+                    requests.Add(Request(args[at + 1]));
+                }
+            }
             var services = new ConcurrentDictionary<DriverService, bool>();
             var server = new PipeServerFactory("evsatixdriver", PipeServerFactory.AdminAccessRule, "VPN driver").Create(false);
             server.OnConnectionOpen += communication =>
             {
                 Console.WriteLine("client connected");
-                var service = new DriverService(remedy);
+                var service = new DriverService(requests);
                 var worker = new JsonRpcWorker(service, new TextLineStreamToMessageCommunication(communication), "driver", true);
                 service.Client = worker;
                 worker.OnDisconnected += () =>

@@ -165,14 +165,16 @@ namespace Tests.Support
         /// <summary>
         /// Stops the VPN driver and starts it again, as a restarting driver service would.
         /// </summary>
-        public void RestartDriver()
+        /// <param name="requests">What each gateway asks after its login (the stand-in's --request arguments).</param>
+        public void RestartDriver(string requests = "--remedy \"Maintenance tonight\"")
         {
             Programs.Stop(_driver);
             lock (DriverOutput)
             {
                 DriverOutput.Clear();
             }
-            _driver = Programs.Mono("VpnDriver.exe", "--remedy \"Maintenance tonight\" --commands", DriverOutput, null, true);
+            _driver = Programs.Mono("VpnDriver.exe", requests + " --commands", DriverOutput, null, true);
+            Assert.True(Programs.WaitFor(DriverOutput, "listening"), DriverOutput.ToString());
         }
 
         /// <summary>
