@@ -25,6 +25,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -57,6 +58,16 @@ namespace Controller
         public string Username { get; set; }
         public string Password { get; set; }
         public bool OnBoardingOtp { get; set; }
+        /// <summary>
+        /// A second factor asked at each login: "Known" (an authenticator set up already, with
+        /// OtpSecret), "Push" (approved at /push; SendPassword, Timeout) or "RadiusChallenge"
+        /// (ChallengeMessage, Timeout; answered with the code of OtpSecret).
+        /// </summary>
+        public string SecondFactor { get; set; }
+        public string OtpSecret { get; set; }
+        public bool SendPassword { get; set; }
+        public int Timeout { get; set; }
+        public string ChallengeMessage { get; set; }
     }
 
     public class SiteConfig
@@ -91,6 +102,8 @@ namespace Controller
         private static X509Certificate2 _ca;
         private static RSA _caKey;
         private static readonly ConcurrentDictionary<string, string> OtpSecrets = new();
+        private static readonly ConcurrentDictionary<string, string> RadiusStates = new();
+        private static readonly ConcurrentDictionary<string, TaskCompletionSource<bool>> Pushes = new();
         private static readonly JsonSerializerOptions Json = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, PropertyNameCaseInsensitive = true };
 
         public static void Main(string[] args)
@@ -134,7 +147,7 @@ namespace Controller
             app.MapPost("/authentication/on-boarding/otp/", (JsonObject login) => OnBoard(login));
             app.MapGet("/authentication/refresh-token", (HttpRequest request) => ClaimsResponse(Bearer(request).User));
             app.MapPost("/authentication/otp/initialize/", (HttpRequest request) => InitializeOtp(Bearer(request).User));
-            app.MapPost("/authentication/otp/", (HttpRequest request, JsonObject otp) => ValidateOtp(Bearer(request).User, (string)otp["otp"], (string)otp["claimSuffix"]));
+            app.MapPost("/authentication/otp/", (HttpRequest request, JsonObject otp) => ValidateOtp(Bearer(request).User, (string)otp["otp"], (string)otp["claimSuffix"], (string)otp["state"]));
             app.MapPost("/authentication/enter-password", (HttpRequest request, JsonObject body) => EnterPassword(Bearer(request).User, (string)body["password"], (string)body["claimSuffix"]));
             app.MapGet("/authorization/", (HttpRequest request) => Authorize(Bearer(request)));
             app.MapPost("/certificate-authority/csr/client/", (HttpRequest request, JsonObject body) =>
@@ -144,6 +157,11 @@ namespace Controller
                 "<html><body><form method='post'>User <input name='username'> Password <input name='password' type='password'>" +
                 "<button>Sign in</button></form></body></html>", "text/html"));
             app.MapPost("/saml/login", (HttpRequest request) => SamlLogin(request.Form["username"], request.Form["password"]));
+            app.MapGet("/push", () => Results.Content("<html><body>" + string.Concat(Pushes.Keys.Select(user =>
+                $"<form method='post'>{user} <input type='hidden' name='username' value='{user}'><button name='answer' value='approve'>Approve</button>" +
+                "<button name='answer' value='deny'>Deny</button></form>")) + "</body></html>", "text/html"));
+            app.MapPost("/push", (HttpRequest request) => Pushes.TryRemove((string)request.Form["username"], out var push) && push.TrySetResult(request.Form["answer"] == "approve")
+                ? Results.Content("<html><body>Answered.</body></html>", "text/html") : Results.NotFound());
 
             foreach (var gateway in _config.Sites.SelectMany(site => site.Gateways))
             {
@@ -300,6 +318,10 @@ namespace Controller
                     break;
             }
             var user = _config.Users.First(u => u.Username == username);
+            if (user.SecondFactor != null)
+            {
+                throw new HttpError(412, new { message = "A second factor is required.", otpRequired = true, otpMessage = user.SecondFactor == "RadiusChallenge" ? "%RADIUS_MESSAGE%" : "Confirm the login with your second factor." });
+            }
             if (user.OnBoardingOtp && (string)login["onBoardingCookie"] != OnBoardingCookie(user.Username))
             {
                 throw new HttpError(412, new { message = "On-boarding required.", otpRequired = true, otpMessage = "Scan the secret into your authenticator and enter its code." });
@@ -316,17 +338,13 @@ namespace Controller
 
         private static object InitializeOnBoarding(JsonObject login)
         {
-            var user = CheckPassword((string)login["username"], (string)login["password"]);
-            return new { type = "Secret", secret = OtpSecret(user.Username), otpAuthUrl = $"otpauth://totp/{user.Username}?secret={OtpSecret(user.Username)}" };
+            return Seed(CheckPassword((string)login["username"], (string)login["password"]));
         }
 
         private static object OnBoard(JsonObject login)
         {
             var user = CheckPassword((string)login["username"], (string)login["password"]);
-            if (!Totp.Verify(OtpSecret(user.Username), (string)login["otp"]?["otp"]))
-            {
-                throw new HttpError(401, new { message = "Wrong one-time code." });
-            }
+            CheckSecondFactor(user, (string)login["otp"]?["otp"], (string)login["otp"]?["state"]);
             var response = ClaimsResponse(user.Username);
             response["onBoardingCookie"] = OnBoardingCookie(user.Username);
             return response;
@@ -334,18 +352,68 @@ namespace Controller
 
         private static object InitializeOtp(string username)
         {
-            return new { type = "Secret", secret = OtpSecret(username), otpAuthUrl = $"otpauth://totp/{username}?secret={OtpSecret(username)}" };
+            return Seed(_config.Users.First(u => u.Username == username));
+        }
+
+        /// <summary>
+        /// What the user's second factor needs: a new secret to scan, a push, a RADIUS challenge
+        /// (a new state for each), or nothing new for an authenticator set up already.
+        /// </summary>
+        private static object Seed(User user)
+        {
+            switch (user.SecondFactor)
+            {
+                case "Known":
+                    return new { type = "Known" };
+                case "Push":
+                    return new { type = "Push", sendPassword = user.SendPassword, timeout = user.Timeout };
+                case "RadiusChallenge":
+                    var state = Guid.NewGuid().ToString("N");
+                    RadiusStates[state] = user.Username;
+                    return new { type = "RadiusChallenge", responseMessage = user.ChallengeMessage, state, timeout = user.Timeout };
+                default:
+                    return new { type = "Secret", secret = OtpSecret(user), otpAuthUrl = $"otpauth://totp/{user.Username}?secret={OtpSecret(user)}" };
+            }
+        }
+
+        /// <summary>
+        /// A push waits for the user's answer at /push (or the time-out); a RADIUS answer needs the
+        /// state of a challenge made for the user and not answered yet; else the code of the secret.
+        /// </summary>
+        private static void CheckSecondFactor(User user, string otp, string state)
+        {
+            if (user.SecondFactor == "Push")
+            {
+                if (user.SendPassword && otp != user.Password)
+                {
+                    throw new HttpError(401, new { message = "Wrong username or password." });
+                }
+                var push = Pushes[user.Username] = new TaskCompletionSource<bool>();
+                Console.WriteLine($"push for {user.Username}: approve or deny at https://127.0.0.1:{_config.Port}/push");
+                var answered = push.Task.Wait(TimeSpan.FromSeconds(user.Timeout));
+                Pushes.TryRemove(new KeyValuePair<string, TaskCompletionSource<bool>>(user.Username, push));
+                if (!answered || !push.Task.Result)
+                {
+                    throw new HttpError(401, new { message = answered ? "The push was denied." : "The push was not answered in time." });
+                }
+                return;
+            }
+            if (user.SecondFactor == "RadiusChallenge" && !(state != null && RadiusStates.TryRemove(state, out var challenged) && challenged == user.Username))
+            {
+                throw new HttpError(401, new { message = "Unknown or answered RADIUS challenge." });
+            }
+            if (!Totp.Verify(OtpSecret(user), otp))
+            {
+                throw new HttpError(401, new { message = "Wrong one-time code." });
+            }
         }
 
         /// <summary>
         /// A gateway's one-time code remedy: the new claims carry "otp" under the claim suffix.
         /// </summary>
-        private static object ValidateOtp(string username, string otp, string claimSuffix)
+        private static object ValidateOtp(string username, string otp, string claimSuffix, string state)
         {
-            if (!Totp.Verify(OtpSecret(username), otp))
-            {
-                throw new HttpError(401, new { message = "Wrong one-time code." });
-            }
+            CheckSecondFactor(_config.Users.First(u => u.Username == username), otp, state);
             return ClaimsResponse(username, "otp", claimSuffix);
         }
 
@@ -357,9 +425,9 @@ namespace Controller
             return ClaimsResponse(CheckPassword(username, password).Username, "password", claimSuffix);
         }
 
-        private static string OtpSecret(string username)
+        private static string OtpSecret(User user)
         {
-            return OtpSecrets.GetOrAdd(username, name =>
+            return user.OtpSecret ?? OtpSecrets.GetOrAdd(user.Username, name =>
             {
                 var file = Path.Combine(_config.StateFolder, $"otp-{name}.secret");
                 if (!File.Exists(file))

@@ -83,6 +83,58 @@ namespace Tests.Jobs
         }
 
         [Fact]
+        public void UserWithAnAuthenticatorSetUpLogsInWithItsCodeAndNoSecretShown()
+        {
+            _standIns.PlayClient("Stratus.exe", "local", new[]
+            {
+                StandIns.LoginCredentials("kim", "kim-secret"), "expect:Confirm the login with your second factor.",
+                "authenticator=JBSWY3DPEHPK3PXP:loginMfaCode", "wait:connected"
+            }, (client, ui, clientOutput) =>
+            {
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.DoesNotContain("otpauth://", ui.Output);
+            });
+        }
+
+        [Fact]
+        public void RadiusChallengeAnsweredWrongIsMadeAgainAndTheNextAnswerLogsIn()
+        {
+            _standIns.PlayClient("Stratus.exe", "local", new[]
+            {
+                StandIns.LoginCredentials("rob", "rob-secret"), "expect:Enter the code of your token.", "try:loginMfaCode{\"pin\":\"000000\"}",
+                "expect:Please enter the next code.", "authenticator=KRSXG5CTMVRXEZLU:loginMfaCode", "wait:connected"
+            }, (client, ui, clientOutput) => Assert.True(ui.ExitCode == 0, ui.Output + clientOutput));
+        }
+
+        [Fact]
+        public void PushLoginWaitsForTheUserToApproveIt()
+        {
+            // The user's phone: approves the push once the controller waits for it (404 before).
+            var approve = Task.Run(() =>
+            {
+                for (var attempt = 0; attempt < 120; attempt++)
+                {
+                    try
+                    {
+                        PostToController("/push", "username=pia&answer=approve");
+                        return true;
+                    }
+                    catch (WebException)
+                    {
+                        Thread.Sleep(500);
+                    }
+                }
+                return false;
+            });
+
+            _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("pia", "pia-secret"), "wait:connected" }, (client, ui, clientOutput) =>
+            {
+                Assert.True(ui.ExitCode == 0, ui.Output + clientOutput);
+                Assert.True(approve.Result);
+            });
+        }
+
+        [Fact]
         public void CertificateLoginSignsWithTheUsersCertificateIssuedByTheControllersCa()
         {
             var home = Programs.NewHome();
@@ -115,20 +167,7 @@ namespace Tests.Jobs
         {
             // The user signs in at the identity provider's page; the form it returns posts the
             // answer to the client's return server once the client listens.
-            var signIn = (HttpWebRequest)WebRequest.Create($"https://{new Uri(_standIns.ProfileLink("sso")).Authority}/saml/login");
-            signIn.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
-            signIn.Method = "POST";
-            signIn.ContentType = "application/x-www-form-urlencoded";
-            var form = Encoding.ASCII.GetBytes("username=ann&password=ann-secret");
-            using (var body = signIn.GetRequestStream())
-            {
-                body.Write(form, 0, form.Length);
-            }
-            string page;
-            using (var reader = new StreamReader(signIn.GetResponse().GetResponseStream()))
-            {
-                page = reader.ReadToEnd();
-            }
+            var page = PostToController("/saml/login", "username=ann&password=ann-secret");
             var samlResponse = Regex.Match(page, "name='SAMLResponse' value='([^']*)'").Groups[1].Value;
             var postBack = Task.Run(() =>
             {
@@ -155,6 +194,26 @@ namespace Tests.Jobs
                 Assert.Contains("browse https://127.0.0.1:8443/saml/login", clientOutput);
                 Assert.Contains("Login received", postBack.Result);
             });
+        }
+
+        /// <summary>
+        /// A form posted to the controller stand-in's pages, as a browser does; the page it answers.
+        /// </summary>
+        private string PostToController(string path, string form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create($"https://{new Uri(_standIns.ProfileLink("local")).Authority}{path}");
+            request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            var body = Encoding.ASCII.GetBytes(form);
+            using (var stream = request.GetRequestStream())
+            {
+                stream.Write(body, 0, body.Length);
+            }
+            using (var reader = new StreamReader(request.GetResponse().GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         [Fact]
