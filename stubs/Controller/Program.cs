@@ -43,6 +43,15 @@ namespace Controller
         public string MessageOfTheDay { get; set; }
         public string ClientUpdateUrl { get; set; }
         public int InactivityTimeoutMinutes { get; set; }
+        /// <summary>
+        /// What the client reports of its device after each login: command, claimName, parameters
+        /// (a "runScript" claim runs the device script its "name" parameter names).
+        /// </summary>
+        public JsonArray OnDemandClaims { get; set; } = new();
+        /// <summary>
+        /// Device scripts: name and filename, the file beside the config.
+        /// </summary>
+        public List<DeviceScript> DeviceScripts { get; set; } = new();
     }
 
     public class IdentityProvider
@@ -51,6 +60,12 @@ namespace Controller
         public string DisplayName { get; set; }
         public string Type { get; set; }
         public bool Default { get; set; }
+    }
+
+    public class DeviceScript
+    {
+        public string Name { get; set; }
+        public string Filename { get; set; }
     }
 
     public class User
@@ -152,7 +167,11 @@ namespace Controller
             app.MapGet("/authorization/", (HttpRequest request) => Authorize(Bearer(request)));
             app.MapPost("/certificate-authority/csr/client/", (HttpRequest request, JsonObject body) =>
                 new { certificate = IssueClientCertificate(Bearer(request).User, (string)body["publicKey"]) });
-            app.MapGet("/device-scripts/download", (HttpRequest request) => new { files = Array.Empty<object>() });
+            app.MapGet("/device-scripts/download", (HttpRequest request) => new
+            {
+                data = _config.DeviceScripts.Where(script => request.Query["name"].Contains(script.Name) && Bearer(request) != null)
+                    .Select(script => new { name = script.Name, filename = script.Filename, file = ScriptFile(script) })
+            });
             app.MapGet("/saml/login", () => Results.Content(
                 "<html><body><form method='post'>User <input name='username'> Password <input name='password' type='password'>" +
                 "<button>Sign in</button></form></body></html>", "text/html"));
@@ -425,6 +444,11 @@ namespace Controller
             return ClaimsResponse(CheckPassword(username, password).Username, "password", claimSuffix);
         }
 
+        private static byte[] ScriptFile(DeviceScript script)
+        {
+            return File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(_configPath), script.Filename));
+        }
+
         private static string OtpSecret(User user)
         {
             return user.OtpSecret ?? OtpSecrets.GetOrAdd(user.Username, name =>
@@ -461,8 +485,14 @@ namespace Controller
             return new JsonObject
             {
                 ["claimsToken"] = Jwt(claims, false),
-                ["onDemandClaims"] = new JsonArray(),
-                ["customScriptChecksums"] = new JsonArray(),
+                ["onDemandClaims"] = _config.OnDemandClaims.DeepClone(),
+                ["customScriptChecksums"] = new JsonArray(_config.DeviceScripts.Select(script => (JsonNode)new JsonObject
+                {
+                    ["name"] = script.Name,
+                    ["filename"] = script.Filename,
+                    ["checksum"] = Convert.ToHexString(MD5.HashData(ScriptFile(script))),
+                    ["checksumSha256"] = Convert.ToHexString(SHA256.HashData(ScriptFile(script)))
+                }).ToArray()),
                 ["dnsServers"] = new JsonArray(),
                 ["dnsSearchDomains"] = new JsonArray(),
                 ["fipsEnabled"] = false,

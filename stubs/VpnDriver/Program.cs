@@ -6,7 +6,8 @@
 // as a gateway would: "login" and "update-tokens" succeed when the claims token reads and the
 // entitlement token names that gateway, and fail with the gateway's error code otherwise. With
 // accepted tokens it tells the site's apps (on_app_update): the entitlements that carry an app
-// shortcut, with their remedies. No tunnel is made: no packet is carried.
+// shortcut, with their remedies, and prints the device claims of the untrusted claims token. No
+// tunnel is made: no packet is carried.
 //
 //   mono VpnDriver.exe [--remedy "message"] [--request 'METHOD{json}']... [--commands]
 // After its first login each gateway makes the requests given, in order: --remedy "message" is
@@ -128,16 +129,21 @@ namespace VpnDriver
             var tokens = (JObject)message["params"];
             SendApps(siteId, (string)tokens["entitlementToken"]);
             var claims = TokenParser.ParsePayload<JObject>((string)tokens["claimsToken"]);
+            var untrustedClaims = tokens["untrustedClaimsToken"]?.Type == JTokenType.String
+                ? TokenParser.ParsePayload<JObject>((string)tokens["untrustedClaimsToken"]) : new JObject();
+            foreach (var claim in untrustedClaims.Properties())
+            {
+                Console.WriteLine($"gateway {gateway}: claim {claim.Name} = {claim.Value.ToString(Newtonsoft.Json.Formatting.None)}");
+            }
             _claimsTokenIdOfSite[siteId] = (string)claims["tokenId"];
             if (_pending.TryAdd(siteId, new List<JObject>()))
             {
-                // A second after the login, as a gateway that has evaluated the session's policies.
+                // A while after the login, as a gateway that has evaluated the session's policies.
                 System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => SendRequests(siteId, gateway, _requests));
             }
             else
             {
-                CheckAnswers(siteId, gateway, claims, tokens["untrustedClaimsToken"]?.Type == JTokenType.String
-                    ? TokenParser.ParsePayload<JObject>((string)tokens["untrustedClaimsToken"]) : new JObject());
+                CheckAnswers(siteId, gateway, claims, untrustedClaims);
             }
         }
 

@@ -61,6 +61,19 @@ namespace Tests.Jobs
         }
 
         [Fact]
+        public void GatewayGetsTheDeviceClaimsTheControllerAskedForComputedHere()
+        {
+            _standIns.RestartDriver();
+            _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("ann", "ann-secret"), "wait:connected", "sleep:3" },
+                (client, ui, clientOutput) => Assert.True(ui.ExitCode == 0, ui.Output + clientOutput));
+            var claims = _standIns.DriverOutput.ToString();
+            Assert.Contains("claim fileExists-hosts = " + File.Exists("/etc/hosts").ToString().ToLower(), claims);
+            Assert.Contains("claim processRunning-dotnet = true", claims);
+            Assert.Contains($"claim regQuery-deviceId = \"{Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Eldemex\EvsaTix", "deviceId", null)}\"", claims);
+            Assert.Contains($"claim script-hostname = \"{System.Net.Dns.GetHostName()}\"", claims);
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedWithTheLoginMessage()
         {
             _standIns.PlayClient("Stratus.exe", "local", new[] { StandIns.LoginCredentials("ann", "wrong"), "expect:Wrong username or password." },
