@@ -32,6 +32,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Base.Stream;
 using Shared.Client.Logic.Components.Controller.Contracts;
@@ -133,13 +135,13 @@ namespace VpnDriver
                 ? TokenParser.ParsePayload<JObject>((string)tokens["untrustedClaimsToken"]) : new JObject();
             foreach (var claim in untrustedClaims.Properties())
             {
-                Console.WriteLine($"gateway {gateway}: claim {claim.Name} = {claim.Value.ToString(Newtonsoft.Json.Formatting.None)}");
+                Console.WriteLine($"gateway {gateway}: claim {claim.Name} = {claim.Value.ToString(Formatting.None)}");
             }
             _claimsTokenIdOfSite[siteId] = (string)claims["tokenId"];
             if (_pending.TryAdd(siteId, new List<JObject>()))
             {
                 // A while after the login, as a gateway that has evaluated the session's policies.
-                System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => SendRequests(siteId, gateway, _requests));
+                Task.Delay(3000).ContinueWith(_ => SendRequests(siteId, gateway, _requests));
             }
             else
             {
@@ -162,7 +164,7 @@ namespace VpnDriver
                 {
                     parameters["actionIdentifier"] = parameters["actionIdentifier"] ?? $"remedy-{siteId}-{_pending[siteId].Count}";
                 }
-                Console.WriteLine($"gateway {gateway}: asks {method} {parameters.ToString(Newtonsoft.Json.Formatting.None)}");
+                Console.WriteLine($"gateway {gateway}: asks {method} {parameters.ToString(Formatting.None)}");
                 Client.NotificationWithObject("on_control_channel_message", new { site_id = siteId, message = request });
                 request["tokenId"] = claimsTokenId;
                 _pending[siteId].Add(request);

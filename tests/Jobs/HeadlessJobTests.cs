@@ -19,6 +19,20 @@ namespace Tests.Jobs
             _standIns = standIns;
         }
 
+        /// <summary>
+        /// The service's status (get -s) once it holds the text, or after a minute.
+        /// </summary>
+        private static string WaitForStatus(string home, string text)
+        {
+            var status = Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
+            for (var tries = 0; !status.Output.Contains(text) && tries < 60; tries++)
+            {
+                Thread.Sleep(1000);
+                status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
+            }
+            return status.Output;
+        }
+
         [Fact]
         public void ConfiguratorSetsTheServiceWhichLogsInUnattendedResetsAndStops()
         {
@@ -33,12 +47,7 @@ namespace Tests.Jobs
                 // The profile link alone: the service stays up and says why it cannot sign in.
                 var set = Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))}", home);
                 Assert.Equal(0, set.ExitCode);
-                for (var tries = 0; !status.Output.Contains("Wrong username or password.") && tries < 30; tries++)
-                {
-                    Thread.Sleep(1000);
-                    status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
-                }
-                Assert.Contains("Wrong username or password.", status.Output);
+                Assert.Contains("Wrong username or password.", WaitForStatus(home, "Wrong username or password."));
                 Assert.False(service.HasExited, serviceOutput.ToString());
 
                 set = Programs.Run("WindowsServiceConfigurator.exe", "set -u ann -p ann-secret", home);
@@ -47,12 +56,7 @@ namespace Tests.Jobs
                 var config = Programs.Run("WindowsServiceConfigurator.exe", "get -c", home);
                 Assert.Contains("Username is set to 'ann' and password exists", config.Output);
 
-                for (var tries = 0; !status.Output.Contains("Connected") && tries < 60; tries++)
-                {
-                    Thread.Sleep(1000);
-                    status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
-                }
-                Assert.Contains("Connected", status.Output);
+                Assert.Contains("Connected", WaitForStatus(home, "Connected"));
 
                 Programs.Run("WindowsServiceConfigurator.exe", "reset -c", home);
                 config = Programs.Run("WindowsServiceConfigurator.exe", "get -c", home);
@@ -81,25 +85,14 @@ namespace Tests.Jobs
             var service = Programs.StartService("headless", home, serviceOutput);
             try
             {
-                string WaitForStatus(string text)
-                {
-                    var status = Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
-                    for (var tries = 0; !status.Output.Contains(text) && tries < 60; tries++)
-                    {
-                        Thread.Sleep(1000);
-                        status = Programs.Run("WindowsServiceConfigurator.exe", "get -s", home);
-                    }
-                    return status.Output;
-                }
-
                 Programs.RunUntilItSucceeds("WindowsServiceConfigurator.exe", "get -s", home);
                 Programs.Run("WindowsServiceConfigurator.exe", $"set -o {Programs.Quote(_standIns.ProfileLink("local"))} -u ann -p ann-secret", home);
-                Assert.Contains("Connected", WaitForStatus("Connected"));
+                Assert.Contains("Connected", WaitForStatus(home, "Connected"));
 
                 _standIns.Driver("pause on");
-                Assert.Contains("Another connection is currently active", WaitForStatus("Another connection is currently active"));
+                Assert.Contains("Another connection is currently active", WaitForStatus(home, "Another connection is currently active"));
                 _standIns.Driver("pause off");
-                Assert.Contains("Connected", WaitForStatus("Connected"));
+                Assert.Contains("Connected", WaitForStatus(home, "Connected"));
             }
             finally
             {
