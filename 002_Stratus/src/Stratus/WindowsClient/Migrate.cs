@@ -253,6 +253,7 @@ namespace Stratus.WindowsClient {
         private static void MigrateKeychainTarget(string oldName, string newName) {
             Log.Debug("Migrate keychain");
             // The trailing "*" matches every target that starts with the old prefix.
+            try {
             using (CredentialSet oldCreds = new CredentialSet(oldName + "*")) {
                 oldCreds.Load();
 
@@ -268,6 +269,9 @@ namespace Stratus.WindowsClient {
 
                     credential.Delete();
                 });
+            }
+            } catch (Exception e) {
+                Log.Warn("Failed to migrate keychain. '" + e.Message + "'");
             }
         }
 
