@@ -91,6 +91,8 @@ namespace Stratus.WindowsClient.Plap.Configuration
         {
             Log.Debug("ImpersonateStreamOpen");
             // Not under the lock; the latest opened pipe wins.
+            if (_pipeCommunication != null)
+                _pipeCommunication.OnDisconnected -= PipeCommunicationOnDisconnected;
             _pipeCommunication = pipeCommunication;
             _pipeCommunication.OnDisconnected += PipeCommunicationOnDisconnected;
 
