@@ -86,7 +86,8 @@ namespace Stratus.WindowsClient.Plap.Login
 
             try
             {
-                await Task.Factory.StartNew(StartClient, _clientCancellationToken.Token);
+                if (!await Task.Factory.StartNew(StartClient, _clientCancellationToken.Token))
+                    return false;
             }
             catch (Exception e)
             {
