@@ -34,9 +34,9 @@ namespace Stratus.WindowsClient.Proxy
                 if (connArray != null && connArray.Length > 8)
                 {
                     if (config.IsAutoConfigUrlEnabled)
-                        connArray[8] = 5;
+                        connArray[8] = (byte)(connArray[8] | 5);
                     else
-                        connArray[8] = 1;
+                        connArray[8] = (byte)((connArray[8] | 1) & ~4);
 
                     Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Internet Settings\Connections", "DefaultConnectionSettings", connArray);
                 }
@@ -44,7 +44,7 @@ namespace Stratus.WindowsClient.Proxy
                 // use proxy 
                 if (config.HttpProxy.IsEnabled)
                 {
-                    Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable", config.HttpProxy.IsEnabled);
+                    Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyEnable", 1, RegistryValueKind.DWord);
                     Registry.SetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Internet Settings", "ProxyServer", proxyServer);
                 }
 
