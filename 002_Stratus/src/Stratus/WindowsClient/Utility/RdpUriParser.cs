@@ -50,9 +50,9 @@ namespace Stratus.WindowsClient.Utility
                         // A flag is emitted when the value differs from MinValue. For example,
                         // "use%20multimon=i:1" differs from 0 and gives "/multimon".
                         requiredParam = Parameters[stringParameters[0]].MinValue != parsedInt || Parameters[stringParameters[0]].Always;
-                        // Integer values are never appended; only the bare switch is emitted, so
-                        // desktopwidth=i:1024 yields "/w: " with no number.
-                        parameterValue = requiredParam ? string.Empty : parameterValue;
+                        // Integer values are appended only for entries with Always set, so
+                        // desktopwidth=i:1024 yields "/w:1024 "; flags are emitted bare.
+                        parameterValue = Parameters[stringParameters[0]].Always ? parameterValue : string.Empty;
                     }
 
                     if (requiredParam)
