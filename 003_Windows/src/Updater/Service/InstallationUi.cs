@@ -88,9 +88,14 @@ namespace Windows.Updater.Service
             }
 
             Log.Debug("Starting client connection");
-            // A pipe failure here is only logged, and Start still returns true. Later Show calls
-            // then throw IOException because no worker exists.
+            // A pipe failure here makes Start return false; the caller's Dispose then ends the
+            // window process.
             StartClientConnection();
+            if (_jsonrRpcWorker == null)
+            {
+                Log.Error("Ui pipe connection could not be established");
+                return false;
+            }
             return true;
         }
 
@@ -107,6 +112,7 @@ namespace Windows.Updater.Service
             catch (Exception e)
             {
                 Log.Warn("Could not start installation UI pipe connection due to " + e.Message);
+                _jsonrRpcWorker = null;
             }
         }
 
