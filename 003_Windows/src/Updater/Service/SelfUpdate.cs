@@ -42,8 +42,8 @@ namespace Windows.Updater.Service
             }
             
             var count = 0;
-            // Up to 5 attempts with no delay between them. The upgraded flag below is written even
-            // when every copy attempt fails.
+            // Up to 5 attempts with no delay between them. The upgraded flag below is written only
+            // when a copy attempt succeeds.
             while (count < MaxTriesService)
             {
                 try
@@ -61,8 +61,15 @@ namespace Windows.Updater.Service
                 break;
             }
 
-            Log.Info("Upgrade complete, write to register");
-            RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, (int) 1, RegistryView.Default);
+            if (count < MaxTriesService)
+            {
+                Log.Info("Upgrade complete, write to register");
+                RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, (int) 1, RegistryView.Default);
+            }
+            else
+            {
+                Log.Error("Could not copy upgrade files, upgrade not registered");
+            }
 
             count = 0;
             while (count < MaxTriesService)
