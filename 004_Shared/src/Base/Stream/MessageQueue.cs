@@ -35,6 +35,11 @@ namespace Shared.Base.Stream
                 // and default(T) is returned.
                 _takeEvent.WaitOne();
             }
+            else
+            {
+                // Clear a signal left by an Enqueue whose item is taken here without waiting.
+                _takeEvent.Reset();
+            }
             T item;
             _queue.TryDequeue(out item);
 
