@@ -15,6 +15,7 @@ namespace Shared.Client.App
     {
         private BusinessLogic _businessLogic;
         private LongThreadHandle _businessLogicThread;
+        private readonly object _disposeLock = new object();
 
         protected ApplicationContext(LogicFactory logicFactory, bool waitForReady = true, bool isPlap = false) : this(logicFactory.CreateBusinessLogic(waitForReady, isPlap))
         {
@@ -28,10 +29,13 @@ namespace Shared.Client.App
         public virtual void Dispose()
         {
             // Dispose can be called more than once; calls after the first do nothing.
-            if (_businessLogic == null) return;
-            _businessLogic?.Shutdown();
-            _businessLogic?.Dispose();
-            _businessLogic = null;
+            lock (_disposeLock)
+            {
+                if (_businessLogic == null) return;
+                _businessLogic.Shutdown();
+                if (_businessLogicThread == null) _businessLogic.Dispose();
+                _businessLogic = null;
+            }
         }
 
         protected void ShutdownBusinessLogic()
@@ -46,10 +50,15 @@ namespace Shared.Client.App
             SetShimLogging();
             // Start blocks for the lifetime of the logic; the logic disposes itself on this thread
             // when Start returns.
+            BusinessLogic logic = _businessLogic;
             _businessLogicThread = LongThread.Run(() =>
             {
-                _businessLogic.Start();
-                _businessLogic?.Dispose();
+                logic.Start();
+                lock (_disposeLock)
+                {
+                    _businessLogic = null;
+                    logic.Dispose();
+                }
                 Log.Debug("BusinessLogic Thread ended");
             }, "Business Logic");
         }
