@@ -139,10 +139,13 @@ namespace Shared.Client.App.Connection
 
         private void TearDownLiveApp(EmpowerLiveApp liveApp)
         {
-            // Non-main connections are only removed from the list, not disposed here.
+            // Non-main connections are removed from the list and disposed here.
             _connections.Remove(liveApp);
             if (!liveApp.IsMainConnection)
+            {
+                liveApp.Dispose();
                 return;
+            }
             
             Log.Debug("Removing main connection");
             _mainConnectionAvailable = true;
