@@ -68,13 +68,14 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
 
         public void Dispose()
         {
-            // OnAppShortcutsUpdated is not removed here, so the action center keeps a reference to
-            // this instance after disposal.
+            // Every handler is removed here, so the action center keeps no reference to this
+            // instance after disposal.
             ActionCenter.OnPendingConsumerActionsUpdated -= ViewActionUpdated;
             ActionCenter.OnPendingConsumerActionsUpdated -= UserActionsUpdated;
             ActionCenter.OnConnectionStatus -= CurrentViewUpdated;
             ActionCenter.OnSitesUpdated -= SitesUpdated;
             ActionCenter.OnSendCurrentState -= SendState;
+            ActionCenter.OnAppShortcutsUpdated -= AppShortcutsUpdated;
             ActionCenter.OnSessionDetailsChanged -= SessionDetailsUpdated;
             ActionCenter.OnEntitlementTokenUpdated -= HandleOnEntitlementTokenUpdated;
         }
