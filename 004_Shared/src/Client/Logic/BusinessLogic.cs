@@ -746,7 +746,7 @@ namespace Shared.Client.Logic
 
         private void HandleAppShortcutLaunched(string uri, string source, bool succeeded)
         {
-            if (!succeeded) _userActionLifeCycleLogic.Consume(new UnsupportedShortcutConsumable(source));
+            if (!succeeded) _userActionLifeCycleLogic?.Consume(new UnsupportedShortcutConsumable(source));
         }
     }
 }
