@@ -61,7 +61,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
             _downloading = true;
 
             var filePath = _downloadDestinationPath;
-            var downloadDestinationDir = Directory.GetParent(filePath);
+            var downloadDestinationDir = new DirectoryInfo(filePath);
             if (!downloadDestinationDir.Exists)
             {
                 downloadDestinationDir.Create();
