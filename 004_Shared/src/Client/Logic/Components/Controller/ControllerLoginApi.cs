@@ -289,7 +289,20 @@ namespace Shared.Client.Logic.Components.Controller
                     throw;
                 }
 
-                _controllerApi.UpdateClaimsToken(loginData.DeviceInfo, loginData.IdentityProvider);
+                try
+                {
+                    _controllerApi.UpdateClaimsToken(loginData.DeviceInfo, loginData.IdentityProvider);
+                }
+                catch (IOException e)
+                {
+                    Log.Error($"Connection to controller '{_controllerUrl}' during login has failed. Reason: {e.Message}");
+                    throw new ErrorMessageException(e.Message, false);
+                }
+                catch (HttpException e) when (e is not HttpSeeOtherException)
+                {
+                    Log.Error($"Request to controller '{_controllerUrl}' during login has been rejected. Reason: (HTTP {e.StatusCode}) {e.Message}");
+                    throw new ErrorMessageException(DisplayMessages.InternalError, false);
+                }
             }
             catch (HttpSeeOtherException)
             {
