@@ -161,9 +161,13 @@ namespace Shared.Client.Logic.Components.Login.Handler
                 }
                 catch (ErrorMessageException e)
                 {
-                    // Marks the task canceled, so the finally block does not report a result.
-                    fido2Task.Canceled = true;
+                    // Stores the error, so the finally block reports it and HandleInput returns to login.
                     _backToLoginError = new ErrorMessage(e.Message);
+                }
+                catch (Exception e)
+                {
+                    Log.Error($"Error while validating FIDO2 on-boarding: {e.Message}");
+                    _backToLoginError = new ErrorMessage(DisplayMessages.OnBoardingFailedError);
                 }
                 finally
                 {
