@@ -86,10 +86,27 @@ namespace Shared.Client.Logic.Components.Sites.Types
         private bool Equals(Site other)
         {
             return string.Equals(Id, other.Id) && AllocatedIpv4 == other.AllocatedIpv4 &&
-                   AllocatedIpv6 == other.AllocatedIpv6 && ExcludedRoutes.SequenceEqual(other.ExcludedRoutes) &&
-                   Gateways.SequenceEqual(other.Gateways) &&
+                   AllocatedIpv6 == other.AllocatedIpv6 && ListsEqual(ExcludedRoutes, other.ExcludedRoutes) &&
+                   ListsEqual(Gateways, other.Gateways) &&
                    EntitlementBasedRouting == other.EntitlementBasedRouting &&
-                   Routes.SequenceEqual(other.Routes);
+                   ListsEqual(Routes, other.Routes);
+        }
+
+        private static bool ListsEqual<T>(List<T> a, List<T> b)
+        {
+            if (a == null || b == null) return a == b;
+            return a.SequenceEqual(b);
+        }
+
+        private static int ListHashCode<T>(List<T> list)
+        {
+            if (list == null) return 0;
+            unchecked
+            {
+                var hash = 0;
+                foreach (var item in list) hash = (hash * 397) ^ EqualityComparer<T>.Default.GetHashCode(item);
+                return hash;
+            }
         }
 
         public override bool Equals(object obj)
@@ -107,11 +124,10 @@ namespace Shared.Client.Logic.Components.Sites.Types
                 // Example: Id hash 1 and a null AllocatedIpv4 give 1 * 397 ^ 0 = 397.
                 hashCode = (hashCode * 397) ^ (AllocatedIpv4?.GetHashCode() ?? 0);
                 hashCode = (hashCode * 397) ^ (AllocatedIpv6?.GetHashCode() ?? 0);
-                hashCode = (hashCode * 397) ^ (Gateways != null ? Gateways.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ ListHashCode(Gateways);
                 hashCode = (hashCode * 397) ^ EntitlementBasedRouting.GetHashCode();
-                hashCode = (hashCode * 397) ^ (Routes != null ? Routes.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ExcludedRoutes != null ? ExcludedRoutes.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (SpaConfigWithMode != null ? SpaConfigWithMode.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ ListHashCode(Routes);
+                hashCode = (hashCode * 397) ^ ListHashCode(ExcludedRoutes);
                 return hashCode;
             }
         }
