@@ -15,7 +15,7 @@ namespace Shared.Client.Logic.Components.Ui.Extensions {
             }
             return null;
         }
-        public static IViewAction FindFirstViewAction(this IEnumerable<IAction> actions) => actions.ToList().FindFirstLoginAction();
+        public static IViewAction FindFirstViewAction(this IEnumerable<IAction> actions) => actions.OfType<IViewAction>().FirstOrDefault();
         /// <summary>
         /// Keeps the input order. The result is an empty list when nothing matches; a null sequence
         /// throws.
