@@ -13,7 +13,7 @@ namespace Shared.Client.Logic.Components.Ui.Extensions {
             // the result.
             var locker = new object();
             var taskCompletionSource = new TaskCompletionSource<bool>();
-            var cancellationToken = new CancellationTokenSource(timeout);
+            var cancellationToken = new CancellationTokenSource(timeout == 0 ? Timeout.Infinite : timeout);
             void OnProcessingDone() {
                 lock (locker) {
                     // Later events after completion are ignored.
