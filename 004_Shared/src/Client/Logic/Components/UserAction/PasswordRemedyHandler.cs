@@ -39,6 +39,8 @@ namespace Shared.Client.Logic.Components.UserAction
                 // The provider is kept so that a later single sign-on result can build a fresh
                 // handler from it.
                 _provider = providerHandler.Provider;
+                CleanUpProviderHandler();
+                _providerHandler = providerHandler;
                 var userAction = providerHandler.CreateEnterPasswordAction(enterPassword.ActionIdentifier, 
                                                                            enterPassword.Message, 
                                                                            enterPassword.RemedyProperties);
