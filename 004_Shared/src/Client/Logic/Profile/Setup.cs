@@ -143,9 +143,14 @@ namespace Shared.Client.Logic.Profile
                         }
                     }
 
+                    if (identityProvider == null)
+                    {
+                        Log.Error("Restore invalid profile. No identity provider.");
+                        return false;
+                    }
+
                     ControllerUrl controllerUrl = new ControllerUrl(settingsControllerUrl, spaConfig);
-                    // With no provider the name ends in "-", e.g. "host.example-".
-                    String profileName = $"{settingsControllerUrl.Host}-{identityProvider?.Name}";
+                    String profileName = $"{settingsControllerUrl.Host}-{identityProvider.Name}";
 
                     SelectedProfile = new Profile(profileName, controllerUrl, identityProvider);
                     // The profile is stored before the old settings are cleared, so a failure here
@@ -210,7 +215,18 @@ namespace Shared.Client.Logic.Profile
         {
             try
             {
-                var existingProfiles = FetchAllProfiles();
+                var existingProfiles = new List<Profile>();
+                foreach (var id in _secureStorage.FetchProfileIds())
+                {
+                    try
+                    {
+                        existingProfiles.Add(FetchProfile(id));
+                    }
+                    catch (Exception e) when (e is ArgumentNullException || e is FormatException || e is UrlException)
+                    {
+                        Log.Error("Skipping invalid profile. " + e.Message + ".");
+                    }
+                }
                 RenameIfExists(newProfile, existingProfiles);
                 var profileId = newProfile.ExtractedId;
                 _secureStorage.StoreProfile(profileId, newProfile.ToJsonString());
