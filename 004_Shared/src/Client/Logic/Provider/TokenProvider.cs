@@ -42,8 +42,10 @@ namespace Shared.Client.Logic.Provider
             get => _authorizationData;
             set
             {
-                // Always marked valid, even when set to null by CleanUp.
-                EntitlementTokensValidity = TokenValidity.Valid;
+                // Assigning null, as CleanUp does, marks the entitlement tokens unavailable.
+                EntitlementTokensValidity = (value == null)
+                    ? TokenValidity.Unavailable
+                    : TokenValidity.Valid;
                 _authorizationData = value;
                 NotifyOnEntitlementTokensUpdated(value);
             }
@@ -116,16 +118,21 @@ namespace Shared.Client.Logic.Provider
         /// </summary>
         public int GetRevocationTime(string tokenId)
         {
-            if (!RevocationTime.TryGetValue(tokenId, out var time))
-                return 0;
+            lock (RevocationTime)
+            {
+                if (!RevocationTime.TryGetValue(tokenId, out var time))
+                    return 0;
 
-            RevocationTime.Remove(tokenId);
-            return (int) (time - DateTime.Now).TotalSeconds;
+                RevocationTime.Remove(tokenId);
+                return (int) (time - DateTime.Now).TotalSeconds;
+            }
         }
 
         private bool CheckIfTokenIdMatchClaimsToken(string tokenId)
         {
-            // Needs a claims token; a null one throws here.
+            // Without a claims token there is nothing to match.
+            if (ClaimsToken == null)
+                return false;
             Log.Debug($"[CheckIfTokenIdMatchClaimsToken: incoming tokenId '{tokenId}', current claimsTokenId {ClaimsToken.Info.TokenId}]");
             if (ClaimsToken.Info.TokenId == tokenId)
             {
@@ -136,6 +143,8 @@ namespace Shared.Client.Logic.Provider
 
         private bool CheckIfTokenIdMatchEntitlementToken(string tokenId)
         {
+            if (AuthorizationData == null)
+                return false;
             foreach (var entitlementToken in AuthorizationData.Tokens)
             {
                 Log.Debug($"[CheckIfTokenIdMatchEntitlementToken: incoming tokenId '{tokenId}', current entitlementTokenId {entitlementToken.TokenInfo.TokenId}]");
