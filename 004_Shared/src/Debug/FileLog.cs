@@ -116,7 +116,7 @@ namespace Shared.Debug
             catch (IOException ex)
             {
                 Console.WriteLine($"Error during compressing log files. " + ex.Message);
-                return;
+                throw;
             }
         }
 
