@@ -51,6 +51,9 @@ namespace Shared.Debug
         static Log()
         {
             _threshold = LogLevel.Debug;
+            IsDebugEnabled = WillLogLevel(LogLevel.Debug);
+            IsTraceEnabled = WillLogLevel(LogLevel.Trace);
+            IsDumpEnabled = WillLogLevel(LogLevel.Dump);
             SourceFileDictionary = new Dictionary<string, string>();
             Logger = new ConsoleLog(includeTimestamp: true);
         }
