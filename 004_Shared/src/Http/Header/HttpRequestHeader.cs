@@ -7,7 +7,7 @@ namespace Shared.Http.Header
 			string requestMessage = string.Empty;
 			requestMessage += $"{MethodConverter.MethodToString(method)} {uri.Uri} HTTP/1.1\r\n";
 
-			requestMessage += string.Format(HttpHeaderDictionarySerializer.Serialize(headers));
+			requestMessage += HttpHeaderDictionarySerializer.Serialize(headers);
 			requestMessage += "\r\n\r\n";
 
 			return requestMessage;
