@@ -48,5 +48,14 @@ namespace Tests.Http
 
             Assert.Equal("hello", response.Body);
         }
+
+        [Fact]
+        public void HeaderWithMultiByteCharactersKeepsBody()
+        {
+            var response = RequestWith("HTTP/1.1 200 OK\r\nX-Site: Zürich\r\nContent-Length: 5\r\n\r\nhello");
+
+            Assert.Equal("Zürich", response.Headers.GetString("X-Site"));
+            Assert.Equal("hello", response.Body);
+        }
     }
 }

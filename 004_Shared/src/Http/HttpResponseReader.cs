@@ -219,9 +219,8 @@ namespace Shared.Http
 			byte[] temp = new byte[_bufferPosition];
 			Array.Copy(_buffer, temp,_bufferPosition);
 
-			// Convert to a string to check for \r\n\r\n
-			string ss = Encoding.UTF8.GetString(temp,0,temp.Length);
-			int seperator = ss.IndexOf("\r\n\r\n",StringComparison.OrdinalIgnoreCase);
+			// \r\n\r\n is located on the raw bytes, so multi-byte characters keep the count
+			int seperator = Server.HttpRequestReader.IndexOfHeaderEnd(temp);
 			if (seperator != -1)
 			{
 				// Add memory stream for storing the request.

@@ -133,6 +133,18 @@ namespace Shared.Http.Server
 			return new HttpRequest(firstInfo.Method, headers, uri, null);
 		}
 
+		internal static int IndexOfHeaderEnd(byte[] data)
+		{
+			for (int i = 0; i + 3 < data.Length; i++)
+			{
+				if (data[i] == '\r' && data[i + 1] == '\n' && data[i + 2] == '\r' && data[i + 3] == '\n')
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
 		private void SkipBuffer(int octetLength)
 		{
 			_bufferPosition -= octetLength;
@@ -144,9 +156,8 @@ namespace Shared.Http.Server
 			byte[] temp = new byte[_bufferPosition];
 			Array.Copy(_buffer,temp,_bufferPosition);
 
-			// Convert to a string to check for \r\n
-			string ss = Encoding.UTF8.GetString(temp,0,temp.Length);
-			int seperator = ss.IndexOf("\r\n\r\n",StringComparison.OrdinalIgnoreCase);
+			// \r\n\r\n is located on the raw bytes, so multi-byte characters keep the count
+			int seperator = IndexOfHeaderEnd(temp);
 			if (seperator != -1)
 			{
 				byte[] header = new byte[seperator];
