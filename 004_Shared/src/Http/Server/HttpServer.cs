@@ -28,9 +28,12 @@ namespace Shared.Http.Server
 		public void Dispose()
 		{
 			_server.Dispose();
-			foreach (HttpServerConnection connection in _connections)
+			lock (_connections)
 			{
-				connection.Dispose();
+				foreach (HttpServerConnection connection in _connections)
+				{
+					connection.Dispose();
+				}
 			}
 		}
 
@@ -42,8 +45,21 @@ namespace Shared.Http.Server
 				         using (HttpServerConnection httpConnection = new HttpServerConnection(connection,_executor))
 				         {
 					         Log.Info("A new HTTP connection has been opened to the client.");
-					         _connections.Add(httpConnection);
-					         httpConnection.Process();
+					         lock (_connections)
+					         {
+						         _connections.Add(httpConnection);
+					         }
+					         try
+					         {
+						         httpConnection.Process();
+					         }
+					         finally
+					         {
+						         lock (_connections)
+						         {
+							         _connections.Remove(httpConnection);
+						         }
+					         }
 				         }
 			         }
 			);
