@@ -77,13 +77,14 @@ namespace Shared.Openssl
             bool connected = ar.AsyncWaitHandle.WaitOne(_timeout);
             try
             {
-                // Errors from EndConnect are only logged. A timeout still throws below, but a fast
-                // refusal within the wait time lets this return without being connected.
+                // Errors from EndConnect are logged and raised as an IOException. A timeout also
+                // throws below.
                 _socket.EndConnect(ar);
             }
             catch (SocketException exception)
             {
                 Log.Debug("Connect [" + _debugName + "] Exception: " + exception.Message);
+                throw new IOException("Connection failed.", exception);
             }
 
             if (!connected)
