@@ -273,7 +273,7 @@ namespace Shared.Proxy
             string dataVpnDebug = Regex.Replace(dataVpn, "\"(claimsToken|entitlementToken|untrustedClaimsToken)\"[^\"]*\"[^\"]*\"", "\"$1\":\"*\"");
             
             bool ret = false;
-            lock (_vpnDeployment.Sites)
+            lock (_vpnProxySites)
             {
                 // This throws if the site is not registered, for example while it is still
                 // connecting or after logout.
@@ -401,7 +401,10 @@ namespace Shared.Proxy
                 {
                     // Clear statues
                     _sites.Statuses.Clear();
-                    _vpnProxySites.Clear();
+                    lock (_vpnProxySites)
+                    {
+                        _vpnProxySites.Clear();
+                    }
                 }
             }
 
@@ -466,7 +469,17 @@ namespace Shared.Proxy
                 // Any earlier gateways, routes and DNS rules are dropped from the native proxy
                 // before sites are registered again.
                 SdpProxyWrapper.sdp_proxy_reset(_proxyPtr);
-                _vpnProxySites.Clear();
+                List<VpnProxySite> oldSites;
+                lock (_vpnProxySites)
+                {
+                    oldSites = new List<VpnProxySite>(_vpnProxySites.Values);
+                    _vpnProxySites.Clear();
+                }
+                foreach (var oldSite in oldSites)
+                {
+                    oldSite.Logout();
+                    oldSite.CloseTunnel(true);
+                }
             }
 
             // Register sites in proxy
@@ -497,13 +510,13 @@ namespace Shared.Proxy
 
             // Wait for connection to happen
             bool waitingForConnection = true;
-            // This blocks until at least one site has registered. If no site ever connects, or the
-            // deployment has no sites, the loop never exits.
+            // This blocks until at least one site has registered, or until no connect thread is
+            // still running.
             do
             {
                 lock (_vpnProxySites)
                 {
-                    waitingForConnection = (_vpnProxySites.Count == 0);
+                    waitingForConnection = (_vpnProxySites.Count == 0) && Volatile.Read(ref _connectingSites) > 0;
                 }
                 Thread.Sleep(500);
             }
@@ -606,9 +619,17 @@ namespace Shared.Proxy
                 Log.Info("Reconnecting to Site: '" + site.Name + "'");
             }
 
+            Interlocked.Increment(ref _connectingSites);
             Thread siteConnectThread = new Thread(delegate ()
             {
-                ConnectSite(site);
+                try
+                {
+                    ConnectSite(site);
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref _connectingSites);
+                }
             });
 
             siteConnectThread.IsBackground = true;
@@ -796,6 +817,9 @@ namespace Shared.Proxy
 
         // This is used to know if we need to shutdown the tunnel
         private bool _keepConnecting = true;
+
+        // Number of site connect threads still running
+        private int _connectingSites;
 
         // Events
         public event OnProxySiteStatusChangedDelegate OnSiteStatusChanged;
