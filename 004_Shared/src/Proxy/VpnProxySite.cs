@@ -423,8 +423,8 @@ namespace Shared.Proxy
         }
 
         /// <summary>
-        /// Expects 16 bytes. Rejects ff00::/8, fe80::/10, addresses starting 2001 or 2002, :: and
-        /// ::1.
+        /// Expects 16 bytes. Rejects ff00::/8, fe80::/10, 2001::/32 (Teredo), 2002::/16 (6to4), ::
+        /// and ::1.
         /// </summary>
         static bool IsIP6Routeable(byte[] addr)
         { // Incomplete list of non-routable addresss
@@ -432,7 +432,7 @@ namespace Shared.Proxy
             if (addr[0] == 0xff ||
                     // Link local
                     (addr[0] == 0xfe && (addr[1] & 0xc0) == 0x80) ||
-                    (addr[0] == 0x20 && (addr[1] == 0x01 || addr[1] == 0x02)))
+                    (addr[0] == 0x20 && (addr[1] == 0x02 || (addr[1] == 0x01 && addr[2] == 0 && addr[3] == 0))))
                 return false;
 
             int i;
@@ -680,7 +680,7 @@ namespace Shared.Proxy
                             break;
                         }
                         uint fragmentlength = GetUInt32(packet, 4 + 2);
-                        uint chunklen = (uint)(plen - 4 - 6); // Remove subtype, fragmentlength header
+                        uint chunklen = (uint)(plen - 6); // Remove subtype, fragmentlength header
 
                         if (fragmentPacketPos == 0)
                         {
@@ -830,7 +830,7 @@ namespace Shared.Proxy
         {
             foreach (string route in _dynamicRoutes)
             {
-                if (!routes.Exists(x => x.Equals(route)))
+                if (!routes.Exists(x => x.Equals(route)) && !Routes.Exists(x => x.Equals(route)))
                 {
                     Log.Debug("Route " + route + " was removed, removing from SdpProxy");
                     _vpn.RemoveSiteRoute(ProxySiteId, route);

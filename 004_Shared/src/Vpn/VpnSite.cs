@@ -406,7 +406,7 @@ namespace Shared.Vpn
         private static Boolean IsIP6Routeable(byte[] addr)
         {
             if (addr[0] == 0xff || (addr[0] == 0xfe && (addr[1] & 0xc0) == 0x80) ||
-                (addr[0] == 0x20 && (addr[1] == 0x1 || addr[1] == 0x2)))
+                (addr[0] == 0x20 && (addr[1] == 0x2 || (addr[1] == 0x1 && addr[2] == 0 && addr[3] == 0))))
                 return false;
             int i = 0;
             for (i = 0; i < 16; i++)
