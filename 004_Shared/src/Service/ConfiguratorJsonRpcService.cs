@@ -49,7 +49,7 @@ namespace Shared.Service
 
         public ConfigurationResponseContract send_config(JContainer configurationObject)
         {
-            Log.Info($"Received requested configuration '{configurationObject}'");
+            Log.Info("Received requested configuration");
 
             var configObject = Serializer.ToTypeFromObject<ConfigurationContract>(configurationObject);
 
