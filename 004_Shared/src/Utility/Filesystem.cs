@@ -94,7 +94,10 @@ namespace Shared.Utility
                 isSuccess = isSuccess && RemoveFolder(subDir.FullName);
                 try
                 {
-                    subDir.Delete();
+                    if (Directory.Exists(subDir.FullName))
+                    {
+                        subDir.Delete();
+                    }
                 }
                 catch (Exception ex)
                 {
