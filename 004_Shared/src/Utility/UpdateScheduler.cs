@@ -56,6 +56,7 @@ namespace Shared.Utility
                 _timer = new Timer();
                 _timer.Elapsed += NotifyTriggered;
                 _timer.Interval = _interval;
+                _timer.AutoReset = !AutoSchedule;
                 _timer.Enabled = true;
             }
         }
