@@ -43,6 +43,7 @@ namespace Shared.Vpn
         private const byte IpRouteInet6 = 0x06;
 
         private Thread _connectionThread;
+        private volatile Thread _activeConnectionThread;
         private IntPtr _tunnelCtx = IntPtr.Zero;
         private VpnGateway _currentGateway;
         private String _currentHost;
@@ -342,6 +343,7 @@ namespace Shared.Vpn
             }
 
             _connectionThread = new Thread(() => { RunConnectionThread(p12, ca, vpn); });
+            _activeConnectionThread = _connectionThread;
             _connectionThread.Start();
         }
 
@@ -349,7 +351,7 @@ namespace Shared.Vpn
         {
             this._keepConnecting = true;
             DateTime lastConnect = DateTime.MinValue;
-            while (this._keepConnecting)
+            while (this._keepConnecting && _activeConnectionThread == Thread.CurrentThread)
             {
                 /* Connect and loop dumping data in and out. Log and exit on error */
                 Log("Connect...");
@@ -633,7 +635,7 @@ namespace Shared.Vpn
                         // fragment, so the last fragment carries 0.
                         var fragmentPos = GetUInt32(packet, 6);
                         var fragmentDataLen =
-                            (uint)(datalen - CTRL_MSG_HDR_SIZE - CTRL_FRAGMENT_HDR_SIZE);
+                            (uint)(datalen - CTRL_FRAGMENT_HDR_SIZE);
                         // A position of 0 means no reassembly is in progress. The first fragment's
                         // remaining count plus its own data length fixes the total, e.g. 65529
                         // bytes with 10000 remaining gives a total of 75529.
