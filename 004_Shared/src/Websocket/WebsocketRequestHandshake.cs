@@ -1,5 +1,6 @@
 using Shared.Http.Header;
 using System;
+using System.Security.Cryptography;
 
 namespace Shared.Websocket
 {
@@ -12,7 +13,12 @@ namespace Shared.Websocket
             headers.Add("Host", url.Host);
             headers.Add("Connection", "Upgrade");
             headers.Add("Sec-WebSocket-Version", "13");
-            key = "dGhlIHNhbXBsZSBub25jZQ==";
+            var nonce = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(nonce);
+            }
+            key = Convert.ToBase64String(nonce);
             headers.Add("Sec-WebSocket-Key", key);
             if (acceptHeader != null)
             {
