@@ -680,7 +680,7 @@ namespace Shared.Proxy
                             break;
                         }
                         uint fragmentlength = GetUInt32(packet, 4 + 2);
-                        uint chunklen = (uint)(plen - 6); // Remove subtype, fragmentlength header
+                        uint chunklen = (uint)(plen - CTRL_FRAGMENT_HDR_SIZE); // Remove subtype, fragmentlength header
 
                         if (fragmentPacketPos == 0)
                         {
@@ -726,7 +726,7 @@ namespace Shared.Proxy
                             Array.Resize(ref fragmentPacket, (int)Math.Min(grown, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentTotalLength));
                         }
 
-                        Array.Copy(packet, 4 + 6, fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentPacketPos, chunklen);
+                        Array.Copy(packet, CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE, fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentPacketPos, chunklen);
                         fragmentPacketPos += chunklen;
 
                         if (fragmentPacketPos != fragmentTotalLength)

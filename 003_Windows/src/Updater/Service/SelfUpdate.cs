@@ -64,7 +64,7 @@ namespace Windows.Updater.Service
             if (count < MaxTriesService)
             {
                 Log.Info("Upgrade complete, write to register");
-                RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, (int) 1, RegistryView.Default);
+                RegistryManager.WriteRegValue(RegistryQueries.RegistryUpdaterUpgradedQuery, 1, RegistryView.Default);
             }
             else
             {
