@@ -1,5 +1,5 @@
-using System;
 using System.Threading;
+using Shared.Client.Logic.Components.Controller.Exceptions;
 using Shared.Client.Logic.Components.Login.Tasks;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.Components.Ui;
@@ -11,190 +11,138 @@ using Shared.Client.Resources;
 namespace Shared.Client.Logic.Components.UserAction
 {
     /// <summary>
-    /// FIDO2-specific implementation for remedies
+    /// OTP-specific implementaion for remedies
     /// </summary>
     public partial class OtpRemedyHandler : UserActionLifeCycleHandler
     {
         /// <summary>
-        /// Wires the activate, deactivate and cancel events of a security-key action. Activation
-        /// starts a background loop that asks the key to register or sign the challenge until it
-        /// succeeds, is cancelled or hits an unlock error.
+        /// UserActionConsumer constructor
         /// </summary>
-        internal void StartFIDO2OtpTask(OtpAction action, FIDO2Otp fido2Request)
+        public OtpRemedyHandler(UserActionLifeCycleLogic logic) : base(logic)
         {
-            action.OnActivate += () =>
-                                 {
-                                     Debug.Log.Info("Activate FIDO2 remedy.");
+        }
 
-                                     // A second activation while a task is still stored would
-                                     // start a second key request against the same challenge, so
-                                     // it is ignored.
-                                     if (action.FIDO2Task != null)
-                                     {
-                                         Debug.Log.Warn("Potential logic bug: Attempt to activate FIDO2 remedy twice.");
-                                         return;
-                                     }
+        /// <summary>
+        /// A prompt whose seed cannot be initialised is removed as cancelled instead of being
+        /// shown.
+        /// </summary>
+        protected override void InitiateAction(IUserAction action)
+        {
+            if (!InitializeOtpSeed(action as OtpAction))
+            {
+                RemoveCancelledAction(action);
+            }
+        }
 
-                                     var fido2Task = new FIDO2OtpTask();
-                                     // The key calls are awaited off the UI thread, so the loop
-                                     // can retry without blocking the prompt.
-                                     fido2Task.Task = System.Threading.Tasks.Task.Run(async () =>
-                                                                                      {
-                                                                                          try
-                                                                                          {
-                                                                                              string signedResult = null;
-                                                                                              var lastErrorCode = FIDO2.FIDO2ErrorCode.NO_ERROR;
-                                                                                              // Canceled is only set by deactivate, cancel or the
-                                                                                              // unlock-error path. Until then every failure leads
-                                                                                              // to another attempt.
-                                                                                              while (!fido2Task.Canceled)
-                                                                                              {
-                                                                                                  FIDO2.FIDO2Error error;
-                                                                                                  if (fido2Request.IsRegistrationFlow)
-                                                                                                  {
-                                                                                                      var result = await Logic.FIDO2Communication.Register(fido2Request.Challenge);
-                                                                                                      signedResult = result.Result;
-                                                                                                      error = result.ErrorCode;
-                                                                                                  }
-                                                                                                  else
-                                                                                                  {
-                                                                                                      var result = await Logic.FIDO2Communication.Authenticate(fido2Request.Challenge);
-                                                                                                      signedResult = result.Result;
-                                                                                                      error = result.ErrorCode;
-                                                                                                  }
-                                                                                                  
-                                                                                                  // Cancellation may arrive while the key call is
-                                                                                                  // pending. The result is dropped so a deactivated or
-                                                                                                  // cancelled prompt is neither validated nor updated.
-                                                                                                  if (fido2Task.Canceled)
-                                                                                                  {
-                                                                                                      return;
-                                                                                                  }
+        public override void Consume(Interfaces.IConsumable action, Types.ConsumableProperties props)
+        {
+            if (action is ControlChannel.Types.RemedyOtp remedyOtp)
+            {
+                var otpAction = new OtpAction(remedyOtp.ActionIdentifier, remedyOtp.Message, remedyOtp.RemedyProperties);
+                RequestAction(otpAction, props);
+            }
+        }
 
-                                                                                                  // Success needs both a non-empty signed result and
-                                                                                                  // error code zero. Either one alone leads to another
-                                                                                                  // attempt.
-                                                                                                  if (!string.IsNullOrEmpty(signedResult) && error.error_code == 0)
-                                                                                                  {
-                                                                                                      break;
-                                                                                                  }
+        /// <summary>
+        /// Fills the seed value into the message placeholder and lets the seed set up the action.
+        /// It returns false when the logic has no seed for the provider.
+        /// </summary>
+        private bool InitializeOtpSeed(OtpAction action)
+        {
+            if (Logic.InitializeOtpSeed(action.RemedyProperties.ProviderId, out var otpSeed))
+            {
+                // Always built from OriginalMessage, so re-initialising after a reset replaces the
+                // old seed value instead of stacking a second one.
+                action.Message = RadiusChallenge.ReplaceRadiusMessagePlaceholder(action.OriginalMessage, otpSeed);
+                otpSeed.InitializeAction(action, this);
+                return true;
+            }
 
-                                                                                                  // The same error as the previous round is not
-                                                                                                  // reported again. The loop waits 500 ms and retries,
-                                                                                                  // so a persistent error shows once instead of
-                                                                                                  // redrawing the prompt on every attempt.
-                                                                                                  if (lastErrorCode == error.error_code)
-                                                                                                  {
-                                                                                                      Thread.Sleep(500);
-                                                                                                      continue;
-                                                                                                  }
+            return false;
+        }
 
-                                                                                                  lastErrorCode = error.error_code;
-                                                                                                  Debug.Log.Error($"Error while using FIDO2 devices. Error code: {error.error_code}");
-                                                                                                  
-                                                                                                  ErrorMessage errorMessage = null;
-                                                                                                  var processing = false;
+        internal void RequestNewInput(OtpAction action)
+        {
+            Logic.RequestNewInput(action, action.Processing);
+        }
 
-                                                                                                  if (error.IsInvalidKey())
-                                                                                                  {
-                                                                                                      errorMessage = new ErrorMessage(DisplayMessages.FIDO2IncorrectKeyError);
-                                                                                                  }
-                                                                                                  else if (error.IsUnlockError())
-                                                                                                  {
-                                                                                                      // Unlock errors end the loop at once. The catch
-                                                                                                      // below shows the message and marks the task
-                                                                                                      // cancelled.
-                                                                                                      throw new ErrorMessageException(DisplayMessages.FIDO2UnlockKeyError, false);
-                                                                                                  }
-                                                                                                  else if (error.ShouldRetry())
-                                                                                                  {
-                                                                                                      // Retryable errors show the prompt as busy with no
-                                                                                                      // error message while the next attempt runs.
-                                                                                                      processing = true;
-                                                                                                  }
-                                                                                                  else
-                                                                                                  {
-                                                                                                      Debug.Log.Error($"Error while using FIDO2 devices. Error code: {error.error_code}");
-                                                                                                      errorMessage = new ErrorMessage(DisplayMessages.InternalError);
-                                                                                                  }
+        internal void RequestOtpSeedInformationAction(SecretOtp otpSeed, OtpAction otpNormalAction)
+        {
+            var otpSeedInformation = otpSeed.ToInfoAction(otpNormalAction.Message);
 
-                                                                                                  action.ErrorMessage = errorMessage;
-                                                                                                  action.Processing = processing;
-                                                                                                  RequestNewInput(action);
-                                                                                              }
+            // Both closing the info prompt and cancelling it return the user to the normal code
+            // prompt.
+            otpSeedInformation.OnUserInput += () =>
+                                              {
+                                                  Logic.RemoveRequest(otpSeedInformation);
+                                                  Logic.RequestNewInput(otpNormalAction);
+                                              };
+            otpSeedInformation.OnCancel += () =>
+                                           {
+                                               Debug.Log.Info("OTP Seed action with message '" + otpSeedInformation.Message + "' has been cancelled by the user.");
+                                               Logic.RemoveRequest(otpSeedInformation);
+                                               Logic.RequestNewInput(otpNormalAction);
+                                           };
 
-                                                                                              // The loop can only leave without returning through
-                                                                                              // the break, which needs a non-empty result. This
-                                                                                              // check is a guard for that path.
-                                                                                              if (signedResult != null)
-                                                                                              {
-                                                                                                  var otpRequest = new OtpRequestInformation(action.RemedyProperties,
-                                                                                                                                             signedResult,
-                                                                                                                                             null,
-                                                                                                                                             action.Timeout,
-                                                                                                                                             false, 
-                                                                                                                                             true,
-                                                                                                                                             action.SendPassword);
-                                                                                                  // The cancel flag is passed by reference so the
-                                                                                                  // validation call can see a cancel raised while it
-                                                                                                  // runs.
-                                                                                                  Logic.ValidateOtp(otpRequest, ref fido2Task.Canceled);
-                                                                                                  ShowSuccessfulFeedback(action);
-                                                                                              }
-                                                                                          }
-                                                                                          catch (ErrorMessageException up)
-                                                                                          {
-                                                                                              // Marking the task cancelled keeps the finally block
-                                                                                              // from clearing FIDO2Task. The stored task then
-                                                                                              // makes the activate guard reject a new start until
-                                                                                              // deactivate or cancel clears it.
-                                                                                              fido2Task.Canceled = true;
-                                                                                              action.ErrorMessage = new ErrorMessage(up.Message);
-                                                                                              action.Processing = false;
-                                                                                              RequestNewInput(action);
-                                                                                          }
-                                                                                          finally
-                                                                                          {
-                                                                                              // A cancelled task has already been detached by
-                                                                                              // deactivate or cancel. Clearing the field here
-                                                                                              // could drop a newer task stored after it.
-                                                                                              if (!fido2Task.Canceled)
-                                                                                              {
-                                                                                                  action.FIDO2Task = null;
-                                                                                              }
-                                                                                          }
-                                                                                      });
-                                     // The task is stored only after Task.Run returns. A very fast
-                                     // finally block may therefore run before this assignment, and
-                                     // this line would store a finished task.
-                                     action.FIDO2Task = fido2Task;
-                                 };
+            Logic.RequestNewInput(otpSeedInformation);
+        }
 
-            action.OnDeactivate += () =>
-                                   {
-                                       Debug.Log.Info("Deactivate FIDO2 remedy.");
-                                       if (action.FIDO2Task != null)
-                                       {
-                                           action.FIDO2Task.Canceled = true;
-                                       }
+        /// <summary>
+        /// Validates a typed code, passing the stored server state for challenges that take several
+        /// rounds.
+        /// </summary>
+        private void HandleOtpResult(OtpAction action)
+        {
+            var otpRequest = new OtpRequestInformation(action.RemedyProperties,
+                                                       action.Otp,
+                                                       action.RadiusState,
+                                                       action.Timeout,
+                                                       false, false, 
+                                                       false);
+            try
+            {
+                // This validation cannot be cancelled from outside, so a local flag is passed.
+                var validateCanceled = false;
+                Logic.ValidateOtp(otpRequest, ref validateCanceled);
+                ShowSuccessfulFeedback(action);
+            }
+            catch (ErrorMessageException e)
+            {
+                action.ErrorMessage = e.UiError.IfGlobalOtherwiseLocalError();
+                action.ExtraErrorMessage = e.UiError.ExtraMessage;
+                Logic.RequestNewInput(action);
+            }
+            catch (RadiusReinitializeException e)
+            {
+                action.ExtraErrorMessage = e.ExtraMessage;
+                if (InitializeOtpSeed(action))
+                {
+                    action.ErrorMessage = new ErrorMessage(DisplayMessages.RadiusReEnter);
+                }
+                else
+                {
+                    action.ErrorMessage = new ErrorMessage(DisplayMessages.InternalError);
+                }
 
-                                       action.FIDO2Task = null;
-                                   };
+                Logic.RequestNewInput(action);
+            }
+        }
 
-            // ResetEvents runs after OnActivate and OnDeactivate are attached, so only the cancel
-            // handler added below survives it.
-            action.ResetEvents();
-            action.OnCancel += () =>
-                               {
-                                   Debug.Log.Info("Cancelling FIDO2 remedy.");
-                                   if (action.FIDO2Task != null)
-                                   {
-                                       action.FIDO2Task.Canceled = true;
-                                   }
-
-                                   action.FIDO2Task = null;
-                                   Logic.RemoveRequest(action);
-                               };
+        public override void Process(IUserAction action)
+        {
+            if (action is OtpAction otpAction)
+            {
+                // Security-key actions are skipped here because their background task validates
+                // and reports its own result.
+                if (otpAction.Push)
+                {
+                    HandlePushResult(otpAction);
+                }
+                else if(!otpAction.FIDO2)
+                {
+                    HandleOtpResult(otpAction);
+                }
+            }
         }
     }
 }
