@@ -1,6 +1,6 @@
 // Stand-in for the VPN driver service (pipe "evsatixdriver") and for the sites' gateways behind
 // it, which cannot be had here. It speaks the client's driver protocol (JSON-RPC, one JSON text per
-// line; see VpnDriver in 004_Shared): it takes the site configuration, reports each site as
+// line; see VpnDriver in Shared): it takes the site configuration, reports each site as
 // up through its first gateway when the configuration holds a client certificate (and as
 // disconnected, with the reason, when it does not), and answers each gateway's control channel
 // as a gateway would: "login" and "update-tokens" succeed when the claims token reads and the
@@ -46,7 +46,7 @@ namespace VpnDriver
 {
     public class DriverService : IJsonRpcService
     {
-        // The gateway's error codes (ControlChannelClient in 004_Shared).
+        // The gateway's error codes (ControlChannelClient in Shared).
         private const int ServerError = 1;
         private const int InvalidMessage = 2;
         private const int ClaimsTokenInvalid = 3;

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the product's native "shim" library (libshim.so), which is not available here.
- * It is written from the calls in 004_Shared/src/Openssl/SSLWrapper.cs and
- * 004_Shared/src/FIDO2/FIDO2Wrapper.cs, over OpenSSL and zlib, and does the real work:
+ * It is written from the calls in Shared/src/Openssl/SSLWrapper.cs and
+ * Shared/src/FIDO2/FIDO2Wrapper.cs, over OpenSSL and zlib, and does the real work:
  * TLS connections verified against a given CA (with an optional client certificate),
  * reading, writing and packet framing, zlib packing, RSA keys, PKCS#12 and certificate
  * information.
