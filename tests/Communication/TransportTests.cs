@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
@@ -92,6 +93,61 @@ namespace Tests.Communication
         }
 
         [Fact]
+        public void SamlReturnServerRefusesAnOversizedBody()
+        {
+            var port = FreePort();
+            using (var server = RestServerFactory.CreateWwwFormRestServer(port, new SamlService(false)))
+            {
+                server.Start();
+                var client = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 };
+                var stream = client.GetStream();
+                var head = Encoding.ASCII.GetBytes("POST / HTTP/1.1\r\nContent-Length: 20000000\r\n\r\n");
+                stream.Write(head, 0, head.Length);
+
+                // The server closes the connection instead of waiting for the body.
+                Assert.Equal(0, stream.Read(new byte[16], 0, 16));
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public void WebsocketClientReadsAHandshakeSplitOverReadsAndTheFrameAfterIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var serverSide = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var stream = peer.GetStream();
+                    var request = new byte[4096];
+                    var key = System.Text.RegularExpressions.Regex.Match(Encoding.ASCII.GetString(request, 0, stream.Read(request, 0, request.Length)),
+                        "Sec-WebSocket-Key: *(\\S+)").Groups[1].Value;
+                    var accept = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create()
+                        .ComputeHash(Encoding.ASCII.GetBytes(key + WebsocketClientConnection.ServerGuid)));
+                    var first = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\n");
+                    stream.Write(first, 0, first.Length);
+                    Thread.Sleep(300);
+                    var rest = Encoding.ASCII.GetBytes($"Connection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n")
+                        .Concat(new byte[] { 0x81, 5 }).Concat(Encoding.ASCII.GetBytes("hello")).ToArray();
+                    stream.Write(rest, 0, rest.Length);
+                    Thread.Sleep(2000);
+                }
+            });
+            var socket = new SocketCommunication(new Uri($"ws://127.0.0.1:{port}/"), 5, "client");
+            socket.Connect();
+            var client = new WebsocketClientConnection(socket, "client");
+
+            client.ConnectWebsocket(new Uri($"ws://127.0.0.1:{port}/"));
+            Assert.Equal("hello", client.ReadMessage());
+
+            serverSide.Wait();
+            client.Dispose();
+            listener.Stop();
+        }
+
+        [Fact]
         public void WebsocketCarriesTextBothWays()
         {
             var port = FreePort();
@@ -115,6 +171,10 @@ namespace Tests.Communication
             Assert.Equal("to the server", server.ReadMessage());
             server.SendMessage("to the client");
             Assert.Equal("to the client", client.ReadMessage());
+            // Over 64 KB the sender splits the text into a text frame and continuation frames.
+            var longText = new string('x', 70000) + "end";
+            server.SendMessage(longText);
+            Assert.Equal(longText, client.ReadMessage());
 
             client.Dispose();
             server.Dispose();

@@ -50,6 +50,21 @@ namespace Tests.Http
         }
 
         [Fact]
+        public void ReadFailingMidBodyLeavesNextResponseWhole()
+        {
+            var communication = new ScriptedCommunication();
+            communication.Reads.Enqueue(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 10\r\n\r\nhel"));
+            var connection = new HttpConnection(communication, new HttpHostname("controller.test"));
+            // The queue runs dry mid-body, as a read that times out.
+            Assert.ThrowsAny<System.Exception>(() => connection.Request(HttpMethod.Get, new HttpUri("/"), new HttpMimeType("application/json"), new byte[0], new HttpHeaderDictionary()));
+
+            communication.Reads.Enqueue(Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 5\r\n\r\nhello"));
+            var response = connection.Request(HttpMethod.Get, new HttpUri("/"), new HttpMimeType("application/json"), new byte[0], new HttpHeaderDictionary());
+
+            Assert.Equal("hello", response.Body);
+        }
+
+        [Fact]
         public void HeaderWithMultiByteCharactersKeepsBody()
         {
             var response = RequestWith("HTTP/1.1 200 OK\r\nX-Site: Zürich\r\nContent-Length: 5\r\n\r\nhello");

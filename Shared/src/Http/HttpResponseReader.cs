@@ -30,6 +30,17 @@ namespace Shared.Http
 		public void CleanUp()
 		{
 			_bufferPosition = 0;
+			_state = HttpReaderState.WaitingForHeader;
+		}
+
+		/// <summary>
+		/// The bytes received after the last complete response.
+		/// </summary>
+		public byte[] UnreadData()
+		{
+			byte[] rest = new byte[_bufferPosition];
+			Array.Copy(_buffer, rest, _bufferPosition);
+			return rest;
 		}
 
 		public HttpResponse FeedData(byte[] data)

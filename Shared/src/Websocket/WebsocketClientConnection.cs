@@ -35,9 +35,10 @@ namespace Shared.Websocket
         {
             var responseReader = new HttpResponseReader();
             var resp = responseReader.FeedData(handshakeResponse);
-            if (resp == null)
+            // The response may come over several reads.
+            while (resp == null)
             {
-                throw new IOException("Incomplete response");
+                resp = responseReader.FeedData(Stream.Read());
             }
 
             if (!resp.Code.IsSuccess)
@@ -54,6 +55,8 @@ namespace Shared.Websocket
             }
 
             Log.Debug("Handshake successful!");
+            // Frames the server sent right after the response may have come in the same read.
+            KeepReceived(responseReader.UnreadData());
             StartLogic();
         }
     }

@@ -12,6 +12,7 @@ namespace Shared.Websocket
         private const float WebsocketReceiveTimeout = 15f;
         private readonly bool _useMasking;
         MemoryStream _memoryStream = new MemoryStream();
+        MemoryStream _textFragments = new MemoryStream();
         private WebsocketConnectionLogicUpdater _updater;
         protected readonly ICommunication Stream;
         private bool _running = true;
@@ -131,9 +132,25 @@ namespace Shared.Websocket
                 var payload = ReadPayload(frame);
                 
                 frame.Payload = new WebsocketPayload(payload);
-                if (frame.Opcode == WebsocketOpcode.Text)
+                if (frame.Opcode == WebsocketOpcode.Text && frame.IsFin)
                 {
                     return OctetsToText(frame);
+                }
+
+                // A text longer than one frame comes as a text frame and continuation frames;
+                // the final one completes it.
+                if (frame.Opcode == WebsocketOpcode.Text || frame.Opcode == WebsocketOpcode.Continuation)
+                {
+                    var octets = UnmaskTextIfNeeded(frame);
+                    _textFragments.Write(octets, 0, octets.Length);
+                    if (!frame.IsFin)
+                    {
+                        continue;
+                    }
+
+                    var text = Encoding.UTF8.GetString(_textFragments.ToArray());
+                    _textFragments = new MemoryStream();
+                    return text;
                 }
 
                 HandleNonTextOpcode(frame);
@@ -230,6 +247,11 @@ namespace Shared.Websocket
             }
 
             Stream.Dispose();
+        }
+
+        protected void KeepReceived(byte[] data)
+        {
+            _memoryStream.Write(data, 0, data.Length);
         }
 
         protected void StartLogic()

@@ -8,6 +8,9 @@ namespace Shared.Http.Server
 {
 	public class HttpRequestReader
 	{
+		// A request, header and body together, may not take more than this.
+		private const int MaxRequestSize = 10 * 1024 * 1024;
+
 		private byte[] _buffer = new byte[100 * 1024];
 		private long _bufferPosition;
 		private HttpRequestReaderState _state;
@@ -23,6 +26,10 @@ namespace Shared.Http.Server
 
 		public HttpRequest FeedData(byte[] data)
 		{
+			if (data.Length + _bufferPosition > MaxRequestSize)
+			{
+				throw new IOException("Request too large.");
+			}
 			if (data.Length + _bufferPosition > _buffer.Length)
 			{
 				// Buffer needs to be resized. Buffer end is about to overflow
@@ -169,7 +176,7 @@ namespace Shared.Http.Server
 				_lastRequest = VerifyHeader(headerString);
 				if (_lastRequest.Headers.Exists("Content-Length"))
 				{
-					if (!_lastRequest.Headers.GetInt("Content-Length", out _payloadLengthToWaitFor) || _payloadLengthToWaitFor < 0)
+					if (!_lastRequest.Headers.GetInt("Content-Length", out _payloadLengthToWaitFor) || _payloadLengthToWaitFor < 0 || _payloadLengthToWaitFor > MaxRequestSize)
 					{
 						throw new IOException("Invalid content length.");
 					}

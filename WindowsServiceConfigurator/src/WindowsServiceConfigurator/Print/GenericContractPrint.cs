@@ -8,7 +8,7 @@ namespace WindowsServiceConfigurator.Print
     {
         /// <summary>
         /// Always returns one bulleted section with a single message chosen by contract.Success.
-        /// Its name never matches the exit-code check in Program.
+        /// A failure names it "Error", so Program exits with 78.
         /// </summary>
         public static ConsoleOutput GetOutput(GenericContract contract)
         {
@@ -21,7 +21,7 @@ namespace WindowsServiceConfigurator.Print
                     new ConsoleOutputSection
                     {
                         PrintMode = ConsoleOutputSection.SectionPrintMode.Bullets,
-                        Name = "Success",
+                        Name = contract.Success ? "Success" : "Error",
                         Items = new List<string> { contract.Success ? "Operation completed successfully." : "Operation failed." }
                     }
                 }

@@ -181,8 +181,8 @@ namespace Shared.Client.Logic.Components.UserAction
                                        action.FIDO2Task = null;
                                    };
 
-            // ResetEvents runs after OnActivate and OnDeactivate are attached, so only the cancel
-            // handler added below survives it.
+            // ResetEvents drops only cancel and user-input handlers, so OnActivate and OnDeactivate
+            // above stay attached and the cancel handler below replaces any earlier one.
             action.ResetEvents();
             action.OnCancel += () =>
                                {

@@ -128,21 +128,21 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing
 
 		private void SendModel()
 		{
-			// The view is always re-read from the action center, so a view set by a handler is
-			// overwritten before sending.
-			_appModel.View = _empowerActionCenter.CurrentView;
-			var viewAction = _empowerActionCenter.ViewAction;
-			// On the login view with no view action there is nothing to show, so no model is sent.
-			if (_appModel.View == ModelViewType.Login && viewAction == null)
-			{
-				return;
-			}
-
-			var model = CreateAppModel(viewAction, _appModel);
-			// The compare and the store of the last contract happen under one lock, so two threads
-			// cannot both send the same model.
+			// The model is built, compared, stored and sent under one lock, so two threads cannot
+			// both send the same model, nor an older one after a newer.
 			lock (_modelLock)
 			{
+				// The view is always re-read from the action center, so a view set by a handler is
+				// overwritten before sending.
+				_appModel.View = _empowerActionCenter.CurrentView;
+				var viewAction = _empowerActionCenter.ViewAction;
+				// On the login view with no view action there is nothing to show, so no model is sent.
+				if (_appModel.View == ModelViewType.Login && viewAction == null)
+				{
+					return;
+				}
+
+				var model = CreateAppModel(viewAction, _appModel);
 				if (CompareJson(model, _lastSetModelContract))
 				{
 					return;
